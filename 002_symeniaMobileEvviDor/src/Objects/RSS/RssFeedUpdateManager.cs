@@ -1,0 +1,208 @@
+using System;
+using System.Collections.Generic;
+using symenia.Mobile.EvviDor.FeedCore;
+using symenia.Mobile.EvviDor.FeedCore.RSS;
+using symenia.Mobile.EvviDor.FeedCore.Properties;
+using System.Windows.Forms;
+using symenia.Mobile.EvviDor.Objects;
+
+namespace symenia.Mobile.EvviDor.Objects.RSS
+{
+    public class RssFeedUpdateManager
+    {
+        public delegate void UpdateEvent();
+        public static event UpdateEvent UpdateCompleted;
+
+        public delegate void FeedChangedEvent(Feed feed);
+        public static event FeedChangedEvent FeedChanged;
+
+        public static event UpdateEvent UpdateCanceled;
+        public static event UpdateEvent UpdateStarting;
+
+        static RSSFeedCatcher m_Catcher = new RSSFeedCatcher();
+        static Queue<Feed> m_UpdateQueue = new Queue<Feed>();
+        static bool m_AtQueueStart = false;
+        
+        private static DownloadStatisticsList _UpdateStatistics = new DownloadStatisticsList();
+
+        static RssFeedUpdateManager()
+        {
+            m_Catcher.FeedDownloaded += OnFeedDownloaded;
+            m_Catcher.FeedUpdateStarted += OnFeedUpdateStarted;
+            m_Catcher.FeedUpdateError += OnFeedUpdateError;
+            m_Catcher.FeedUpdateTerminated += OnFeedUpdateStatusChanged;
+        }
+
+        public static void UpdateFeeds(FeedList todownload)
+        {
+            if (!PrepareForUpdate()) return;
+
+            foreach (Feed f in todownload)
+            {
+                m_UpdateQueue.Enqueue(f);
+            }
+
+            UpdateQueuedFeeds();
+        }
+
+        public static void TerminateAllUpdates()
+        {
+            if (m_Catcher.IsUpdating)
+                m_Catcher.Stop();
+
+            if (m_UpdateQueue.Count > 0)
+                m_UpdateQueue.Clear();
+
+            if (UpdateCanceled != null)
+                UpdateCanceled();
+        }
+
+        public static bool IsAtQueueStart
+        {
+            get { return m_AtQueueStart; }
+        }
+
+        /// <summary>
+        /// Is update process is active
+        /// </summary>
+        public static bool IsUpdating
+        {
+            get { return m_Catcher.IsUpdating; }
+        }
+
+        public static int QueueCount
+        {
+            get { return m_UpdateQueue.Count; }
+        }
+
+        public static symenia.Mobile.EvviDor.Objects.Feed CurrentFeed
+        {
+            get { return m_UpdateQueue.Count == 0 ? null : m_UpdateQueue.Peek(); }
+        }
+
+        
+        public static symenia.Mobile.EvviDor.FeedCore.RSS.DownloadStatisticsList Statistics
+        {
+            get
+            {
+                return _UpdateStatistics;
+            }
+        }
+
+        private static void UpdateFeedInternal(Feed feed)
+        {
+            if (feed == null || !feed.HasUrl)
+                throw new ArgumentException("Error updating feed: both Feed and Feed.URL are required parameters");
+
+            if (UpdateStarting != null)
+                UpdateStarting();
+
+            m_Catcher.InitializeCatcher(feed);
+            m_Catcher.UpdateFeed(false);
+        }
+
+        private static bool PrepareForUpdate()
+        {
+            if (m_Catcher.IsUpdating || EnclosureDownloadManager.IsDownloading)
+            {
+                MessageBox.Show(
+                   Resources.AnotherDownloadInProgressMsg,
+                   Resources.AnotherDownloadInProgressTitle,
+                   MessageBoxButtons.OK,
+                   MessageBoxIcon.Exclamation,
+                   MessageBoxDefaultButton.Button1);
+                return false;
+            }
+            m_UpdateQueue.Clear();
+            m_AtQueueStart = true;
+            return true;
+        }
+
+        private static void UpdateQueuedFeeds()
+        {
+            if (CurrentFeed != null)
+            {
+                UpdateFeedInternal(CurrentFeed);
+            }
+            else
+            {
+                OnUpdateBatchCompleted();
+            }
+        }
+
+        static void OnFeedUpdateError(Feed aFeed, Exception ex)
+        {
+            OnFeedChanged(aFeed);
+            UpdateStatistics(aFeed);
+            DoNextFeed();
+        }
+
+
+        static void OnFeedUpdateStarted(Feed aFeed)
+        {
+            if (IsAtQueueStart)
+            {
+                OnUpdateBatchStarted();
+            }
+            OnFeedChanged(aFeed);
+        }
+
+        static void OnUpdateBatchStarted()
+        {
+            CoreHelper.WriteTraceEntry("Update Batch Started!");
+            _UpdateStatistics.Clear();
+            _UpdateStatistics.DownloadTime = DateTime.Now;
+        }
+
+        static void OnUpdateBatchCompleted()
+        {
+            CoreHelper.WriteTraceEntry("Update Batch Completed!");
+            if (Configuration.FeedsSortOrder == CoreHelper.SortOrder.ByDateAsc ||
+            Configuration.FeedsSortOrder == CoreHelper.SortOrder.ByDateDesc)
+                FeedRepository.SortFeeds(FeedRepository.RootFeed);
+
+            if (UpdateCompleted != null)
+                UpdateCompleted();
+        }
+        
+        static void OnFeedUpdateStatusChanged(Feed aFeed)
+        {
+            OnFeedChanged(aFeed);
+        }
+
+        static void OnFeedDownloaded(Feed aFeed)
+        {
+            OnFeedChanged(aFeed);
+            UpdateStatistics(aFeed);
+            DoNextFeed();
+        }
+
+        /// <summary>
+        /// This function dequeues current feed and starts updating other feeds (if any)
+        /// </summary>
+        private static void DoNextFeed()
+        {
+            if (m_UpdateQueue.Count > 0)
+            {
+                m_UpdateQueue.Dequeue();
+                m_AtQueueStart = false;
+            }
+            UpdateQueuedFeeds();
+        }
+
+        static void UpdateStatistics(Feed aFeed)
+        {
+            if (m_Catcher.Statistics != null)
+                m_Catcher.Statistics.OwnerFeed = aFeed;
+            _UpdateStatistics.Add(m_Catcher.Statistics);
+        }
+
+        static void OnFeedChanged(Feed aFeed)
+        {
+            if (FeedChanged != null)
+            {
+                FeedChanged(aFeed);
+            }
+        }
+    }
+}
