@@ -25,10 +25,11 @@ namespace symenia.Mobile.BeyondScheduler.Core
             m_settings = new NameValueCollection();
 
             // CodeBase can come back in file-URI form, so when the directory starts with the file
-            // scheme its first six characters are removed to leave a device path.
+            // scheme its first six characters are removed to leave a device path ("file:" alone
+            // where "/" separates, as under Mono, so the path keeps its leading "/").
             m_AppInstallPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase);
             if (m_AppInstallPath.StartsWith(Uri.UriSchemeFile, StringComparison.CurrentCultureIgnoreCase))
-                m_AppInstallPath = m_AppInstallPath.Substring(6);
+                m_AppInstallPath = m_AppInstallPath.Substring(Path.DirectorySeparatorChar == '/' ? 5 : 6);
             // Also catches a stripped path that does not exist, so later path properties always
             // have a non-empty base.
             if (string.IsNullOrEmpty(m_AppInstallPath) || !Directory.Exists(m_AppInstallPath))

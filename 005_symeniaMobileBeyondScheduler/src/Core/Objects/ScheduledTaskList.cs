@@ -1,0 +1,8 @@
+using System.Collections.Generic;
+
+namespace symenia.Mobile.BeyondScheduler.Core.Objects
+{
+    public class ScheduledTaskList : List<ScheduledTask>
+    {
+    }
+}

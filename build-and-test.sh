@@ -1,0 +1,28 @@
+#!/usr/bin/env bash
+# Builds every part into bin/ and runs all tests under Mono (X display from Xvfb when none is set).
+set -uo pipefail
+cd "$(dirname "$0")"
+dotnet build Symenia.slnx -nologo -v q || exit 1
+export MONO_IOMAP=all
+if [ -z "${DISPLAY:-}" ]; then
+  Xvfb :97 -screen 0 800x600x24 >/dev/null 2>&1 &
+  xvfb=$!
+  trap 'kill $xvfb 2>/dev/null' EXIT
+  export DISPLAY=:97
+  sleep 1
+fi
+runner=~/.nuget/packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe
+passed=0; failed=0; status=0
+for dll in tests/*/bin/Debug/*.Tests.dll; do
+  out=$(mono "$runner" "$dll" -noshadow 2>&1) || status=1
+  echo "$out"
+  summary=$(echo "$out" | grep -E 'Total: [0-9]+' | tail -1)
+  [ -n "$summary" ] || { status=1; continue; }
+  total=$(echo "$summary" | sed -E 's/.*Total: ([0-9]+).*/\1/')
+  errors=$(echo "$summary" | sed -E 's/.*Errors: ([0-9]+).*/\1/')
+  fails=$(echo "$summary" | sed -E 's/.*Failed: ([0-9]+).*/\1/')
+  skipped=$(echo "$summary" | sed -E 's/.*Skipped: ([0-9]+).*/\1/')
+  passed=$((passed + total - fails - skipped - errors)); failed=$((failed + fails + errors))
+done
+echo "$passed passed, $failed failed"
+[ "$failed" -eq 0 ] && exit $status || exit 1

@@ -1,0 +1,90 @@
+/*
+ * Stand-in for Microsoft.WindowsMobile.Status: the device's status store. The battery is read
+ * from battery.txt in the device-state folder (keys strength = BatteryLevel name, state =
+ * BatteryState name; a fresh device reads VeryHigh, Normal). The phone radio and the owner's
+ * e-mail come from status.txt (keys PhoneRadioPresent, OwnerEmail).
+ */
+using System;
+using DeviceStubs;
+
+namespace Microsoft.WindowsMobile.Status
+{
+    public enum BatteryLevel
+    {
+        VeryLow = 0,
+        Low = 21,
+        Medium = 41,
+        High = 61,
+        VeryHigh = 81
+    }
+
+    [Flags]
+    public enum BatteryState
+    {
+        Normal = 0,
+        NotPresent = 1,
+        Charging = 2,
+        Low = 4,
+        Critical = 8
+    }
+
+    public enum SystemProperty
+    {
+        PhoneIncomingCall,
+        PhoneCallerId
+    }
+
+    public class ChangeEventArgs : EventArgs
+    {
+        private readonly object _NewValue;
+
+        public ChangeEventArgs(object newValue)
+        {
+            _NewValue = newValue;
+        }
+
+        public object NewValue
+        {
+            get { return _NewValue; }
+        }
+    }
+
+    public delegate void ChangeEventHandler(object sender, ChangeEventArgs args);
+
+    public class SystemState
+    {
+        private readonly SystemProperty _Property;
+
+        public event ChangeEventHandler Changed;
+
+        public SystemState(SystemProperty property)
+        {
+            _Property = property;
+        }
+
+        public SystemProperty Property
+        {
+            get { return _Property; }
+        }
+
+        public static BatteryLevel PowerBatteryStrength
+        {
+            get { return (BatteryLevel)Enum.Parse(typeof(BatteryLevel), DeviceState.Get("battery.txt", "strength", "VeryHigh"), true); }
+        }
+
+        public static BatteryState PowerBatteryState
+        {
+            get { return (BatteryState)Enum.Parse(typeof(BatteryState), DeviceState.Get("battery.txt", "state", "Normal"), true); }
+        }
+
+        public static bool PhoneRadioPresent
+        {
+            get { return DeviceState.Get("status.txt", "PhoneRadioPresent", "true") == "true"; }
+        }
+
+        public static string OwnerEmail
+        {
+            get { return DeviceState.Get("status.txt", "OwnerEmail", string.Empty); }
+        }
+    }
+}
