@@ -17,8 +17,10 @@ namespace symenia.Mobile.EvviDor.FeedCore
         {
             String appPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase);
             
+            // CodeBase is a file URI: strip "file:\" (or "file:" where "/" separates, as under Mono,
+            // so the path keeps its leading "/").
             if (appPath.StartsWith(Uri.UriSchemeFile, StringComparison.CurrentCultureIgnoreCase))
-                appPath = appPath.Substring(6);
+                appPath = appPath.Substring(Path.DirectorySeparatorChar == '/' ? 5 : 6);
 
             if(String.IsNullOrEmpty(appPath) || !Directory.Exists(appPath))
             {

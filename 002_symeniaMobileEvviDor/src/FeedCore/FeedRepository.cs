@@ -6,8 +6,8 @@ using System.Text;
 using System.Windows.Forms;
 using Microsoft.WindowsMobile.Status;
 using System.Xml;
-using symenia.Mobile.EvviDor.FeedCore;
-namespace symenia.Mobile.EvviDor.Objects
+using symenia.Mobile.EvviDor.FeedCore.Helpers;
+namespace symenia.Mobile.EvviDor.FeedCore
 {
     /// <summary>   Repository for feeds.  This class cannot be inherited.  </summary>
     public static class FeedRepository
@@ -15,6 +15,7 @@ namespace symenia.Mobile.EvviDor.Objects
         private static string m_RootPath;
         private static TrackDictionary m_TrackDictionary = new TrackDictionary();
         private static Feed m_RootFeed = new Feed(Guid.Empty, null);
+        private static readonly Feed m_GoUpPlaceholder = new Feed(Guid.NewGuid(), null);
 
         private static string m_repositoryStatePath;
         private static DateTime m_LastSavedTime = DateTime.MaxValue;
@@ -125,8 +126,7 @@ namespace symenia.Mobile.EvviDor.Objects
         /// <summary>   Gets track at specified path. </summary>
         public static Track GetTrackByPath(string path)
         {
-            if (path.IndexOf("/") >= 0)
-                path = path.Replace("/", "\\");
+            path = ToPlatformPath(path);
             Track ret = null;
             foreach (KeyValuePair<string, Track> kp in m_TrackDictionary)
             {
@@ -150,6 +150,7 @@ namespace symenia.Mobile.EvviDor.Objects
         /// <summary>   Save the repository. </summary>
         public static void SaveRepository()
         {
+            OnRepositorySave(true);
             lock (m_TrackDictionary)
             {
                 string tempFile = m_repositoryStatePath + ".bak";
@@ -240,6 +241,7 @@ namespace symenia.Mobile.EvviDor.Objects
 
                 m_LastSavedTime = DateTime.Now;
             }
+            OnRepositorySave(false);
         }
 
         /// <summary>   Builds a hierarchical feed list. </summary>
@@ -317,6 +319,8 @@ namespace symenia.Mobile.EvviDor.Objects
                                         t.LastModifiedDate = temp.LastModifiedDate;
                                 }
                             }
+                            else if (t.SupportedFileType)
+                                t.LoadTrackNameFromFile();
                             if (!i_parent.HasUrl)
                             {
                                 if (t.LastModifiedDate != null && (i_parent.LastModifiedDate == null || i_parent.LastModifiedDate < t.LastModifiedDate))
@@ -345,6 +349,8 @@ namespace symenia.Mobile.EvviDor.Objects
 
         private static void OnTrackChanged(Track aTrack)
         {
+            if (TrackChanged != null)
+                TrackChanged(aTrack);
             AutoSaveRepository();
         }
 
@@ -359,39 +365,66 @@ namespace symenia.Mobile.EvviDor.Objects
 
         private static void OnFeedChanged(Feed aTrack)
         {
+            if (FeedChanged != null)
+                FeedChanged(aTrack);
             AutoSaveRepository();
         }
 
         /// <summary>   Query if this object is empty. </summary>
         public static bool IsEmpty { get { return RootFeed.Feeds.Count == 0; } }
 
-        private static void SortTracks(Feed i_Feed)
+        /// <summary>   Sorts the tracks of a feed in the configured order. </summary>
+        public static void SortTracks(Feed i_Feed)
+        {
+            SortTrackUsingDefaultSettings(i_Feed.Tracks);
+        }
+
+        /// <summary>   Sorts tracks in the configured order. </summary>
+        public static void SortTrackUsingDefaultSettings(TrackList i_Tracks)
+        {
+            i_Tracks.Sort(GetDefaultTrackComparer());
+        }
+
+        /// <summary>   Sorts tracks by feed name, and within a feed in the configured order. </summary>
+        public static void SortTrackUsingDefaultSettingsGroupedByFeed(TrackList i_Tracks)
+        {
+            GenericComparer<Track> cmp = GetDefaultTrackComparer();
+            i_Tracks.Sort(delegate(Track x, Track y)
+            {
+                int ret = string.Compare(x.ParentFeed.Name, y.ParentFeed.Name, StringComparison.CurrentCultureIgnoreCase);
+                if (ret == 0)
+                    ret = x.ParentFeed.ID.CompareTo(y.ParentFeed.ID);
+                return ret != 0 ? ret : cmp.Compare(x, y);
+            });
+        }
+
+        private static GenericComparer<Track> GetDefaultTrackComparer()
         {
             string sortBy;
-            if (Configuration.TracksSortOrder == CoreHelper.SortOrder.ByName || Configuration.TracksSortOrder == CoreHelper.SortOrder.ByNameDesc)
+            if (Configuration.TracksSortOrder == CoreHelper.SortOrder.ByNameAsc || Configuration.TracksSortOrder == CoreHelper.SortOrder.ByNameDesc)
                 sortBy = "Name";
             else
                 sortBy = "LastModifiedDate";
 
             GenericComparer<Track>.SortOrder sortOrder;
-            if (Configuration.TracksSortOrder == CoreHelper.SortOrder.ByName || Configuration.TracksSortOrder == CoreHelper.SortOrder.ByDateAsc)
+            if (Configuration.TracksSortOrder == CoreHelper.SortOrder.ByNameAsc || Configuration.TracksSortOrder == CoreHelper.SortOrder.ByDateAsc)
                 sortOrder = GenericComparer<Track>.SortOrder.Ascending;
             else
                 sortOrder = GenericComparer<Track>.SortOrder.Descending;
 
-            i_Feed.Tracks.Sort(new GenericComparer<Track>(sortBy, sortOrder));
+            return new GenericComparer<Track>(sortBy, sortOrder);
         }
 
         public  static void SortFeeds(Feed i_Feed)
         {
             string sortBy;
-            if (Configuration.FeedsSortOrder == CoreHelper.SortOrder.ByName || Configuration.FeedsSortOrder == CoreHelper.SortOrder.ByNameDesc)
+            if (Configuration.FeedsSortOrder == CoreHelper.SortOrder.ByNameAsc || Configuration.FeedsSortOrder == CoreHelper.SortOrder.ByNameDesc)
                 sortBy = "Name";
             else
                 sortBy = "LastModifiedDate";
 
             GenericComparer<Feed>.SortOrder sortOrder;
-            if (Configuration.FeedsSortOrder == CoreHelper.SortOrder.ByName || Configuration.FeedsSortOrder == CoreHelper.SortOrder.ByDateAsc)
+            if (Configuration.FeedsSortOrder == CoreHelper.SortOrder.ByNameAsc || Configuration.FeedsSortOrder == CoreHelper.SortOrder.ByDateAsc)
                 sortOrder = GenericComparer<Feed>.SortOrder.Ascending;
             else
                 sortOrder = GenericComparer<Feed>.SortOrder.Descending;
@@ -453,7 +486,8 @@ namespace symenia.Mobile.EvviDor.Objects
             }
         }
 
-        public static Track FindOrCreateLocalTrack(Feed feed, string Uri)
+        /// <summary>   Creates the feed's download folder when it does not exist; false if it cannot. </summary>
+        public static bool EnsureFeedHasDownloadPath(Feed feed)
         {
             if (!Directory.Exists(feed.FeedPath))
             {
@@ -461,7 +495,7 @@ namespace symenia.Mobile.EvviDor.Objects
                 {
                     MessageBox.Show(FeedCore.Properties.Resources.IvalidFeedsRootFolderMsg,
                         FeedCore.Properties.Resources.IvalidFeedsRootFolderTitle, MessageBoxButtons.OK, MessageBoxIcon.Exclamation, MessageBoxDefaultButton.Button1);
-                    return null;
+                    return false;
                 }
                 try
                 {
@@ -473,17 +507,27 @@ namespace symenia.Mobile.EvviDor.Objects
                 {
                     MessageBox.Show(FeedCore.Properties.Resources.InvalidFeedDownloadFolderMsg, FeedCore.Properties.Resources.InvalidFeedDownloadFolderTitle,
                         MessageBoxButtons.OK, MessageBoxIcon.Exclamation, MessageBoxDefaultButton.Button1);
-                    return null;
+                    return false;
                 }
             }
+            return true;
+        }
 
-            string localFile = Path.Combine(feed.FeedPath, CoreHelper.CreateFileNameFromUrl(Uri));
+        /// <summary>   Finds or creates the track an enclosure downloads to; null if it cannot or is downloaded. </summary>
+        public static Track FindOrCreateLocalTrack(Feed feed, string Uri, DateTime? pubDate)
+        {
+            if (!EnsureFeedHasDownloadPath(feed))
+                return null;
+
+            string localFile = Path.Combine(feed.FeedPath, CoreHelper.CreateFileNameFromUrl(Uri, feed.ForceUniqueTrackNames, feed.Name));
             Track ret = FeedRepository.GetTrackByPath(localFile);
             if (ret == null)
             {
                 ret = new Track(localFile, feed);
                 ret.Url = Uri;
                 ret.Protocol = "rss";
+                if (pubDate.HasValue)
+                    ret.LastModifiedDate = pubDate;
                 FeedRepository.AddChildTrack(feed, ret);
             }
 
@@ -806,10 +850,104 @@ namespace symenia.Mobile.EvviDor.Objects
 
         public static Feed RootFeed{get{return m_RootFeed;}}
 
+        /// <summary>   The "go up" entry shown first in a sub feed's list. </summary>
+        public static Feed GoUpPlaceholder { get { return m_GoUpPlaceholder; } }
+
+        public static int FeedCount { get { return m_RootFeed.Feeds.Count; } }
+
+        public static int TrackCount { get { return m_TrackDictionary.Count; } }
+
+        /// <summary>   All tracks of all feeds. </summary>
+        public static TrackList GetAllTracks()
+        {
+            TrackList ret = new TrackList();
+            lock (m_TrackDictionary)
+                ret.AddRange(m_TrackDictionary.Values);
+            return ret;
+        }
+
+        /// <summary>   The feeds of a category; all feeds for CategoryManager.AllFeeds. </summary>
+        public static FeedList GetFeedsInCategory(FeedCategory category)
+        {
+            FeedList ret = new FeedList();
+            foreach (Feed f in m_RootFeed.Feeds)
+            {
+                if (category == CategoryManager.AllFeeds || f.Categories.IsOfCategory(category))
+                    ret.Add(f);
+            }
+            return ret;
+        }
+
+        /// <summary>
+        /// Writes a playlist of the tracks from startTrack to the end of the list: PLS for
+        /// UseExternalPlayerPlaylistPLS, else ASX. A track not fully downloaded is listed by its url.
+        /// </summary>
+        /// <returns>   The path of the playlist file. </returns>
+        public static string GeneratePlaylistFor(TrackList tracks, Track startTrack, PlayerIntegration player)
+        {
+            bool pls = player == PlayerIntegration.UseExternalPlayerPlaylistPLS;
+            string path = Configuration.ApplicationInstallPath + (pls ? @"\Playlist.pls" : @"\Playlist.asx");
+            TrackList list = new TrackList();
+            int start = tracks.IndexOf(startTrack);
+            if (start < 0)
+                list.Add(startTrack);
+            else
+                list.AddRange(tracks.GetRange(start, tracks.Count - start));
+
+            using (StreamWriter sw = new StreamWriter(path, false, Encoding.UTF8))
+            {
+                if (pls)
+                {
+                    sw.WriteLine("[playlist]");
+                    for (int i = 0; i < list.Count; i++)
+                    {
+                        sw.WriteLine("File{0}={1}", i + 1, GetPlaylistEntry(list[i]));
+                        sw.WriteLine("Title{0}={1}", i + 1, list[i].Name);
+                        sw.WriteLine("Length{0}={1}", i + 1, list[i].TotalTime > 0 ? (int)list[i].TotalTime : -1);
+                    }
+                    sw.WriteLine("NumberOfEntries={0}", list.Count);
+                    sw.WriteLine("Version=2");
+                }
+                else
+                {
+                    XmlTextWriter xw = new XmlTextWriter(sw);
+                    xw.Formatting = Formatting.Indented;
+                    xw.WriteStartElement("asx");
+                    xw.WriteAttributeString("version", "3.0");
+                    foreach (Track t in list)
+                    {
+                        xw.WriteStartElement("entry");
+                        xw.WriteElementString("title", t.Name);
+                        xw.WriteStartElement("ref");
+                        xw.WriteAttributeString("href", GetPlaylistEntry(t));
+                        xw.WriteEndElement();
+                        xw.WriteEndElement();
+                    }
+                    xw.WriteEndElement();
+                    xw.Flush();
+                }
+            }
+            return path;
+        }
+
+        private static string GetPlaylistEntry(Track t)
+        {
+            return (t.HasUrl && !t.IsFullyDownloaded) ? t.Url : t.TrackPath;
+        }
+
         public static event CoreHelper.TrackBeforeDeletingEvent BeforeTrackDelete;
         public static event CoreHelper.TrackDeletedEvent TrackDeleted;
         public static event CoreHelper.TrackAddedEvent TrackAdded;
         public static event CoreHelper.RepositoryLoadedEvent RepositoryLoaded;
+        public static event CoreHelper.RepositorySaveEvent RepositorySave;
+        public static event CoreHelper.TrackChangedEvent TrackChanged;
+        public static event CoreHelper.FeedChangedEvent FeedChanged;
+
+        private static void OnRepositorySave(bool isSaving)
+        {
+            if (RepositorySave != null)
+                RepositorySave(isSaving);
+        }
 
         /// <summary>   Executes the track before delete action. </summary>
         private static void OnTrackBeforeDelete(Track i_track)
@@ -853,13 +991,17 @@ namespace symenia.Mobile.EvviDor.Objects
             }
             set
             {
-                if (value.IndexOf("/") >= 0)
-                    m_RootPath = value.Replace("/", "\\");
-                else
-                    m_RootPath = value;
+                m_RootPath = ToPlatformPath(value);
 
                 m_RootFeed.FeedPath = m_RootPath;
             }
+        }
+
+        /// <summary>   Writes a path with the platform's separator ('\' on the device, '/' under Mono),
+        /// as the paths of the files found on disk are written. </summary>
+        private static string ToPlatformPath(string path)
+        {
+            return path.Replace(Path.DirectorySeparatorChar == '/' ? '\\' : '/', Path.DirectorySeparatorChar);
         }
 
         public static void SaveRepositoryAsOpml(string file)

@@ -5,11 +5,9 @@ using System.Net;
 using System.Text;
 using System.Threading;
 
-using symenia.Mobile.EvviDor.FeedCore;
-using symenia.Mobile.EvviDor.FeedCore.RSS;
 
 
-namespace symenia.Mobile.EvviDor.Objects.RSS
+namespace symenia.Mobile.EvviDor.FeedCore.RSS
 {
 	/// <summary>
 	/// Encapsulates the download from the manual Feed Update.
@@ -32,6 +30,7 @@ namespace symenia.Mobile.EvviDor.Objects.RSS
 		private long?			m_IgnoreIfSize;
 		private Int64?			m_ResourceContentLength = -1;
 		private DateTime?		m_ResourceLastModified;
+		private NetworkCredential	m_Credentials;
 
 		#endregion
 		#region Properties
@@ -68,10 +67,11 @@ namespace symenia.Mobile.EvviDor.Objects.RSS
 		/// </summary>
 		/// <param name="source">The source.</param>
 		/// <param name="destination">The destination.</param>
-		public DownloadAgent(Uri source, string destination)
+		public DownloadAgent(Uri source, string destination, NetworkCredential credentials)
 		{
 			m_Destination = destination;
 			m_Source = TransformSourceUrl(source);
+			m_Credentials = credentials;
 		}
 
 
@@ -194,7 +194,7 @@ namespace symenia.Mobile.EvviDor.Objects.RSS
 				m_WebRequest.Timeout = 30000;
 				m_WebRequest.ReadWriteTimeout = 30000;
 				if (offset > 0) m_WebRequest.AddRange(offset);
-				m_WebRequest.Credentials = CredentialCache.DefaultCredentials;
+				m_WebRequest.Credentials = m_Credentials != null ? (ICredentials)m_Credentials : CredentialCache.DefaultCredentials;
 
 				// make the request
 				m_Statistics.EventDate = DateTime.Now;

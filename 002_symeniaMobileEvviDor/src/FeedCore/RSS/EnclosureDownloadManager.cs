@@ -3,7 +3,6 @@ using System.Collections.Generic;
 
 using System.Windows.Forms;
 
-using symenia.Mobile.EvviDor.FeedCore.Collections;
 using symenia.Mobile.EvviDor.FeedCore.RSS.Entities;
 using symenia.Mobile.EvviDor.FeedCore.Properties;
 

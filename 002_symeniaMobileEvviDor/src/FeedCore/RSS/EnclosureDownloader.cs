@@ -1,5 +1,4 @@
 using System;
-using symenia.Mobile.EvviDor.Utils;
 
 namespace symenia.Mobile.EvviDor.FeedCore.RSS
 {

@@ -1,12 +1,10 @@
 using System;
 using System.Collections.Generic;
-using symenia.Mobile.EvviDor.FeedCore;
-using symenia.Mobile.EvviDor.FeedCore.RSS;
+using symenia.Mobile.EvviDor.FeedCore.Helpers;
 using symenia.Mobile.EvviDor.FeedCore.Properties;
 using System.Windows.Forms;
-using symenia.Mobile.EvviDor.Objects;
 
-namespace symenia.Mobile.EvviDor.Objects.RSS
+namespace symenia.Mobile.EvviDor.FeedCore.RSS
 {
     public class RssFeedUpdateManager
     {
@@ -15,6 +13,7 @@ namespace symenia.Mobile.EvviDor.Objects.RSS
 
         public delegate void FeedChangedEvent(Feed feed);
         public static event FeedChangedEvent FeedChanged;
+        public static event FeedChangedEvent FeedUpdateProgress;
 
         public static event UpdateEvent UpdateCanceled;
         public static event UpdateEvent UpdateStarting;
@@ -31,6 +30,7 @@ namespace symenia.Mobile.EvviDor.Objects.RSS
             m_Catcher.FeedUpdateStarted += OnFeedUpdateStarted;
             m_Catcher.FeedUpdateError += OnFeedUpdateError;
             m_Catcher.FeedUpdateTerminated += OnFeedUpdateStatusChanged;
+            m_Catcher.FeedUpdateProgress += OnFeedUpdateProgress;
         }
 
         public static void UpdateFeeds(FeedList todownload)
@@ -75,7 +75,7 @@ namespace symenia.Mobile.EvviDor.Objects.RSS
             get { return m_UpdateQueue.Count; }
         }
 
-        public static symenia.Mobile.EvviDor.Objects.Feed CurrentFeed
+        public static Feed CurrentFeed
         {
             get { return m_UpdateQueue.Count == 0 ? null : m_UpdateQueue.Peek(); }
         }
@@ -195,6 +195,12 @@ namespace symenia.Mobile.EvviDor.Objects.RSS
             if (m_Catcher.Statistics != null)
                 m_Catcher.Statistics.OwnerFeed = aFeed;
             _UpdateStatistics.Add(m_Catcher.Statistics);
+        }
+
+        static void OnFeedUpdateProgress(Feed aFeed)
+        {
+            if (FeedUpdateProgress != null)
+                FeedUpdateProgress(aFeed);
         }
 
         static void OnFeedChanged(Feed aFeed)

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 
-using symenia.Mobile.EvviDor.FeedCore.XmlData;
 
 namespace symenia.Mobile.EvviDor.FeedCore.RSS.Entities
 {

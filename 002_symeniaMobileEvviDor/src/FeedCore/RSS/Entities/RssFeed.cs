@@ -8,7 +8,9 @@ using System;
 using System.Text;
 using System.Collections.Generic;
 
-namespace symenia.Mobile.EvviDor.Objects.RSS
+using symenia.Mobile.EvviDor.FeedCore.Helpers;
+
+namespace symenia.Mobile.EvviDor.FeedCore.RSS.Entities
 {
   /// <summary>
   /// Summary description for RssFeed
@@ -23,6 +25,8 @@ namespace symenia.Mobile.EvviDor.Objects.RSS
     private int? m_ttl;
     private DateTime? m_pubDate = null;
     private Encoding m_FeedEncoding = Encoding.UTF8;
+    private Guid m_FeedID = Guid.Empty;
+    private string m_FeedImageLink;
     /// <summary>
     /// A new feed has empty text fields, no publication date or Ttl, and an empty item list, so
     /// callers can add items without a null check. LastRetrievalDate is left at DateTime's minimum
@@ -66,6 +70,21 @@ namespace symenia.Mobile.EvviDor.Objects.RSS
       get { return m_pubDate; }
       set { m_pubDate = value; }
     }
+    /// <summary>
+    /// ID of the Feed this channel belongs to.
+    /// </summary>
+    public Guid FeedID
+    {
+      get { return m_FeedID; }
+      set { m_FeedID = value; }
+    }
+
+    public String FeedImageLink
+    {
+      get { return m_FeedImageLink; }
+      set { m_FeedImageLink = value; }
+    }
+
     public int? Ttl
     {
       get { return m_ttl; }
@@ -133,6 +152,33 @@ namespace symenia.Mobile.EvviDor.Objects.RSS
       }
 
       return dowloadList;
+    }
+
+    /// <summary>
+    /// The item with the given ItemID; null if none.
+    /// </summary>
+    public RssFeedItem GetItemById(int id)
+    {
+      return m_items.Find(delegate(RssFeedItem item) { return item.ItemID == id; });
+    }
+
+    /// <summary>
+    /// Sets the owner Feed's HasUnreadItems from the read state of the items.
+    /// </summary>
+    public void SyncOwnerFeedReadStatus()
+    {
+      Feed owner = FeedRepository.GetFeedById(FeedID);
+      if (owner != null)
+        owner.HasUnreadItems = m_items.Exists(delegate(RssFeedItem item) { return !item.Read; });
+    }
+
+    /// <summary>
+    /// Marks every item as read.
+    /// </summary>
+    public void SetAllItemsAsRead()
+    {
+      ItemReadHistory.AddAllItems(this);
+      SyncOwnerFeedReadStatus();
     }
 
     public RssEnclosure GetEnclosureByUrl(string enclUrl)

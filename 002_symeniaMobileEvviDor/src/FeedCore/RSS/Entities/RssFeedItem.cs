@@ -1,7 +1,6 @@
 using System;
 using System.Text.RegularExpressions;
 
-using symenia.Mobile.EvviDor.FeedCore.XmlData;
 
 namespace symenia.Mobile.EvviDor.FeedCore.RSS.Entities
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using symenia.Mobile.EvviDor.FeedCore.RSS.Entities;
 using Microsoft.WindowsMobile.Status;
-using UIUtils;
 using symenia.Mobile.EvviDor;
 
 namespace symenia.Mobile.EvviDor.FeedCore.RSS.Templates
