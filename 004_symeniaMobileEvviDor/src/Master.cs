@@ -13,7 +13,7 @@ using System.Windows.Forms;
 using symenia.Mobile.EvviDor.Objects;
 using symenia.Mobile.EvviDor.GraphicsAPI;
 using symenia.Mobile.EvviDor.Controls;
-using symenia.Mobile.EvviDor.Objects.Helpers;
+using static symenia.Mobile.EvviDor.Objects.Helpers;
 using symenia.Mobile.EvviDor.FeedCore;
 using symenia.Mobile.EvviDor.FeedCore.RSS;
 using System.IO;

@@ -4,7 +4,6 @@ using Microsoft.Win32;
 using symenia.Mobile.EvviDor.FeedCore;
 using symenia.Mobile.EvviDor.FeedCore.Helpers;
 using symenia.Mobile.EvviDor.Properties;
-using SchedulerCore;
 using symenia.Mobile.EvviDor.UiCore;
 
 namespace symenia.Mobile.EvviDor

@@ -4,7 +4,7 @@ using System.Drawing;
 using symenia.Mobile.EvviDor.Objects;
 using symenia.Mobile.EvviDor.FeedCore;
 using symenia.Mobile.EvviDor.GraphicsAPI;
-using symenia.Mobile.EvviDor.Objects.Helpers;
+using static symenia.Mobile.EvviDor.Objects.Helpers;
 using symenia.Mobile.EvviDor.FeedCore.RSS;
 using symenia.Mobile.EvviDor.Controls;
 

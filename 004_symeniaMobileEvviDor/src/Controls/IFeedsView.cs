@@ -1,7 +1,7 @@
 using System;
 using symenia.Mobile.EvviDor.FeedCore;
 using symenia.Mobile.EvviDor.Objects;
-using symenia.Mobile.EvviDor.Objects.Helpers;
+using static symenia.Mobile.EvviDor.Objects.Helpers;
 using symenia.Mobile.EvviDor.Properties;
 using symenia.Mobile.EvviDor.Transitions;
 using symenia.Mobile.EvviDor.UiCore;

@@ -1,8 +1,7 @@
 using System;
 using symenia.Mobile.EvviDor.FeedCore;
 using symenia.Mobile.EvviDor.Objects;
-using symenia.Mobile.EvviDor.Objects.Helpers;
-using symenia.Mobile.EvviDor.Objects.Helpers.Logging;
+using static symenia.Mobile.EvviDor.Objects.Helpers;
 
 namespace symenia.Mobile.EvviDor.Controls
 {

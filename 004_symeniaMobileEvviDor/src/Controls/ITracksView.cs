@@ -1,7 +1,7 @@
 using System;
 using symenia.Mobile.EvviDor.FeedCore;
 using symenia.Mobile.EvviDor.FeedCore.Helpers;
-using symenia.Mobile.EvviDor.Objects.Helpers;
+using static symenia.Mobile.EvviDor.Objects.Helpers;
 
 namespace symenia.Mobile.EvviDor.Controls
 {

@@ -7,7 +7,7 @@ namespace symenia.Mobile.EvviDor.Controls
 	using symenia.Mobile.EvviDor.FeedCore;
 	using symenia.Mobile.EvviDor.FeedCore.Helpers;
 	using symenia.Mobile.EvviDor.Objects;
-	using symenia.Mobile.EvviDor.Objects.Helpers;
+	using static symenia.Mobile.EvviDor.Objects.Helpers;
 	using symenia.Mobile.EvviDor.UiCore.KineticControls;
 
 	internal class KineticCategoryListView : KineticListView, IView 

@@ -8,10 +8,9 @@ using System.Windows.Forms;
 using symenia.Mobile.EvviDor.FeedCore;
 using symenia.Mobile.EvviDor.FeedCore.Helpers;
 using symenia.Mobile.EvviDor.FeedCore.RSS;
-using symenia.Mobile.EvviDor.Forms.Master;
+using static symenia.Mobile.EvviDor.Forms.Master;
 using symenia.Mobile.EvviDor.Objects;
-using symenia.Mobile.EvviDor.Objects.Helpers;
-using symenia.Mobile.EvviDor.Objects.Settings;
+using static symenia.Mobile.EvviDor.Objects.Helpers;
 using symenia.Mobile.EvviDor.Properties;
 using symenia.Mobile.EvviDor.UiCore.KineticControls;
 

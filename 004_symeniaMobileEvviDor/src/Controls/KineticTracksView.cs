@@ -6,9 +6,9 @@ namespace symenia.Mobile.EvviDor.Controls
 	using System.Windows.Forms;
 	using symenia.Mobile.EvviDor.FeedCore;
 	using symenia.Mobile.EvviDor.FeedCore.Helpers;
-	using symenia.Mobile.EvviDor.Forms.Master;
+	using static symenia.Mobile.EvviDor.Forms.Master;
 	using symenia.Mobile.EvviDor.Objects;
-	using symenia.Mobile.EvviDor.Objects.Helpers;
+	using static symenia.Mobile.EvviDor.Objects.Helpers;
 	using symenia.Mobile.EvviDor.UiCore.GDI;
 	using symenia.Mobile.EvviDor.UiCore.KineticControls;
 	

@@ -15,7 +15,7 @@ using symenia.Mobile.EvviDor.GraphicsAPI;
 using symenia.Mobile.EvviDor.Misc;
 using symenia.Mobile.EvviDor.Objects;
 using symenia.Mobile.EvviDor.Properties;
-using symenia.Mobile.EvviDor.Objects.Helpers;
+using static symenia.Mobile.EvviDor.Objects.Helpers;
 
 namespace symenia.Mobile.EvviDor.Controls
 {

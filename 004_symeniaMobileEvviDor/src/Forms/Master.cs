@@ -8,7 +8,6 @@ using symenia.Mobile.EvviDor.Properties;
 using System.ComponentModel;
 using ViewNames = symenia.Mobile.EvviDor.Objects.Helpers.ViewNames;
 using symenia.Mobile.EvviDor.UiCore;
-using SchedulerCore;
 using Microsoft.WindowsCE.Forms;
 using symenia.Mobile.EvviDor.FeedCore.Helpers;
 using symenia.Mobile.EvviDor.FeedCore.RSS;

@@ -3,7 +3,7 @@ using System.Windows.Forms;
 using symenia.Mobile.EvviDor.FeedCore;
 using symenia.Mobile.EvviDor.FeedCore.Helpers;
 using symenia.Mobile.EvviDor.Controls;
-using symenia.Mobile.EvviDor.Forms.Master;
+using static symenia.Mobile.EvviDor.Forms.Master;
 using symenia.Mobile.EvviDor.UiCore;
 
 namespace symenia.Mobile.EvviDor.Objects

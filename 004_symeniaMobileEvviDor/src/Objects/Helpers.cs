@@ -19,7 +19,6 @@ using Microsoft.WindowsMobile.Status;
 using symenia.Mobile.BeyondScheduler.Core;
 using symenia.Mobile.BeyondScheduler.Core.Objects;
 using symenia.Mobile.BeyondScheduler.Core.Objects.Operations;
-using symenia.Mobile.BeyondScheduler.Core.Objects.TaskRepository;
 using symenia.Mobile.EvviDor.FeedCore;
 using symenia.Mobile.EvviDor.UiCore.GDI;
 

@@ -2,7 +2,7 @@ using System.Windows.Forms;
 using System.Drawing;
 
 using symenia.Mobile.EvviDor.Controls.Players.WindowsMediaPlayer;
-using symenia.Mobile.EvviDor.Objects.Helpers;
+using static symenia.Mobile.EvviDor.Objects.Helpers;
 
 namespace symenia.Mobile.EvviDor.Objects
 {

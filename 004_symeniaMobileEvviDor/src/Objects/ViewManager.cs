@@ -5,15 +5,13 @@ using symenia.Mobile.EvviDor.UiCore;
 using symenia.Mobile.EvviDor.Objects;
 using System.Windows.Forms;
 using symenia.Mobile.EvviDor.FeedCore;
-using Helpers;
+using static symenia.Mobile.EvviDor.Objects.Helpers;
 using symenia.Mobile.EvviDor.Forms;
 using symenia.Mobile.EvviDor.UiCore.KineticControls;
 using Microsoft.WindowsCE.Forms;
 using symenia.Mobile.EvviDor.Controls;
-using symenia.Mobile.EvviDor.Forms.Schedule;
 using symenia.Mobile.EvviDor.Transitions;
-using symenia.Mobile.EvviDor.Forms.Objects;
-using symenia.Mobile.EvviDor.Forms.Master;
+using static symenia.Mobile.EvviDor.Forms.Master;
 
 namespace symenia.Mobile.EvviDor.Objects {
 	internal class ViewManager {
