@@ -1,12 +1,15 @@
 /*
- * Native stand-in for the device's coredll.dll and cellcore.dll (Mono loads libcoredll.so and
- * libcellcore.so from the program's folder; the build makes both from this file). It keeps the
+ * Native stand-in for the device's coredll.dll, cellcore.dll and aygshell.dll (Mono loads
+ * libcoredll.so, libCoredll.so, libcellcore.so and libaygshell.so from the program's folder; the
+ * build makes them all from this file). It keeps the
  * device's state in "key=value" files in the device-state folder (DEVICE_STATE_DIR, by default
  * ~/.device-stand-in), shared with the managed stand-ins:
  *   power.txt   system = last SetSystemPowerState flags; <device> = its power state (D0..D4);
  *               notify.<device> = the state last asked for by DevicePowerNotify
  *   radio.txt   equipment = LINEEQUIPSTATE of the cellular line; registered = 0/1
  *   windows.txt <hwnd> = pid|text of the live message windows (written by MessageWindow)
+ *   sound.txt   beeps = how many MessageBeep calls, last = the last one's flags
+ *   status.txt  PlatformType = PocketPC (the default) or SmartPhone
  * The phone offers one line device, named "Cellular Line".
  */
 #include <stdio.h>
@@ -236,4 +239,72 @@ int lineUnregister(void *line)
         return (int)LINEERR_INVALLINEHANDLE;
     kv_set_int("radio.txt", "registered", 0);
     return 0;
+}
+
+/* ---- shell and system ---- */
+
+/* SPI_GETPLATFORMTYPE (257) writes the platform name, UTF-16, into the buffer: the value of
+   PlatformType in status.txt, "PocketPC" (touch screen) unless it says "SmartPhone". */
+int SystemParametersInfo(unsigned int action, unsigned int size, unsigned short *buffer, unsigned int winIni)
+{
+    char name[64];
+    unsigned int i;
+    if (action != 257 || buffer == NULL)
+        return 0;
+    if (!kv_get("status.txt", "PlatformType", name, sizeof name))
+        strcpy(name, "PocketPC");
+    for (i = 0; name[i] != 0 && (i + 1) * 2 < size; i++)
+        buffer[i] = (unsigned char)name[i];
+    buffer[i] = 0;
+    return 1;
+}
+
+/* SM_CXVSCROLL (2) is the width of a scroll bar; the other metrics are not kept. */
+int GetSystemMetrics(int index)
+{
+    return index == 2 ? 13 : 0;
+}
+
+/* No key is held down on this device. */
+short GetAsyncKeyState(int key)
+{
+    return 0;
+}
+
+/* Counts the beeps in sound.txt (beeps = how many, last = the last sound's flags). */
+void MessageBeep(int flags)
+{
+    kv_set_int("sound.txt", "beeps", kv_get_int("sound.txt", "beeps", 0) + 1);
+    kv_set_int("sound.txt", "last", flags);
+}
+
+/* PPN_UNATTENDEDMODE keeps the device running with the screen off; kept in power.txt. */
+int PowerPolicyNotify(int message, int data)
+{
+    char key[32];
+    snprintf(key, sizeof key, "policy.%d", message);
+    kv_set_int("power.txt", key, data);
+    return 1;
+}
+
+/* Asks the other programs to free memory; no other program runs on this device. */
+int SHCloseApps(int bytes)
+{
+    return 1;
+}
+
+int SHInitExtraControls(void)
+{
+    return 1;
+}
+
+/* Creates a child window (the SIP preference window): its handle is counted in
+   created.txt, and nothing is drawn. */
+void *CreateWindowExW(unsigned int exStyle, const unsigned short *className, const unsigned short *windowName,
+                      unsigned int style, int x, int y, int width, int height, void *parent, void *menu,
+                      void *instance, void *param)
+{
+    int handle = kv_get_int("created.txt", "last", 0x1000) + 1;
+    kv_set_int("created.txt", "last", handle);
+    return (void *)(long)handle;
 }

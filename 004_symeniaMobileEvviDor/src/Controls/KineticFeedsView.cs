@@ -270,7 +270,7 @@ namespace symenia.Mobile.EvviDor.Controls {
         switch(key) {
           case Keys.Return:
             if(Select != null && SelectedIndex != -1 && m_IsLocalKeyUp) {
-              Select(SelectedFeed, FeedViewType.Primary);
+              Select(SelectedFeed, FeedViewType.Auto);
             }
             e.Handled = true;
             break;
@@ -329,7 +329,7 @@ namespace symenia.Mobile.EvviDor.Controls {
     protected override void OnItemBodyClicked(int index) {
       if(Select != null) {
         Application.DoEvents();
-        Select(SelectedFeed, FeedViewType.Primary);
+        Select(SelectedFeed, FeedViewType.Auto);
       }
     }
     #endregion
@@ -351,13 +351,13 @@ namespace symenia.Mobile.EvviDor.Controls {
         result.PrimaryImage = FeedImageList.GoUpImage;
         result.PrimaryText = string.Format("Back to {0}", Feed.ParentFeed.IsSubFeed ? Feed.ParentFeed.Name : Configuration.ActiveFeedCategory.Name);
       }
-      else if (feed.Type == FeedType.Podcast) {
+      else if (feed.Type == FeedType.LocalFolder) {
         result.PrimaryImage = feed.IsSubFeed ? FeedImageList.DefaultSubAudioFolderImage : FeedImageList.DefaultAudioFolderImage;
       }
-      else if (feed.Type == FeedType.Opml) {
+      else if (feed.Type == FeedType.OPMLFeed) {
         result.PrimaryImage = FeedImageList.DefaultOpmlImage;
       }
-      else if (feed.Type == FeedType.OrderedRss || feed.Type == FeedType.UnorderedRss) {
+      else if (feed.Type == FeedType.RSSFeed || feed.Type == FeedType.RSSFeedWithPodcasts) {
         result.PrimaryImage = FeedImageList.GetFeedImageFor(feed);
       }
       if (!feed.CanDeleteTracks) {

@@ -491,7 +491,7 @@ namespace symenia.Mobile.EvviDor.Controls
 				}
 				item.PrimaryImage.ImageOffset = m_AnimationFrame;
 			}
-			else if (track.CurrentPlayState == Track.PlayMode.Playing)
+			else if (track.CurrentPlayState == Track.PlayMode.Play)
 			{
 				item.PrimaryImage = FeedImageList.PlayingTrackImage;
 			}

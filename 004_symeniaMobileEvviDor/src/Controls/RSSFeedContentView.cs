@@ -471,7 +471,7 @@ namespace symenia.Mobile.EvviDor.Controls
       catch (CoreHelper.EncounteredOpmlFeedException)
       {
         Cursor.Current = Cursors.Default;
-          CurrentFeed.Type = FeedType.Opml;
+          CurrentFeed.Type = FeedType.OPMLFeed;
           CommandManager.CmdImportFeeds(CurrentFeed);
       }
       catch (Exception ex)
@@ -576,7 +576,7 @@ namespace symenia.Mobile.EvviDor.Controls
         }
         else if(e.Url.ToString().EndsWith("BeyondPodShowAllPodcasts"))
         {
-          CommandManager.CmdToggleFeedView(m_CurrentFeed, FeedViewType.Enclosures);
+          CommandManager.CmdToggleFeedView(m_CurrentFeed, FeedViewType.Tracks);
         }
         else if (e.Url.ToString().EndsWith("BeyondPodShowNextFeed"))
         {

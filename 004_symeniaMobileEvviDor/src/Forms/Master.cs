@@ -182,6 +182,7 @@ namespace symenia.Mobile.EvviDor.Forms
                     }
                 }
                 m_NotificationMgr.StartMonitoring();
+                Objects.RSS.SMSMessageInterceptor.StartAppLaunchInterceptor();
             }
             catch (OutOfMemoryException )
             {
@@ -360,6 +361,7 @@ namespace symenia.Mobile.EvviDor.Forms
             ViewManager.SetCustomTitle("Saving feed store...",false);
             _MessageHandler.Dispose();
             m_NotificationMgr.StopMonitoring();
+            Objects.RSS.SMSMessageInterceptor.StopAppLaunchInterceptor();
             // Save feed store
             if (!FeedRepository.IsEmpty)
             {

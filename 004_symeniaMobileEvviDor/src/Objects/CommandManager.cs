@@ -86,7 +86,7 @@ namespace symenia.Mobile.EvviDor.Objects
         public static void OnTrackSelected(Track aTrack)
         {
             aTrack.ParentFeed.HasNewContent = false;
-            if (aTrack.ParentFeed.CurrentFeedPlayer == PlayerIntegration.Default)
+            if (aTrack.ParentFeed.CurrentFeedPlayer == PlayerIntegration.UseInternalPlayer)
             {
                 // only handle supported track types here
                 // if we have unsupported types, then play in ext.player
@@ -105,7 +105,7 @@ namespace symenia.Mobile.EvviDor.Objects
                     }
                 }
             }
-            else if (aTrack.ParentFeed.CurrentFeedPlayer == PlayerIntegration.ExternalPlayer)
+            else if (aTrack.ParentFeed.CurrentFeedPlayer == PlayerIntegration.UseExternalPlayerTrack)
             {
                 if (StartExternalPlayerFor(aTrack.TrackPath))
                 {
@@ -249,14 +249,14 @@ namespace symenia.Mobile.EvviDor.Objects
         {
             try
             {
-                PlayerIntegration player = PlayerIntegration.WMP;
+                PlayerIntegration player = PlayerIntegration.UseExternalPlayerPlaylistASX;
                 FeedCore.Helpers.TrackList tl = new EvviDor.FeedCore.Helpers.TrackList();
                 tl.Add(aTrack);
                 string playlistPath = FeedRepository.GeneratePlaylistFor(tl, aTrack, player);
                 aTrack.TrackPath = playlistPath;
 
 
-                if (player == PlayerIntegration.Default)
+                if (player == PlayerIntegration.UseInternalPlayer)
                 {
 
                     ViewManager.MediaPlayer.PlayTracks(tl, aTrack);
@@ -363,7 +363,7 @@ namespace symenia.Mobile.EvviDor.Objects
             if (f != null)
             {
 
-                f.ViewType = FeedViewType.Podcasts;
+                f.ViewType = FeedViewType.Tracks;
                 OpenDefaultFeedView(f);
             }
             else
@@ -528,7 +528,7 @@ namespace symenia.Mobile.EvviDor.Objects
 
         internal static void CmdGoToTheEndOfTrack()
         {
-            if ((ViewManager.MediaPlayer.CurrentTrack!=null) && (ViewManager.MediaPlayer.CurrentTrack.TrackType == Track.StreamType.Local))
+            if ((ViewManager.MediaPlayer.CurrentTrack!=null) && (ViewManager.MediaPlayer.CurrentTrack.TrackType == Track.StreamType.LocalFile))
                 ViewManager.MediaPlayer.CurrentStreamPosition = ViewManager.MediaPlayer.CurrentStreamDuration - 1;
             else
                 Helpers.Beep();
@@ -874,16 +874,16 @@ namespace symenia.Mobile.EvviDor.Objects
 
             bool canToggle = false;
 
-            if (i_Type == FeedViewType.Podcasts && feed.AllowEnclosures)
+            if (i_Type == FeedViewType.Tracks && feed.AllowEnclosures)
             {
-                feed.ViewType = FeedViewType.Podcasts; ;
+                feed.ViewType = FeedViewType.Tracks; ;
                 canToggle = true;
 
             }
 
-            if (i_Type == FeedViewType.Web && feed.HasUrl)
+            if (i_Type == FeedViewType.RSS && feed.HasUrl)
             {
-                feed.ViewType = FeedViewType.Web;
+                feed.ViewType = FeedViewType.RSS;
                 canToggle = true;
 
             }
@@ -1188,7 +1188,7 @@ namespace symenia.Mobile.EvviDor.Objects
             }
             if (aFeed.HasUrl && aFeed.AllowEnclosures)
             {
-                if (aFeed.ViewType == FeedViewType.Podcasts)
+                if (aFeed.ViewType == FeedViewType.Tracks)
                 {
                     CmdOpenTracksView(aFeed);
                 }

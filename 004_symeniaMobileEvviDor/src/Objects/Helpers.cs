@@ -336,7 +336,7 @@ namespace symenia.Mobile.EvviDor.Objects
             // A null exception still shows the message; only the log entry is skipped.
             if (ex != null)
             {
-                CoreHelper.WriteLogEntry("!!! OUT OF MEMORY EXCEPTION !!!\n" + ex.StackTrace + "\n\n");
+                FeedCore.CoreHelper.WriteLogEntry("!!! OUT OF MEMORY EXCEPTION !!!\n" + ex.StackTrace + "\n\n");
             }
             UiCore.MessageBoxEx.Show("There is not enough program memory to run BeyondPod. Please close some of the running applications!", "Insufficient Memory!", MessageBoxButtons.OK, MessageBoxIcon.Exclamation, MessageBoxDefaultButton.Button1);
             

@@ -81,7 +81,7 @@ namespace symenia.Mobile.EvviDor.Objects {
 
 		private static void OnPlayerStateChanged(Track track) {
 			if (Configuration.AutoScreenOffOnPlayback) {
-				if (track.CurrentPlayState == Track.PlayMode.Playing && PlatformDetection.IsPocketPC()) {
+				if (track.CurrentPlayState == Track.PlayMode.Play && PlatformDetection.IsPocketPC()) {
 					DelayedCommandExecutor.ExecuteCommand(10 * 1000, delegate {
 																		if (CurrentViewName == ViewNames.Player && MediaPlayer.IsPlaying)
 																			CommandManager.CmdTurnBacklightOff();

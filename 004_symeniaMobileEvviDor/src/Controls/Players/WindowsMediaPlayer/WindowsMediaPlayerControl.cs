@@ -83,7 +83,7 @@ namespace symenia.Mobile.EvviDor.Controls.Players.WindowsMediaPlayer
         {
             switch (i_direction)
             {
-                case Helpers.MoveDirection.Increase:
+                case Helpers.MoveDirection.Forward:
                     if (VolumeLevel + 10 < 100)
                     {
                         VolumeLevel += 10;
@@ -93,7 +93,7 @@ namespace symenia.Mobile.EvviDor.Controls.Players.WindowsMediaPlayer
                         VolumeLevel = 100;
                     }
                     break;
-                case Helpers.MoveDirection.Decrease:
+                case Helpers.MoveDirection.Back:
                     if (VolumeLevel - 10 > 0)
                     {
                         VolumeLevel -= 10;
@@ -115,7 +115,7 @@ namespace symenia.Mobile.EvviDor.Controls.Players.WindowsMediaPlayer
         {
             switch (i_direction)
             {
-                case Helpers.MoveDirection.Increase:
+                case Helpers.MoveDirection.Forward:
 
                     if (CurrentStreamPosition + i_duration < CurrentStreamDuration)
                     {
@@ -128,7 +128,7 @@ namespace symenia.Mobile.EvviDor.Controls.Players.WindowsMediaPlayer
                     }
 
                     break;
-                case Helpers.MoveDirection.Decrease:
+                case Helpers.MoveDirection.Back:
                     if (CurrentStreamPosition - i_duration > 0)
                     {
                         SetCurrentPositionThrottled(CurrentStreamPosition - i_duration);
@@ -509,7 +509,7 @@ namespace symenia.Mobile.EvviDor.Controls.Players.WindowsMediaPlayer
                     // Only an stm track with no readable duration on the older player takes this
                     // branch and counts the stop as the end of the media; every other stop raises
                     // Stopped.
-                    if (IsOldPlayerVersion() && (CurrentStreamDuration == -1) && CurrentTrack.TrackType == Track.StreamType.stm)
+                    if (IsOldPlayerVersion() && (CurrentStreamDuration == -1) && CurrentTrack.TrackType == Track.StreamType.InternetStream)
                     {
                         // Version 10.1 does not distinguish between stop (9) and media ended (8)
                         // so tracks don't auto-forward.
