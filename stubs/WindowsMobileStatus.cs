@@ -1,8 +1,9 @@
 /*
  * Stand-in for Microsoft.WindowsMobile.Status: the device's status store. The battery is read
  * from battery.txt in the device-state folder (keys strength = BatteryLevel name, state =
- * BatteryState name; a fresh device reads VeryHigh, Normal). The phone radio and the owner's
- * e-mail come from status.txt (keys PhoneRadioPresent, OwnerEmail).
+ * BatteryState name; a fresh device reads VeryHigh, Normal). The phone radio, the network
+ * connections and the owner's e-mail come from status.txt (keys PhoneRadioPresent,
+ * ConnectionsCount, OwnerEmail).
  */
 using System;
 using DeviceStubs;
@@ -75,6 +76,14 @@ namespace Microsoft.WindowsMobile.Status
         public static BatteryState PowerBatteryState
         {
             get { return (BatteryState)Enum.Parse(typeof(BatteryState), DeviceState.Get("battery.txt", "state", "Normal"), true); }
+        }
+
+        /// <summary>
+        /// The device's live network connections: ConnectionsCount in status.txt, 1 unless set.
+        /// </summary>
+        public static int ConnectionsCount
+        {
+            get { return int.Parse(DeviceState.Get("status.txt", "ConnectionsCount", "1")); }
         }
 
         public static bool PhoneRadioPresent

@@ -2,7 +2,6 @@ using System;
 using System.Diagnostics;
 using System.Drawing;
 using System.IO;
-using System.Net.NetworkInformation;
 using System.Runtime.InteropServices;
 using System.Text;
 
@@ -268,19 +267,11 @@ namespace symenia.Mobile.EvviDor.FeedCore
 
         #region Device
         /// <summary>
-        /// True when a network connection other than the loopback is up.
+        /// True when the device has a network connection up.
         /// </summary>
         public static bool IsDeviceConnected()
         {
-            try
-            {
-                return NetworkInterface.GetIsNetworkAvailable();
-            }
-            catch (Exception ex)
-            {
-                WriteLogEntry("Unable to read the network state! " + ex.Message);
-                return false;
-            }
+            return Microsoft.WindowsMobile.Status.SystemState.ConnectionsCount > 0;
         }
 
         /// <summary>

@@ -145,6 +145,12 @@ namespace symenia.Mobile.EvviDor.FeedCore.RSS
                 m_Downloader.Track = track;
                 m_Downloader.Start();
             }
+            else
+            {
+                // already downloaded or no folder for it: go on with the queue
+                m_DownloadQueue.Dequeue();
+                DownloadQueuedEnclosures();
+            }
         }
 
         private static void DownloadQueuedEnclosures()

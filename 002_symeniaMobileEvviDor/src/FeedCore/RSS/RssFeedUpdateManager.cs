@@ -115,6 +115,7 @@ namespace symenia.Mobile.EvviDor.FeedCore.RSS
             }
             m_UpdateQueue.Clear();
             m_AtQueueStart = true;
+            OnUpdateBatchStarted();     // also when the first feed never starts a download
             return true;
         }
 
@@ -133,7 +134,7 @@ namespace symenia.Mobile.EvviDor.FeedCore.RSS
         static void OnFeedUpdateError(Feed aFeed, Exception ex)
         {
             OnFeedChanged(aFeed);
-            UpdateStatistics(aFeed);
+            UpdateStatistics(aFeed, ex);
             DoNextFeed();
         }
 
@@ -173,7 +174,7 @@ namespace symenia.Mobile.EvviDor.FeedCore.RSS
         static void OnFeedDownloaded(Feed aFeed)
         {
             OnFeedChanged(aFeed);
-            UpdateStatistics(aFeed);
+            UpdateStatistics(aFeed, null);
             DoNextFeed();
         }
 
@@ -190,11 +191,14 @@ namespace symenia.Mobile.EvviDor.FeedCore.RSS
             UpdateQueuedFeeds();
         }
 
-        static void UpdateStatistics(Feed aFeed)
+        static void UpdateStatistics(Feed aFeed, Exception ex)
         {
-            if (m_Catcher.Statistics != null)
-                m_Catcher.Statistics.OwnerFeed = aFeed;
-            _UpdateStatistics.Add(m_Catcher.Statistics);
+            // a feed that failed before its download started has no statistics of its own
+            DownloadStatistics stats = m_Catcher.Statistics ?? new DownloadStatistics();
+            stats.OwnerFeed = aFeed;
+            if (ex != null)
+                stats.LastException = ex;
+            _UpdateStatistics.Add(stats);
         }
 
         static void OnFeedUpdateProgress(Feed aFeed)

@@ -48,7 +48,7 @@ namespace symenia.Mobile.EvviDor.FeedCore.RSS.Aggregators {
             List<RssFeedItem> allItems = new List<RssFeedItem>();
 
             foreach (Feed item in FeedRepository.GetFeedsInCategory(Category)) {
-                if (!item.HasUrl)
+                if (!item.HasUrl || item.IsAggregate)
                     continue;
 
                 RssFeed feed = null;

@@ -179,6 +179,18 @@ namespace symenia.Mobile.EvviDor.FeedCore.RSS.Entities
     {
       ItemReadHistory.AddAllItems(this);
       SyncOwnerFeedReadStatus();
+
+      // The items of a "what is new" feed are read in the feeds they come from.
+      List<Guid> synced = new List<Guid>();
+      foreach (RssFeedItem item in m_items)
+      {
+        Feed origin = FeedRepository.GetFeedById(item.OriginatingFeedID);
+        if (origin != null && item.OriginatingFeedID != FeedID && !synced.Contains(origin.ID))
+        {
+          synced.Add(origin.ID);
+          RssFeedCache.SyncFeedReadStatus(origin);
+        }
+      }
     }
 
     public RssEnclosure GetEnclosureByUrl(string enclUrl)

@@ -11,8 +11,8 @@ namespace symenia.Mobile.EvviDor.FeedCore.RSS.Templates {
 		private static int m_ItemsContentIndex = -1;
 
 		private readonly List<FeedItemTemplate> m_Items = new List<FeedItemTemplate>();
-		private readonly NextPageTemplate m_NextPage = new NextPageTemplate(TemplateTypes.RSS);
-		private readonly PrevPageTemplate m_PrevPage = new PrevPageTemplate(TemplateTypes.RSS);
+		private readonly NextPageTemplate m_NextPage;
+		private readonly PrevPageTemplate m_PrevPage;
 		private readonly int m_PageSize;
 		private readonly string m_SaveFile;
 		private bool m_IsAggregatedFeed;
@@ -29,6 +29,8 @@ namespace symenia.Mobile.EvviDor.FeedCore.RSS.Templates {
 		public DocumentTemplate(string i_SaveFile, int i_PageSize, TemplateBase.TemplateTypes type) : base(type) {
 			this.m_SaveFile = i_SaveFile;
 			m_PageSize = i_PageSize;
+			m_NextPage = new NextPageTemplate(type);
+			m_PrevPage = new PrevPageTemplate(type);
 			m_ItemsContentIndex = 0;
 			while (m_ItemsContentIndex != Template.Count) {
 				if (Template[m_ItemsContentIndex].Value == "#FEED_ITEMS#")
@@ -125,6 +127,8 @@ namespace symenia.Mobile.EvviDor.FeedCore.RSS.Templates {
             for (int i = 0; i < m_ItemsContentIndex; i++) {
                 WriteTemplateFor(Template[i], m_HTMLWriter);
             }
+            if (m_ItemsContentIndex < Template.Count)
+                m_HTMLWriter.Write(Template[m_ItemsContentIndex].Key);
         }
 
         private void WritePostItems() {
