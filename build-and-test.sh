@@ -13,16 +13,23 @@ if [ -z "${DISPLAY:-}" ]; then
 fi
 runner=~/.nuget/packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe
 passed=0; failed=0; status=0
-for dll in tests/*/bin/Debug/*.Tests.dll; do
-  out=$(mono "$runner" "$dll" -noshadow 2>&1) || status=1
+run() {
+  out=$(mono "$runner" "$@" -noshadow 2>&1) || status=1
   echo "$out"
   summary=$(echo "$out" | grep -E 'Total: [0-9]+' | tail -1)
-  [ -n "$summary" ] || { status=1; continue; }
+  [ -n "$summary" ] || { status=1; return; }
   total=$(echo "$summary" | sed -E 's/.*Total: ([0-9]+).*/\1/')
   errors=$(echo "$summary" | sed -E 's/.*Errors: ([0-9]+).*/\1/')
   fails=$(echo "$summary" | sed -E 's/.*Failed: ([0-9]+).*/\1/')
   skipped=$(echo "$summary" | sed -E 's/.*Skipped: ([0-9]+).*/\1/')
   passed=$((passed + total - fails - skipped - errors)); failed=$((failed + fails + errors))
+}
+for dll in tests/*/bin/Debug/*.Tests.dll; do
+  case "$dll" in
+    # The app runs once per process: its start-and-exit test gets a process of its own.
+    */App.Tests.dll) run "$dll" -noclass App.Tests.StartupExitTests; run "$dll" -class App.Tests.StartupExitTests ;;
+    *) run "$dll" ;;
+  esac
 done
 echo "$passed passed, $failed failed"
 [ "$failed" -eq 0 ] && exit $status || exit 1

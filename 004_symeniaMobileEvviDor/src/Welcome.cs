@@ -60,7 +60,7 @@ namespace symenia.Mobile.EvviDor
 
         private void OnChangeClick(object sender, EventArgs e)
         {
-            FolderBrowserDialog fld = new FolderBrowserDialog();
+            OpenNETCF.Windows.Forms.FolderBrowserDialog fld = new OpenNETCF.Windows.Forms.FolderBrowserDialog();
             fld.ShowNewFolderButton = true;
 
             if (fld.ShowDialog() == DialogResult.OK)

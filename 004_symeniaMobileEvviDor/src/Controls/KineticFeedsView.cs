@@ -168,6 +168,7 @@ namespace symenia.Mobile.EvviDor.Controls {
 
       if(AutoShowHeader) {
         SetItemsAndShowHeader(BuildNativeControlItems());
+        SelectedIndex = index;
         AutoShowHeader = false;
       }
       else {

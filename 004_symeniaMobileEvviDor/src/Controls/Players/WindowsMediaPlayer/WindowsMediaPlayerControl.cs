@@ -314,7 +314,7 @@ namespace symenia.Mobile.EvviDor.Controls.Players.WindowsMediaPlayer
             CloseStream();
 
             CoreHelper.WriteTraceEntry("Player Status at Exit: " + status);
-            System.Runtime.InteropServices.Marshal.ReleaseComObject(this.ocx);
+            if (System.Runtime.InteropServices.Marshal.IsComObject(this.ocx)) System.Runtime.InteropServices.Marshal.ReleaseComObject(this.ocx);
             base.Dispose();
             CoreHelper.WriteTraceEntry("Closed!");
         }

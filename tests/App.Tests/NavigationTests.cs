@@ -1,0 +1,87 @@
+using System.Reflection;
+using System.Windows.Forms;
+using DeviceStubs;
+using symenia.Mobile.EvviDor.FeedCore;
+using symenia.Mobile.EvviDor.Forms;
+using symenia.Mobile.EvviDor.Objects;
+using symenia.Mobile.EvviDor.UiCore.KineticControls;
+using Xunit;
+using ViewNames = symenia.Mobile.EvviDor.Objects.Helpers.ViewNames;
+
+namespace App.Tests
+{
+    /// <summary>
+    /// Back navigation and the category filter, through the app's own keys and views.
+    /// </summary>
+    [Collection("App")]
+    public class NavigationTests
+    {
+        private readonly AppFixture m_App;
+
+        public NavigationTests(AppFixture app)
+        {
+            m_App = app;
+            m_App.Ui(delegate { Configuration.EnableScreenTransitions = false; });
+        }
+
+        private static int Beeps
+        {
+            get { return int.Parse(DeviceState.Get("sound.txt", "beeps", "0")); }
+        }
+
+        [Fact]
+        public void EscapeGoesBackAsCmdGoBackSays()
+        {
+            m_App.Ui(delegate
+                     {
+                         CommandManager.InitializeFeeds();
+                         CommandManager.CmdGoToView(ViewNames.Tracks);
+                         ShortcutKeyManager.HandleKey(Keys.Escape);
+                         Assert.Equal(ViewNames.Feeds, ViewManager.CurrentViewName);
+
+                         CommandManager.CmdGoToView(ViewNames.Player);
+                         ShortcutKeyManager.HandleKey(Keys.Escape);
+                         Assert.Equal(ViewNames.Tracks, ViewManager.CurrentViewName);
+
+                         // Closing from another view returns to the feeds and keeps the app open.
+                         Master.MasterForm.Close();
+                         Assert.Equal(ViewNames.Feeds, ViewManager.CurrentViewName);
+                         Assert.True(Master.MasterForm.Visible);
+
+                         // At the root of the feeds with nothing to play, back only beeps.
+                         ViewManager.MediaPlayer.ClearPlaylist();
+                         int beeps = Beeps;
+                         ShortcutKeyManager.HandleKey(Keys.Escape);
+                         Assert.Equal(ViewNames.Feeds, ViewManager.CurrentViewName);
+                         Assert.Equal(beeps + 1, Beeps);
+                     });
+        }
+
+        [Fact]
+        public void ChoosingACategoryFiltersTheFeedsAndIsRemembered()
+        {
+            m_App.AddFeedWithTracks(1);
+            m_App.Ui(delegate
+                     {
+                         CategoryManager.AddCategory("Filtered");
+                         FeedCategory category = CategoryManager.GetCategoryByValue("Filtered");
+                         Feed inCategory = FeedRepository.RootFeed.Feeds[0];
+                         inCategory.Categories.Primary = category;
+
+                         CommandManager.CmdGoToView(ViewNames.Categories);
+                         KineticListView categories = (KineticListView)ViewManager.CurrentView;
+                         categories.SelectedIndex = ViewManager.Categories.Items.IndexOf(category);
+                         typeof(KineticListView).GetMethod("OnItemBodyClicked", BindingFlags.Instance | BindingFlags.NonPublic)
+                                                .Invoke(categories, new object[] { categories.SelectedIndex });
+
+                         Assert.Equal(ViewNames.Feeds, ViewManager.CurrentViewName);
+                         Assert.Same(category, Configuration.ActiveFeedCategory);
+                         Assert.Equal(1, ((KineticListView)ViewManager.CurrentView).ItemCount);
+                         Assert.Same(inCategory, ViewManager.Feeds.SelectedFeed);
+
+                         Configuration.ActiveFeedCategory = CategoryManager.AllFeeds;
+                         CommandManager.InitializeFeeds();
+                     });
+        }
+    }
+}
