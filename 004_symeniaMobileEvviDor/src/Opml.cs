@@ -122,22 +122,21 @@ namespace symenia.Mobile.EvviDor
         {
             get
             {
-                if (m_OpmlFeed.FeedUri == null)
+                if (m_OpmlFeed == null || m_OpmlFeed.FeedUri == null)
                     return null;
-                if (m_OpmlFeed.FeedUri.IsFile)
-                    return m_OpmlFeed.FeedUri.LocalPath;
                 return Path.ChangeExtension(RssFeedCache.GetFeedTempPath(m_OpmlFeed.FeedUri), null);
             }
         }
 
         private void OnLoad(object sender, EventArgs e)
         {
-            Text = m_OpmlFeed.Name;
+            if (m_OpmlFeed != null)
+                Text = m_OpmlFeed.Name;
             Feed opml;
             try
             {
                 Cursor.Current = Cursors.WaitCursor;
-                opml = OpmlManager.LoadOpml(OpmlFilePath);
+                opml = OpmlFilePath == null ? null : OpmlManager.LoadOpml(OpmlFilePath);
             }
             catch (Exception ex)
             {
