@@ -1,4 +1,5 @@
 using System.Reflection;
+using System.Threading;
 using System.Windows.Forms;
 using DeviceStubs;
 using symenia.Mobile.EvviDor.FeedCore;
@@ -30,17 +31,17 @@ namespace App.Tests
         }
 
         [Fact]
-        public void EscapeGoesBackAsCmdGoBackSays()
+        public void BackGoesAsCmdGoBackSays()
         {
             m_App.Ui(delegate
                      {
                          CommandManager.InitializeFeeds();
                          CommandManager.CmdGoToView(ViewNames.Tracks);
-                         ShortcutKeyManager.HandleKey(Keys.Escape);
+                         CommandManager.CmdGoBack();
                          Assert.Equal(ViewNames.Feeds, ViewManager.CurrentViewName);
 
                          CommandManager.CmdGoToView(ViewNames.Player);
-                         ShortcutKeyManager.HandleKey(Keys.Escape);
+                         CommandManager.CmdGoBack();
                          Assert.Equal(ViewNames.Tracks, ViewManager.CurrentViewName);
 
                          // Closing from another view returns to the feeds and keeps the app open.
@@ -51,10 +52,27 @@ namespace App.Tests
                          // At the root of the feeds with nothing to play, back only beeps.
                          ViewManager.MediaPlayer.ClearPlaylist();
                          int beeps = Beeps;
-                         ShortcutKeyManager.HandleKey(Keys.Escape);
+                         CommandManager.CmdGoBack();
                          Assert.Equal(ViewNames.Feeds, ViewManager.CurrentViewName);
                          Assert.Equal(beeps + 1, Beeps);
                      });
+        }
+
+        [Fact]
+        public void AnEscapeKeyPressGoesBackOneStep()
+        {
+            var tracks = m_App.AddFeedWithTracks(30, 30);
+            m_App.Ui(delegate
+                     {
+                         ViewManager.MediaPlayer.PlayTracks(tracks, tracks[0]);
+                         CommandManager.CmdGoToView(ViewNames.Player);
+                     });
+            Thread.Sleep(300);
+            System.Diagnostics.Process.Start("xdotool", "windowfocus --sync " + m_App.Ui(() => Master.MasterForm.Handle.ToInt64()) + " key Escape").WaitForExit();
+            Assert.True(m_App.WaitFor(() => ViewManager.CurrentViewName != ViewNames.Player, 3000));
+            Thread.Sleep(300);
+            Assert.Equal(ViewNames.Tracks, m_App.Ui(() => ViewManager.CurrentViewName));
+            m_App.Ui(delegate { ViewManager.MediaPlayer.Stop(); CommandManager.InitializeFeeds(); });
         }
 
         [Fact]

@@ -15,6 +15,7 @@ namespace symenia.Mobile.EvviDor.Objects
     {
         private static readonly Dictionary<Commands, CommandHandler> m_Handlers = new Dictionary<Commands, CommandHandler>();
         private static Dictionary<Keys, Commands> m_KeyMap;
+        private static int m_LastBackTime = Environment.TickCount - 1000;
 
         static ShortcutKeyManager()
         {
@@ -65,7 +66,11 @@ namespace symenia.Mobile.EvviDor.Objects
         {
             if (key == Keys.Escape)
             {
-                CommandManager.CmdGoBack();
+                // One press of the key reaches both the view's key-down and the form's key-press
+                // (or the view's back event): it goes back once.
+                if (Environment.TickCount - m_LastBackTime > 250)
+                    CommandManager.CmdGoBack();
+                m_LastBackTime = Environment.TickCount;
                 return true;
             }
             Commands command;
