@@ -4,8 +4,13 @@
  * BatteryState name; a fresh device reads VeryHigh, Normal). The phone radio, the network
  * connections and the owner's e-mail come from status.txt (keys PhoneRadioPresent,
  * ConnectionsCount, OwnerEmail).
+ * A SystemState watcher of a phone property reads it from phone.txt (key = the property's name,
+ * e.g. PhoneIncomingCall=1 while a call comes in; an integer value is given as an int, a missing
+ * key as null), polled every quarter second on the thread that created the watcher, and raises
+ * Changed there when the value changes.
  */
 using System;
+using System.Windows.Forms;
 using DeviceStubs;
 
 namespace Microsoft.WindowsMobile.Status
@@ -55,12 +60,27 @@ namespace Microsoft.WindowsMobile.Status
     public class SystemState
     {
         private readonly SystemProperty _Property;
+        private readonly Timer _Poll = new Timer();
+        private string _Value;
 
         public event ChangeEventHandler Changed;
 
         public SystemState(SystemProperty property)
         {
             _Property = property;
+            _Value = DeviceState.Get("phone.txt", property.ToString(), null);
+            _Poll.Interval = 250;
+            _Poll.Tick += delegate
+                          {
+                              string value = DeviceState.Get("phone.txt", _Property.ToString(), null);
+                              if (value == _Value)
+                                  return;
+                              _Value = value;
+                              int number;
+                              if (Changed != null)
+                                  Changed(this, new ChangeEventArgs(value != null && int.TryParse(value, out number) ? (object)number : value));
+                          };
+            _Poll.Enabled = true;
         }
 
         public SystemProperty Property

@@ -241,7 +241,9 @@ namespace symenia.Mobile.EvviDor
             CategoryToUpdate.DisplayMember = "Name";
             // The cast holds because ScheduledUpdateTasks filters by the
             // OperationStartBeyondPodUpdate type and creates its default task with that operation.
-            CategoryToUpdate.SelectedItem = FeedCore.CategoryManager.GetCategoryByValue(((OperationStartBeyondPodUpdate) Helpers.FirstScheduledUpdateTask.Operation).CategoryToUpdate);
+            // An empty stored category is all feeds, which GetCategoryByValue does not look up.
+            string category = ((OperationStartBeyondPodUpdate) Helpers.FirstScheduledUpdateTask.Operation).CategoryToUpdate;
+            CategoryToUpdate.SelectedItem = category == string.Empty ? FeedCore.CategoryManager.AllFeeds : FeedCore.CategoryManager.GetCategoryByValue(category);
 
             // A task with no start time shows the current time instead.
             ctrlStartTime.Value = Helpers.FirstScheduledUpdateTask.Event.StartTime ?? DateTime.Now;

@@ -247,8 +247,8 @@ namespace symenia.Mobile.EvviDor.Controls
     }
     public void BrowserRefresh()
     {
-      if (m_CurrentFeed != null && BrowserCtrl.Url != null &&
-        BrowserCtrl.Url.AbsolutePath.StartsWith(m_StartingPoints[0].AbsolutePath))
+      if (m_CurrentFeed != null && (BrowserCtrl.Url == null ||
+        BrowserCtrl.Url.AbsolutePath.StartsWith(m_StartingPoints[0].AbsolutePath)))
       {
         CurrentRssFeed = null;
         OnNewFeedAvailable(m_CurrentFeed);
@@ -557,6 +557,8 @@ namespace symenia.Mobile.EvviDor.Controls
         e.Cancel = true;
         if (e.Url.ToString().EndsWith("BeyondPodDownloadAllPodcasts"))
         {
+          if (CurrentFeed == null || !EnsureDownloadFolder())
+            return;
           var toDownload = new List<KeyValuePair<Feed, RssEnclosure>>();
           var enclosures = CurrentRssFeed.GetDownloadableEnclosures();
 
@@ -652,6 +654,8 @@ namespace symenia.Mobile.EvviDor.Controls
       {
         e.Cancel = true;
         string url = RssTemplatingEngine.DecodeDownloadEnclosureUrl(e.Url.OriginalString);
+        if (CurrentFeed == null || !EnsureDownloadFolder())
+          return;
 
         RssEnclosure enclosure = CurrentRssFeed.GetEnclosureByUrl(url);
         if (CurrentFeed != null && enclosure != null)
@@ -742,6 +746,16 @@ namespace symenia.Mobile.EvviDor.Controls
 
       EnclosureDownloadManager.DownloadEnclosures(toDownload);
     }
+    // A feed that gets its download folder only now: load it again, so that its enclosures know where their files go.
+    private bool EnsureDownloadFolder()
+    {
+      if (Directory.Exists(CurrentFeed.FeedPath))
+        return true;
+      if (!FeedRepository.EnsureFeedHasDownloadPath(CurrentFeed))
+        return false;
+      CurrentRssFeed = RssFeedCache.LoadFromCache(CurrentFeed);
+      return CurrentRssFeed != null;
+    }
     private void SetDocumentText(string text)
     {
       BrowserCtrl.DocumentText = text;
@@ -806,6 +820,9 @@ namespace symenia.Mobile.EvviDor.Controls
       {
         CoreHelper.WriteLogEntry("Failed to set the URL to the Browser Control. Possible .htm extension handler in the registry is invalid!");
       }
+      // A browser without a document engine (Mono) completes no navigation: complete the blank page as the engine would.
+      if (BrowserCtrl.Url == null && url.Equals(m_BlankDocument))
+        OnDocumentCompleted(this, new WebBrowserDocumentCompletedEventArgs(url));
     }
     #endregion
     #region IView Members

@@ -151,7 +151,8 @@ namespace symenia.Mobile.EvviDor.Forms
 
                 BuildControls();
                 CommandManager.SubscribeForControlEvents();
-
+                // The Feeds view's header and footer, whichever view the app starts on.
+                ConfigureFeedsViewNotificationMessages();
                 
                 Track track = null;
                 if (!String.IsNullOrEmpty(FeedCore.Configuration.LastPlayedTrackPath))
@@ -172,7 +173,6 @@ namespace symenia.Mobile.EvviDor.Forms
                     }
                     if( defaultFeed != null)
                     {
-                        ConfigureFeedsViewNotificationMessages();
                         ViewManager.Feeds.SetRootFeed(defaultFeed.ParentFeed.FeedPath == FeedRepository.RootFeed.FeedPath? FeedRepository.RootFeed : defaultFeed.ParentFeed, defaultFeed);
                         ViewManager.CurrentViewName = ViewNames.Feeds;
                     }

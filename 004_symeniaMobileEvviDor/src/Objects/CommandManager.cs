@@ -233,7 +233,17 @@ namespace symenia.Mobile.EvviDor.Objects
                 p.StartInfo.FileName = path;
                 p.StartInfo.Verb = "Open";
                 p.StartInfo.UseShellExecute = true;
+                // Mono on Unix runs a shell-execute target as a program and never reaches the
+                // desktop's opener (it finds xdg-open, then gives up): hand the file to the opener.
+                bool viaOpener = Environment.OSVersion.Platform == PlatformID.Unix;
+                if (viaOpener)
+                {
+                    p.StartInfo.Arguments = "\"" + path.Replace('\\', '/') + "\"";
+                    p.StartInfo.FileName = "xdg-open";
+                }
                 p.Start();
+                if (viaOpener && p.WaitForExit(10000) && p.ExitCode != 0)
+                    throw new System.ComponentModel.Win32Exception(p.ExitCode);
                 return true;
             }
             catch (System.ComponentModel.Win32Exception ex)
@@ -620,6 +630,11 @@ namespace symenia.Mobile.EvviDor.Objects
         internal static void CmdDeleteCurrentAndPlayNext()
         {
             Track tPrev = ViewManager.MediaPlayer.CurrentTrack;
+            if (tPrev == null)
+            {
+                Helpers.Beep();
+                return;
+            }
             Track t = ViewManager.MediaPlayer.GetNextPrevTrack(Helpers.MoveDirection.Forward);
 
             if (t != null)
@@ -1164,7 +1179,7 @@ namespace symenia.Mobile.EvviDor.Objects
 
             ViewManager.Tracks.SelectedTrack = i_Track;
             
-            if (i_Track.ParentFeed.ParentFeed != null && !ViewManager.Feeds.Feed.Equals(i_Track.ParentFeed.ParentFeed))
+            if (i_Track.ParentFeed.ParentFeed != null && (ViewManager.Feeds.Feed == null || !ViewManager.Feeds.Feed.Equals(i_Track.ParentFeed.ParentFeed)))
                 ViewManager.Feeds.SetRootFeed(i_Track.ParentFeed.ParentFeed, i_Track.ParentFeed);
             ViewManager.Tracks.PlaySelected();
         }

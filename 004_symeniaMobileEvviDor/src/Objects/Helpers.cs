@@ -172,9 +172,10 @@ namespace symenia.Mobile.EvviDor.Objects
                     // Schedule empty! lets Register our first task..
                     //
                     Event evnt = new Event(new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day, 6, 0, 0), 1, new TimeSpan(1, 0, 0, 0));
+                    // CodeBase is a file URI on the desktop framework: the operation keeps the file's path.
                     var op = new OperationStartBeyondPodUpdate
                                                         {
-                            BeyondPodPath = Assembly.GetExecutingAssembly().GetName().CodeBase,
+                            BeyondPodPath = new Uri(Assembly.GetExecutingAssembly().GetName().CodeBase).LocalPath,
                             CategoryToUpdate = CategoryManager.AllFeeds.Value,
                                                         };
 

@@ -256,9 +256,9 @@ namespace symenia.Mobile.EvviDor.Objects {
 		#region Downloading
 		private static void OnProcessingCompleted(int numItems) {
 			if (numItems > 0)
-				SetCustomTitle(string.Format("Nothing to Download!"), false);
-			else
 				SetCustomTitle(string.Format("Update Completed!"), false);
+			else
+				SetCustomTitle(string.Format("Nothing to Download!"), false);
 		}
 
 		private static void OnProcessingCanceled(int numItems) {

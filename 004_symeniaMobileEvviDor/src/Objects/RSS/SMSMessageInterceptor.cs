@@ -68,6 +68,8 @@ namespace symenia.Mobile.EvviDor.Objects.RSS {
 					importedCount++;
 				}//if feed doesn't exist
 			}//foreach
+			if (importedCount > 0)
+				FeedRepository.Refresh(); // saves the store and reloads the views
 			MessageBoxEx.Show(string.Format(Resources.SMSImportCompleteMsg, importedCount), Resources.SMSImportCompleteTitle);
 		}
 	}//class
