@@ -4,6 +4,8 @@ set -uo pipefail
 cd "$(dirname "$0")"
 dotnet build Symenia.slnx -nologo -v q || exit 1
 export MONO_IOMAP=all
+# The tests' device: a fresh device-state folder for each run.
+export DEVICE_STATE_DIR=$(mktemp -d)
 if [ -z "${DISPLAY:-}" ]; then
   Xvfb :97 -screen 0 800x600x24 >/dev/null 2>&1 &
   xvfb=$!
@@ -26,8 +28,10 @@ run() {
 }
 for dll in tests/*/bin/Debug/*.Tests.dll; do
   case "$dll" in
-    # The app runs once per process: its start-and-exit test gets a process of its own.
-    */App.Tests.dll) run "$dll" -noclass App.Tests.StartupExitTests; run "$dll" -class App.Tests.StartupExitTests ;;
+    # The app runs once per process: each class of app tests gets a process of its own.
+    */App.Tests.dll) for class in $(sed -n 's/^ *public class \([A-Za-z]*Tests\)\b.*/\1/p' tests/App.Tests/*.cs); do
+                       run "$dll" -class "App.Tests.$class"
+                     done ;;
     *) run "$dll" ;;
   esac
 done

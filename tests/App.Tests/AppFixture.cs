@@ -42,6 +42,7 @@ namespace App.Tests
             File.WriteAllText(Path.Combine(InstallPath, "Settings.xml"),
                 "<?xml version=\"1.0\" encoding=\"utf-8\"?><configuration><appSettings>" +
                 "<add key=\"FeedRootPath\" value=\"" + Root + "\" />" +
+                "<add key=\"EnableScreenTransitions\" value=\"0\" />" +
                 "</appSettings></configuration>");
 
             if (prepare != null)
