@@ -256,8 +256,8 @@ namespace symenia.Mobile.BeyondScheduler.UI
 
         private void menuDone_Click(object sender, EventArgs e)
         {
+            // Setting the result closes the dialog, unless OnClosing cancels it.
             DialogResult = DialogResult.OK;
-            Close();
         }
 
         private void menuCancel_Click(object sender, EventArgs e)

@@ -293,8 +293,8 @@ namespace symenia.Mobile.EvviDor
         /// </summary>
         private void menuDone_Click(object sender, EventArgs e)
         {
+            // Setting the result closes the dialog, unless OnClosing cancels it.
             DialogResult = DialogResult.OK;
-            Close();
         }
 
         /// <summary>
