@@ -62,21 +62,6 @@ namespace App.Tests
                           });
         }
 
-        public static object Member(object target, string name)
-        {
-            return target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(target);
-        }
-
-        public static void Click(object target, string handler)
-        {
-            target.GetType().GetMethod(handler, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(target, new object[] { target, EventArgs.Empty });
-        }
-
-        public static Action<Form> Press(DialogResult result)
-        {
-            return delegate(Form box) { box.DialogResult = result; };
-        }
-
         /// <summary>
         /// Runs open (on the UI thread) and gives each modal form it shows, nested or one after
         /// another, to the next answer (forms beyond the answers are closed); returns the texts of
@@ -143,11 +128,11 @@ namespace App.Tests
 
         private static void Fill(Form dialog, string name, string url, string folder)
         {
-            ((TextBox)Served.Member(dialog, "txtName")).Text = name;
-            ((TextBox)Served.Member(dialog, "txtUrl")).Text = url;
+            ((TextBox)Modal.Member(dialog, "txtName")).Text = name;
+            ((TextBox)Modal.Member(dialog, "txtUrl")).Text = url;
             if (folder != null)
-                ((TextBox)Served.Member(dialog, "txtFolder")).Text = folder;
-            ((CheckBox)Served.Member(dialog, "chkOneStep")).Checked = url.Length > 0;
+                ((TextBox)Modal.Member(dialog, "txtFolder")).Text = folder;
+            ((CheckBox)Modal.Member(dialog, "chkOneStep")).Checked = url.Length > 0;
         }
 
         [Fact]
@@ -156,7 +141,7 @@ namespace App.Tests
             string url = Served.Rss("added.xml", "a1");
             m_App.Ui(delegate
                      {
-                         Served.Answer(CommandManager.CmdAddFeed, dialog => { Fill(dialog, "Added Feed", url, null); Served.Click(dialog, "menuDone_Click"); });
+                         Served.Answer(CommandManager.CmdAddFeed, dialog => { Fill(dialog, "Added Feed", url, null); Modal.Click(dialog, "menuDone_Click"); });
                          Feed added = FeedRepository.GetFeedByUrl(url);
                          Assert.Equal("Added Feed", added.Name);
                          Assert.Same(added, ViewManager.Feeds.SelectedFeed);
@@ -174,7 +159,7 @@ namespace App.Tests
             m_App.Ui(delegate
                      {
                          ViewManager.Feeds.SelectedFeed = feed;
-                         Served.Answer(CommandManager.CmdShowFeedPropertiesDialog, dialog => { Fill(dialog, "Edited Feed", "", folder); Served.Click(dialog, "menuDone_Click"); });
+                         Served.Answer(CommandManager.CmdShowFeedPropertiesDialog, dialog => { Fill(dialog, "Edited Feed", "", folder); Modal.Click(dialog, "menuDone_Click"); });
                          Feed edited = FeedRepository.GetFeedById(feed.ID);
                          Assert.Equal("Edited Feed", edited.Name);
                          Assert.Equal(folder, edited.FeedPath);
@@ -195,10 +180,10 @@ namespace App.Tests
                          ViewManager.Feeds.SelectedFeed = feed;
 
                          // Cancel keeps it.
-                         Served.Answer(CommandManager.CmdDeleteFeed, Served.Press(DialogResult.Cancel));
+                         Served.Answer(CommandManager.CmdDeleteFeed, Modal.Press(DialogResult.Cancel));
                          Assert.NotNull(FeedRepository.GetFeedById(feed.ID));
 
-                         List<string> asked = Served.Answer(CommandManager.CmdDeleteFeed, Served.Press(DialogResult.OK), Served.Press(DialogResult.Yes));
+                         List<string> asked = Served.Answer(CommandManager.CmdDeleteFeed, Modal.Press(DialogResult.OK), Modal.Press(DialogResult.Yes));
                          Assert.Equal(2, asked.Count);
                          Assert.Null(FeedRepository.GetFeedById(feed.ID));
                          Assert.Equal(-1, RssFeedCache.GetCachedFileSize(feed.FeedUri));
@@ -223,7 +208,7 @@ namespace App.Tests
                                                                 path.Text = file;
                                                                 box.Menu.MenuItems[0].PerformClick();
                                                             },
-                                                            Served.Press(DialogResult.OK));
+                                                            Modal.Press(DialogResult.OK));
                          Assert.Contains("destination folder does not exist", shown[1]);
                          Assert.Equal(file, Configuration.ExportedOPMLPath);
                      });
@@ -253,10 +238,10 @@ namespace App.Tests
                                                },
                                                dialog =>
                                                {
-                                                   ListView list = (ListView)Served.Member(dialog, "FeedList");
+                                                   ListView list = (ListView)Modal.Member(dialog, "FeedList");
                                                    listed = list.Items.Cast<ListViewItem>().Select(i => i.Text).ToArray();
                                                    list.Items[1].Checked = false;
-                                                   Served.Click(dialog, "menuImport_Click");
+                                                   Modal.Click(dialog, "menuImport_Click");
                                                });
                      });
             Assert.StartsWith("Opml List", shown.Single());
@@ -286,7 +271,7 @@ namespace App.Tests
                                                    while (FeedRepository.GetFeedByUrl(fresh) == null && DateTime.Now < end)
                                                        Application.DoEvents();
                                                },
-                                               Served.Press(DialogResult.OK), Served.Press(DialogResult.OK));
+                                               Modal.Press(DialogResult.OK), Modal.Press(DialogResult.OK));
                          Assert.Equal(fresh, FeedRepository.GetFeedByUrl(fresh).Name);
                          Assert.Contains(ViewManager.Feeds.Feed.Feeds, f => f.FeedUrl == fresh);
                      });
