@@ -1,7 +1,8 @@
 /*
  * Stand-in for OpenNETCF.Win32.Notify: the device's table of user notifications. Compiled into
  * the scheduler core beside its Enums.cs. A notification set here is kept in notifications.txt
- * in the device-state folder as "handle=type|start time|application|arguments" (the last handle
+ * in the device-state folder as "handle=type|start time|application|arguments", the application's
+ * path with this platform's separator so it can be run as written (the last handle
  * given out in notifications.txt.last, so no handle is given twice). What the device
  * does at that time, start the application with the arguments, is done by hand with the runner
  * (see README).
@@ -56,7 +57,7 @@ namespace OpenNETCF.Win32.Notify
             int handle = int.Parse(DeviceState.Get(TableFile + ".last", "handle", "0")) + 1;
             DeviceState.Set(TableFile + ".last", "handle", handle.ToString());
             DeviceState.Set(TableFile, handle.ToString(), string.Format("{0}|{1}|{2}|{3}",
-                trigger.Type, trigger.StartTime.ToString("s", CultureInfo.InvariantCulture), trigger.Application, trigger.Arguments));
+                trigger.Type, trigger.StartTime.ToString("s", CultureInfo.InvariantCulture), trigger.Application.Replace('\\', System.IO.Path.DirectorySeparatorChar), trigger.Arguments));
             return handle;
         }
 

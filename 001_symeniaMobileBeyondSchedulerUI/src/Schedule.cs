@@ -175,6 +175,7 @@ namespace symenia.Mobile.BeyondScheduler.UI
                 TasksView.Reload();
                 TaskRepository.SaveRepository();
             }
+            frmProp.Dispose();
         }
 
         private void menuExit_Click(object sender, EventArgs e)

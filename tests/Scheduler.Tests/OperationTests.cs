@@ -5,6 +5,7 @@ using DeviceStubs;
 using Microsoft.Win32;
 using Microsoft.WindowsCE.Forms;
 using symenia.Mobile.BeyondScheduler;
+using symenia.Mobile.BeyondScheduler.Core;
 using symenia.Mobile.BeyondScheduler.Core.Objects;
 using symenia.Mobile.BeyondScheduler.Core.Objects.Operations;
 using Xunit;
@@ -120,6 +121,20 @@ namespace Scheduler.Tests
 
             TaskRepository.ExecuteTaskFor(Register(new OperationStartBeyondPodUpdate().CreateInstance("|1|" + app)).TaskID);
             Assert.Equal("BPALLFEEDS", WaitForFile(output));
+            File.Delete(output);
+
+            // A task made in the scheduler UI names no path: the app is found in the shared install folder.
+            string installed = Path.Combine(Configuration.ApplicationInstallPath, "EvviDor.exe");
+            File.Copy(app, installed, true);
+            try
+            {
+                TaskRepository.ExecuteTaskFor(Register(new OperationStartBeyondPodUpdate().CreateInstance("Technology|0|")).TaskID);
+                Assert.Equal("Technology autoexit", WaitForFile(output));
+            }
+            finally
+            {
+                File.Delete(installed);
+            }
         }
     }
 }

@@ -48,7 +48,7 @@ namespace Scheduler.Tests
             Assert.NotEqual(firstHandle, newHandle);
             Assert.Null(DeviceState.Get("notifications.txt", firstHandle.ToString(), null));
             string trigger = DeviceState.Get("notifications.txt", newHandle.ToString(), null);
-            Assert.EndsWith("ScheduleRunner.exe|" + task.TaskID, trigger);
+            Assert.EndsWith(Path.Combine(Configuration.ApplicationInstallPath, "ScheduleRunner.exe") + "|" + task.TaskID, trigger);
         }
 
         [Fact]
@@ -80,7 +80,7 @@ namespace Scheduler.Tests
         [Fact]
         public void InactiveTaskIsNeitherRunNorRescheduled()
         {
-            ScheduledTask task = RegisterStartApplicationTask("/tmp/never", BatteryLevel.VeryLow);
+            ScheduledTask task = RegisterStartApplicationTask(Path.Combine(Path.GetTempPath(), "runner-marker-" + Guid.NewGuid()), BatteryLevel.VeryLow);
             task.Active = false;
             TaskRepository.DeleteScheduledTaskFromDevice(task);
 

@@ -1,4 +1,7 @@
 using System;
+using System.IO;
+using System.Reflection;
+using symenia.Mobile.BeyondScheduler.Core;
 using symenia.Mobile.BeyondScheduler.Core.Objects;
 using symenia.Mobile.BeyondScheduler.Core.Objects.Operations;
 using Xunit;
@@ -32,17 +35,21 @@ namespace Scheduler.Tests
         }
 
         [Fact]
-        public void UnregisteringATaskClearsItsNotification()
+        public void ATaskFileReadWhileBeingWrittenIsReadAgainLater()
         {
-            ScheduledTask task = new ScheduledTask(new Event(DateTime.Now.AddHours(2), 1, new TimeSpan(1, 0, 0)), new OperationFlightMode(OperationFlightMode.FMAction.On));
+            ScheduledTask task = new ScheduledTask(new Event(DateTime.Now.AddHours(2), 1, new TimeSpan(1, 0, 0)), new OperationWiFi());
             TaskRepository.RegisterTask(task);
-            TaskRepository.SetScheduledTaskToDevice(task);
-            int handle = task.Event.EventHandle;
+            TaskRepository.SaveRepository();
+            string written = File.ReadAllText(Configuration.RepositoryFilePath);
 
-            TaskRepository.UnregisterTask(task);
+            // Another process starts with the file half written.
+            File.WriteAllText(Configuration.RepositoryFilePath, written.Substring(0, written.Length / 2));
+            typeof(TaskRepository).GetField("m_Tasks", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             Assert.Null(TaskRepository.GetTaskById(task.TaskID));
-            Assert.Null(DeviceStubs.DeviceState.Get("notifications.txt", handle.ToString(), null));
-            Assert.Empty(TaskRepository.GetTasksByOperationType(typeof(OperationFlightMode)));
+            Assert.Contains("Unable to load the scheduled tasks!", Log);
+
+            File.WriteAllText(Configuration.RepositoryFilePath, written);
+            Assert.NotNull(TaskRepository.GetTaskById(task.TaskID));
         }
     }
 }

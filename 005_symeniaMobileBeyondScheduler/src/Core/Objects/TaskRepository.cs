@@ -28,9 +28,7 @@ namespace symenia.Mobile.BeyondScheduler.Core.Objects
         {
             get
             {
-                if (m_Tasks == null)
-                    LoadRepository();
-                return m_Tasks;
+                return m_Tasks ?? LoadRepository();
             }
         }
 
@@ -202,16 +200,26 @@ namespace symenia.Mobile.BeyondScheduler.Core.Objects
 
                 root.AppendChild(taskNode);
             }
-            doc.Save(Configuration.RepositoryFilePath);
+            // Written aside and moved over the old file, so another process never reads it half written.
+            string tempPath = Configuration.RepositoryFilePath + ".tmp";
+            doc.Save(tempPath);
+            if (File.Exists(Configuration.RepositoryFilePath))
+                File.Replace(tempPath, Configuration.RepositoryFilePath, null);
+            else
+                File.Move(tempPath, Configuration.RepositoryFilePath);
             m_FileTime = File.GetLastWriteTimeUtc(Configuration.RepositoryFilePath);
         }
 
-        private static void LoadRepository()
+        /// <summary>
+        /// Loads the tasks and keeps them; after a failed load it keeps none, so the next use
+        /// reads the file again.
+        /// </summary>
+        private static Dictionary<string, ScheduledTask> LoadRepository()
         {
-            m_Tasks = new Dictionary<string, ScheduledTask>();
+            Dictionary<string, ScheduledTask> tasks = m_Tasks = new Dictionary<string, ScheduledTask>();
             string path = Configuration.RepositoryFilePath;
             if (!File.Exists(path))
-                return;
+                return tasks;
             try
             {
                 XmlDocument doc = new XmlDocument();
@@ -236,13 +244,15 @@ namespace symenia.Mobile.BeyondScheduler.Core.Objects
                     task.Operation = operation;
                     task.Active = bool.Parse(taskNode.GetAttribute("Active"));
                     task.MinBatteryLevelRequired = (BatteryLevel)Enum.Parse(typeof(BatteryLevel), taskNode.GetAttribute("MinBatteryLevelRequired"));
-                    m_Tasks[task.TaskID] = task;
+                    tasks[task.TaskID] = task;
                 }
             }
             catch (Exception ex)
             {
                 CoreHelper.WriteLogEntry("Unable to load the scheduled tasks! Reason: " + ex.Message);
+                m_Tasks = null;
             }
+            return tasks;
         }
 
         private static OperationBase CreateOperation(Guid type, string data)

@@ -203,6 +203,7 @@ namespace symenia.Mobile.BeyondScheduler.Core.Objects.Operations
                 ApplicationPath = appUI.Application.Text;
                 Arguments = appUI.Arguments.Text;
             }
+            appUI.Dispose();
         }
         #endregion
     }

@@ -75,8 +75,8 @@ namespace symenia.Mobile.BeyondScheduler.Core.Objects.Operations
         {
             get 
             {
-                // Probes the main storage location first and then the storage card; if neither
-                // file exists, the field stays null and is probed again on the next read.
+                // Probes the main storage location, then the storage card, then the install folder
+                // the programs share; if none of these files exists, the field stays null and is probed again on the next read.
                 if (_BeyondPodPath == null)
                 {
                     string csPath = @"\Program Files\BeyondPod\BeyondPod.exe";
@@ -86,6 +86,8 @@ namespace symenia.Mobile.BeyondScheduler.Core.Objects.Operations
                         _BeyondPodPath = csPath;
                     else if (System.IO.File.Exists(cardPath))
                         _BeyondPodPath = cardPath;
+                    else if (System.IO.File.Exists(System.IO.Path.Combine(Configuration.ApplicationInstallPath, "EvviDor.exe")))
+                        _BeyondPodPath = System.IO.Path.Combine(Configuration.ApplicationInstallPath, "EvviDor.exe");
                 }
                 return _BeyondPodPath; 
             }
@@ -193,6 +195,7 @@ namespace symenia.Mobile.BeyondScheduler.Core.Objects.Operations
             {
                 CategoryToUpdate = selectFeedsUI.SelectedCategory;
             }
+            selectFeedsUI.Dispose();
         }
     }
 }
