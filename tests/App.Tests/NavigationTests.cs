@@ -58,8 +58,42 @@ namespace App.Tests
                      });
         }
 
+        /// <summary>
+        /// A real key press on the app's window, once the view is shown.
+        /// </summary>
+        private void PressKey(string key)
+        {
+            Thread.Sleep(300);
+            System.Diagnostics.Process.Start("xdotool", "windowfocus --sync " + m_App.Ui(() => Master.MasterForm.Handle.ToInt64()) + " key " + key).WaitForExit();
+        }
+
         [Fact]
         public void AnEscapeKeyPressGoesBackOneStep()
+        {
+            var tracks = m_App.AddFeedWithTracks(30, 30);
+            m_App.Ui(delegate
+                     {
+                         // As the app starts: each change of view is animated.
+                         Configuration.EnableScreenTransitions = true;
+                         ViewManager.MediaPlayer.PlayTracks(tracks, tracks[0]);
+                         CommandManager.CmdGoToView(ViewNames.Player);
+                     });
+            PressKey("Escape");
+            Assert.True(m_App.WaitFor(() => ViewManager.CurrentViewName != ViewNames.Player, 3000));
+            Thread.Sleep(300);
+            Assert.Equal(ViewNames.Tracks, m_App.Ui(() => ViewManager.CurrentViewName));
+
+            // From the categories, with something played: back to the feeds, not on to the player.
+            m_App.Ui(delegate { CommandManager.CmdGoToView(ViewNames.Categories); ((Control)ViewManager.CurrentView).Focus(); });
+            PressKey("Escape");
+            Assert.True(m_App.WaitFor(() => ViewManager.CurrentViewName != ViewNames.Categories, 3000));
+            Thread.Sleep(300);
+            Assert.Equal(ViewNames.Feeds, m_App.Ui(() => ViewManager.CurrentViewName));
+            m_App.Ui(delegate { ViewManager.MediaPlayer.Stop(); CommandManager.InitializeFeeds(); });
+        }
+
+        [Fact]
+        public void ThePlayersKeysPauseAndLeaveIt()
         {
             var tracks = m_App.AddFeedWithTracks(30, 30);
             m_App.Ui(delegate
@@ -67,11 +101,11 @@ namespace App.Tests
                          ViewManager.MediaPlayer.PlayTracks(tracks, tracks[0]);
                          CommandManager.CmdGoToView(ViewNames.Player);
                      });
-            Thread.Sleep(300);
-            System.Diagnostics.Process.Start("xdotool", "windowfocus --sync " + m_App.Ui(() => Master.MasterForm.Handle.ToInt64()) + " key Escape").WaitForExit();
-            Assert.True(m_App.WaitFor(() => ViewManager.CurrentViewName != ViewNames.Player, 3000));
-            Thread.Sleep(300);
-            Assert.Equal(ViewNames.Tracks, m_App.Ui(() => ViewManager.CurrentViewName));
+            Assert.True(m_App.WaitFor(() => ViewManager.MediaPlayer.IsPlaying, 3000));
+            PressKey("Return");
+            Assert.True(m_App.WaitFor(() => !ViewManager.MediaPlayer.IsPlaying, 3000));
+            PressKey("Left");
+            Assert.True(m_App.WaitFor(() => ViewManager.CurrentViewName == ViewNames.Feeds, 3000));
             m_App.Ui(delegate { ViewManager.MediaPlayer.Stop(); CommandManager.InitializeFeeds(); });
         }
 

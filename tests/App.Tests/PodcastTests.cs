@@ -160,19 +160,21 @@ namespace App.Tests
             m_App.Ui(delegate
                      {
                          CoreHelper.SortOrder order = Configuration.TracksSortOrder;
+                         Configuration.TracksSortOrder = CoreHelper.SortOrder.ByNameDesc;
+                         Configuration.GroupByFeedIfShowingCategoryTracks = false;
+                         // The settings reload the store, which sorts each feed's podcasts.
+                         FeedRepository.Refresh();
                          Track played = Live(first[0]), other = Live(first[1]), downloading = Live(second[0]);
                          played.MarkPlayed();
                          downloading.Url = "http://127.0.0.1:9/t0.wav";
                          downloading.DownloadSize = 4000;
                          downloading.DownloadedPortion = 1000;
-                         Configuration.TracksSortOrder = CoreHelper.SortOrder.ByNameDesc;
-                         Configuration.GroupByFeedIfShowingCategoryTracks = false;
                          try
                          {
+                             // One feed's podcasts in the configured order too.
                              CommandManager.OpenDefaultFeedView(played.ParentFeed);
                              Assert.Equal(ViewNames.Tracks, ViewManager.CurrentViewName);
-                             Assert.Equal(2, Tracks.Items.Count);
-                             Assert.Contains(other, Tracks.Items);
+                             Assert.Equal(new Track[] { other, played }, Tracks.Items.ToArray());
                              ItemData item = ShownFor(played);
                              Assert.Equal(played.ParentFeed.Name, item.Group);
                              Assert.Same(FeedImageList.PlayedTrackImage, item.PrimaryImage);

@@ -857,13 +857,20 @@ namespace symenia.Mobile.EvviDor.FeedCore
 
         public static int TrackCount { get { return m_TrackDictionary.Count; } }
 
-        /// <summary>   All tracks of all feeds. </summary>
+        /// <summary>   All tracks of all feeds, each feed's in that feed's own (sorted) order. </summary>
         public static TrackList GetAllTracks()
         {
             TrackList ret = new TrackList();
             lock (m_TrackDictionary)
-                ret.AddRange(m_TrackDictionary.Values);
+                AddTracksOf(m_RootFeed, ret);
             return ret;
+        }
+
+        private static void AddTracksOf(Feed feed, TrackList list)
+        {
+            list.AddRange(feed.Tracks);
+            foreach (Feed f in feed.Feeds)
+                AddTracksOf(f, list);
         }
 
         /// <summary>   The feeds of a category; all feeds for CategoryManager.AllFeeds. </summary>

@@ -112,7 +112,7 @@ namespace symenia.Mobile.EvviDor.Controls
 
 		protected override void OnBackKeyClicked()
 		{
-			OnCancel();
+			ShortcutKeyManager.GoBackOnce(OnCancel);
 		}
 
 		public CustomizeFor _CustomizedFor = CustomizeFor.CategorySelection;

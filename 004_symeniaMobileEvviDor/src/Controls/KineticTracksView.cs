@@ -91,7 +91,8 @@ namespace symenia.Mobile.EvviDor.Controls
 
 			int index = trackToSelect != null ? GetItemIndex(trackToSelect) : GetFirstUnplayedTrack();
 
-			ViewManager.TrySetTitle(Title);
+			if (ViewManager.CurrentViewName == ViewNames.Tracks)
+				ViewManager.TrySetTitle(Title);
 
 
 			base.SetItems(BuildNativeControlItems(), index, preserveScrollPosition);

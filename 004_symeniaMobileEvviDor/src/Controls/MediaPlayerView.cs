@@ -442,6 +442,21 @@ namespace symenia.Mobile.EvviDor.Controls
 
         #region Overrides
 
+        /// <summary>
+        /// The keys OnKeyDown handles are the view's own, not dialog keys.
+        /// </summary>
+        protected override bool IsInputKey(Keys keyData)
+        {
+            switch (keyData & Keys.KeyCode)
+            {
+                case Keys.Left:
+                case Keys.Right:
+                case Keys.Return:
+                    return true;
+            }
+            return base.IsInputKey(keyData);
+        }
+
         protected override void OnKeyDown(KeyEventArgs e)
         {
             switch (e.KeyCode)

@@ -66,11 +66,7 @@ namespace symenia.Mobile.EvviDor.Objects
         {
             if (key == Keys.Escape)
             {
-                // One press of the key reaches both the view's key-down and the form's key-press
-                // (or the view's back event): it goes back once.
-                if (Environment.TickCount - m_LastBackTime > 250)
-                    CommandManager.CmdGoBack();
-                m_LastBackTime = Environment.TickCount;
+                GoBackOnce(CommandManager.CmdGoBack);
                 return true;
             }
             Commands command;
@@ -78,6 +74,17 @@ namespace symenia.Mobile.EvviDor.Objects
                 return false;
             m_Handlers[command]();
             return true;
+        }
+
+        /// <summary>
+        /// One press of Escape reaches both the view's key-down (or its back event) and the form's
+        /// key-press (after the screen transition): only the first of them goes back.
+        /// </summary>
+        public static void GoBackOnce(CommandHandler goBack)
+        {
+            if (Environment.TickCount - m_LastBackTime > 250)
+                goBack();
+            m_LastBackTime = Environment.TickCount;
         }
 
         /// <summary>
