@@ -10,7 +10,7 @@ namespace symenia.Mobile.EvviDor
 {
     /// <summary>
     /// Lists the feeds of an OPML feed's downloaded document; Import adds the checked ones that are
-    /// not in the repository yet under the root feed.
+    /// not in the repository yet under the root feed, each in the category its outline names.
     /// </summary>
     public class Opml : Form
     {
@@ -189,6 +189,10 @@ namespace symenia.Mobile.EvviDor
                 Feed f = new Feed(Guid.NewGuid(), FeedRepository.RootFeed);
                 f.Name = source.Name;
                 f.FeedUrl = source.FeedUrl;
+                // The outline it stands under names its category, as the export writes them.
+                FeedCategory category = CategoryManager.GetCategoryByValue(source.ParentFeed.Name);
+                if (category != CategoryManager.CategoryNull)
+                    f.Categories.Primary = category;
                 FeedRepository.RootFeed.Feeds.Add(f);
                 imported++;
             }

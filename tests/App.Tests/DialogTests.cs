@@ -238,7 +238,7 @@ namespace App.Tests
         }
 
         [Fact]
-        public void OpmlImportAddsTheCheckedNewFeedsUnderTheRoot()
+        public void OpmlImportAddsTheCheckedNewFeedsUnderTheRootInTheirCategories()
         {
             m_App.Ui(delegate
             {
@@ -248,7 +248,7 @@ namespace App.Tests
                 FeedRepository.RootFeed.Feeds.Add(known);
                 Opml form = new Opml();
                 form.OpmlFeed = OpmlFeed(
-                    "<outline text=\"Tech\">" +
+                    "<outline text=\"Technology\">" +
                     "<outline text=\"Tech Daily\" xmlUrl=\"http://example.com/tech.xml\"/>" +
                     "<outline title=\"Gadgets\" xmlUrl=\"http://example.com/gadgets.xml\"/></outline>" +
                     "<outline text=\"Known again\" xmlUrl=\"http://example.com/known.xml\"/>" +
@@ -256,7 +256,7 @@ namespace App.Tests
                 form.Show();
 
                 ListView list = Member<ListView>(form, "FeedList");
-                Assert.Equal(new[] { "Tech: Tech Daily", "Tech: Gadgets", "Known again", "History" },
+                Assert.Equal(new[] { "Technology: Tech Daily", "Technology: Gadgets", "Known again", "History" },
                     list.Items.Cast<ListViewItem>().Select(i => i.Text).ToArray());
                 Assert.False(list.Items[2].Checked);  // already in the repository
                 list.Items[3].Checked = false;        // the user leaves one out
@@ -267,6 +267,8 @@ namespace App.Tests
                 Assert.Equal(new[] { "http://example.com/gadgets.xml", "http://example.com/known.xml", "http://example.com/tech.xml" },
                     FeedRepository.RootFeed.Feeds.Cast<Feed>().Select(f => f.FeedUrl).OrderBy(u => u).ToArray());
                 Assert.Equal("Tech Daily", FeedRepository.GetFeedByUrl("http://example.com/tech.xml").Name);
+                // in the app's category that its outline names
+                Assert.Equal("Technology", FeedRepository.GetFeedByUrl("http://example.com/tech.xml").Categories.Primary.Value);
             });
         }
 

@@ -18,6 +18,12 @@ namespace FeedCore.Tests
         public void StoreRoundTripsThroughTrackStateAndSettings()
         {
             Assert.Equal(DownloadRoot, Configuration.EnclosureDownloadPath);  // read from Settings.xml
+            // An episode downloaded into a folder written with "\", as Feed Properties joins it to the root.
+            string named = MakeFolder("Named");
+            Feed namedFeed = AddFeed("Named", DownloadRoot + "\\" + Path.GetFileName(named), "http://example.invalid/named.xml");
+            Track episode = FeedRepository.FindOrCreateLocalTrack(namedFeed, "http://example.invalid/ep.mp3", DateTime.Now);
+            WriteAudio(episode.TrackPath, null, DateTime.Now);
+            episode.PlayedTime = 29;
             string dir = MakeFolder("Round", "a.mp3", "b.mp3");
             Feed feed = AddFeed("Round trip", dir, null);
             feed.Categories.Primary = CategoryManager.GetCategoryByValue("News");
@@ -35,6 +41,7 @@ namespace FeedCore.Tests
             Track a = FeedRepository.GetTrackByPath(Path.Combine(dir, "a.mp3"));
             Assert.Equal(12, a.PlayedTime);
             Assert.True(FeedRepository.GetTrackByPath(Path.Combine(dir, "b.mp3")).IsPlayed);
+            Assert.Equal(29, FeedRepository.GetTrackByPath(Path.Combine(named, Path.GetFileName(episode.TrackPath))).PlayedTime);
             XmlDocument settings = new XmlDocument();
             settings.Load(Path.Combine(InstallPath, "Settings.xml"));
             Assert.Equal("3", settings.SelectSingleNode("//add[@key='TracksSortOrder']/@value").Value);

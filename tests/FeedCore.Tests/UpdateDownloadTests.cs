@@ -94,6 +94,23 @@ namespace FeedCore.Tests
         }
 
         [Fact]
+        public void UnchangedAndMissingFeedsLeaveNoConnectionTaken()
+        {
+            Serve("a.xml", RssDoc("a1"));
+            Serve("b.xml", RssDoc("b1"));
+            Serve("c.xml", RssDoc("c1"));
+            FeedList feeds = AddFeeds("A", Server.BaseUrl + "a.xml", "B", Server.BaseUrl + "b.xml", "C", Server.BaseUrl + "c.xml",
+                "Missing", Server.BaseUrl + "none.xml");
+            RunBatch(feeds);
+
+            // Again: three feeds not modified and one 404; each request reaches the server at once.
+            DateTime start = DateTime.Now;
+            RunBatch(feeds);
+            Assert.True((DateTime.Now - start).TotalSeconds < 10, "requests waited for a free connection");
+            Assert.True(RssFeedUpdateManager.Statistics[2].DownloadSkipped);
+        }
+
+        [Fact]
         public void FeedWhoseDocumentIsOpmlRaisesEncounteredOpmlFeedExceptionForItsCaller()
         {
             Serve("list.opml", "<?xml version=\"1.0\"?><opml version=\"1.1\"><body><outline text=\"S\" xmlUrl=\"http://h.invalid/s.xml\"/></body></opml>");
@@ -124,6 +141,7 @@ namespace FeedCore.Tests
             Thread.Sleep(200);
             Assert.Empty(Server.RequestsFor("after.xml"));
             Assert.Empty(Server.RequestsFor("late.mp3"));
+            Assert.Matches("Slow<br/><small>[^<]*</small></td><td>Canceled", File.ReadAllText(Configuration.FeedUpdateLogFilePath));
         }
 
         [Fact]

@@ -52,12 +52,26 @@ namespace symenia.Mobile.EvviDor.FeedCore.Helpers
     }
 
     /// <summary>
-    /// Tracks by their path; paths compare without case, as on the device.
+    /// Tracks by their path; paths compare without case, as on the device, and with "\" and "/"
+    /// as the same separator, so one file has one key whichever separator its path was written with.
     /// </summary>
     public class TrackDictionary : Dictionary<string, Track>
     {
-        public TrackDictionary() : base(StringComparer.InvariantCultureIgnoreCase)
+        public TrackDictionary() : base(new PathComparer())
         {
+        }
+
+        private class PathComparer : IEqualityComparer<string>
+        {
+            public bool Equals(string x, string y)
+            {
+                return StringComparer.InvariantCultureIgnoreCase.Equals(x.Replace('\\', '/'), y.Replace('\\', '/'));
+            }
+
+            public int GetHashCode(string path)
+            {
+                return StringComparer.InvariantCultureIgnoreCase.GetHashCode(path.Replace('\\', '/'));
+            }
         }
     }
 }

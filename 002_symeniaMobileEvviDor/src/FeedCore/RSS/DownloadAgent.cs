@@ -279,6 +279,8 @@ namespace symenia.Mobile.EvviDor.FeedCore.RSS
 			catch (WebException ex)
 			{
 				DoCleanup();
+				if (ex.Response != null)
+					ex.Response.Close();
 
 				// Dev NOTE: Even though we call the 'Stop()' method which aborts the request 'm_WebRequest.Abort()'
 				// the 'Download()' logic still can get a WebException with the status code 'WebExceptionStatus.RequestCanceled'.
@@ -313,17 +315,18 @@ namespace symenia.Mobile.EvviDor.FeedCore.RSS
 			this.m_DownloadThread = null;
 
 
+			// The response is closed whether or not its stream was opened, so its connection is freed.
+			if (m_WebResponse != null)
+			{
+				// Closes the response.
+				// This method has to be called to make the submission process complete.
+				CoreHelper.WriteTraceEntry(">>   Closing Response object...");
+				m_WebResponse.Close();
+				CoreHelper.WriteTraceEntry(">>   Closed!");
+			}
+
 			if (this.m_WebResponseStream != null)
 			{
-				if (m_WebResponse != null)
-				{
-					// Closes the response.
-					// This method has to be called to make the submission process complete.
-					CoreHelper.WriteTraceEntry(">>   Closing Response object...");
-					m_WebResponse.Close();
-					CoreHelper.WriteTraceEntry(">>   Closed!");
-				}
-
 
 				// Closes the stream.
 				// This method has to be called to make the submission process complete.

@@ -169,6 +169,9 @@ namespace symenia.Mobile.EvviDor.FeedCore.RSS
         static void OnFeedUpdateStatusChanged(Feed aFeed)
         {
             OnFeedChanged(aFeed);
+            // Raised when the feed's update was terminated: its row in the report says so.
+            UpdateStatistics(aFeed, null);
+            _UpdateStatistics[_UpdateStatistics.Count - 1].Terminated = true;
         }
 
         static void OnFeedDownloaded(Feed aFeed)
