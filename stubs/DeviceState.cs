@@ -53,17 +53,14 @@ namespace DeviceStubs
         /// </summary>
         public static void Set(string file, string key, string value)
         {
-            using (Mutex m = new Mutex(false, "DeviceStandIn"))
-            {
-                List<KeyValuePair<string, string>> entries = Read(file);
-                entries.RemoveAll(delegate(KeyValuePair<string, string> e) { return e.Key == key; });
-                if (value != null)
-                    entries.Add(new KeyValuePair<string, string>(key, value));
-                List<string> lines = new List<string>();
-                foreach (KeyValuePair<string, string> entry in entries)
-                    lines.Add(entry.Key + "=" + entry.Value);
-                File.WriteAllLines(Path.Combine(Folder, file), lines.ToArray());
-            }
+            List<KeyValuePair<string, string>> entries = Read(file);
+            entries.RemoveAll(delegate(KeyValuePair<string, string> e) { return e.Key == key; });
+            if (value != null)
+                entries.Add(new KeyValuePair<string, string>(key, value));
+            List<string> lines = new List<string>();
+            foreach (KeyValuePair<string, string> entry in entries)
+                lines.Add(entry.Key + "=" + entry.Value);
+            File.WriteAllLines(Path.Combine(Folder, file), lines.ToArray());
         }
 
         private static string[] ReadLines(string path)

@@ -2,7 +2,7 @@
  * Stand-in for Microsoft.WindowsMobile.PocketOutlook(.MessageInterception): the phone's SMS inbox
  * and its message interceptors. An SMS arrives when a text file (its body) is placed in the "sms"
  * folder of the device-state folder; a live interceptor whose condition the body meets receives it
- * on the thread that created the interceptor, and with NotifyAndDelete the file is removed. An
+ * on the thread that created the interceptor, and the file is removed (NotifyAndDelete). An
  * application launcher registration (its condition and program) is kept in sms-launchers.txt.
  */
 using System;
@@ -36,7 +36,6 @@ namespace Microsoft.WindowsMobile.PocketOutlook.MessageInterception
 {
     public enum InterceptionAction
     {
-        Notify,
         NotifyAndDelete
     }
 
@@ -47,9 +46,7 @@ namespace Microsoft.WindowsMobile.PocketOutlook.MessageInterception
 
     public enum MessagePropertyComparisonType
     {
-        Contains,
-        StartsWith,
-        Equal
+        Contains
     }
 
     public class MessageCondition
@@ -69,13 +66,7 @@ namespace Microsoft.WindowsMobile.PocketOutlook.MessageInterception
 
         internal bool IsMetBy(string body)
         {
-            StringComparison how = _CaseSensitive ? StringComparison.Ordinal : StringComparison.OrdinalIgnoreCase;
-            switch (_ComparisonType)
-            {
-                case MessagePropertyComparisonType.StartsWith: return body.StartsWith(_ComparisonValue, how);
-                case MessagePropertyComparisonType.Equal: return string.Equals(body, _ComparisonValue, how);
-                default: return body.IndexOf(_ComparisonValue, how) >= 0;
-            }
+            return body.IndexOf(_ComparisonValue, _CaseSensitive ? StringComparison.Ordinal : StringComparison.OrdinalIgnoreCase) >= 0;
         }
 
         internal string Serialize()
@@ -112,7 +103,6 @@ namespace Microsoft.WindowsMobile.PocketOutlook.MessageInterception
     public class MessageInterceptor
     {
         private const string LaunchersFile = "sms-launchers.txt";
-        private readonly InterceptionAction _Action;
         private readonly SynchronizationContext _Context;
         private readonly Timer _Inbox;
         private MessageCondition _MessageCondition;
@@ -123,7 +113,6 @@ namespace Microsoft.WindowsMobile.PocketOutlook.MessageInterception
 
         public MessageInterceptor(InterceptionAction action)
         {
-            _Action = action;
             _Context = SynchronizationContext.Current;
             _Inbox = new Timer(CheckInbox, null, 500, 500);
         }
@@ -179,8 +168,7 @@ namespace Microsoft.WindowsMobile.PocketOutlook.MessageInterception
                 if (!_MessageCondition.IsMetBy(body))
                     continue;
                 _Delivered.Add(file);
-                if (_Action == InterceptionAction.NotifyAndDelete)
-                    File.Delete(file);
+                File.Delete(file);
                 MessageInterceptorEventArgs args = new MessageInterceptorEventArgs(new SmsMessage(body));
                 if (_Context != null)
                     _Context.Post(delegate { MessageReceived(this, args); }, null);

@@ -298,13 +298,11 @@ int SHInitExtraControls(void)
     return 1;
 }
 
-/* Creates a child window (the SIP preference window): its handle is counted in
-   created.txt, and nothing is drawn. */
+/* Creates a child window (the SIP preference window): a new handle, and nothing is drawn. */
 void *CreateWindowExW(unsigned int exStyle, const unsigned short *className, const unsigned short *windowName,
                       unsigned int style, int x, int y, int width, int height, void *parent, void *menu,
                       void *instance, void *param)
 {
-    int handle = kv_get_int("created.txt", "last", 0x1000) + 1;
-    kv_set_int("created.txt", "last", handle);
-    return (void *)(long)handle;
+    static long handle = 0x1000;
+    return (void *)++handle;
 }

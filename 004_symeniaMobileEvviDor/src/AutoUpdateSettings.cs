@@ -293,7 +293,6 @@ namespace symenia.Mobile.EvviDor
         /// </summary>
         private void menuDone_Click(object sender, EventArgs e)
         {
-            // Setting the result closes the dialog, unless OnClosing cancels it.
             DialogResult = DialogResult.OK;
         }
 

@@ -37,6 +37,9 @@ namespace App.Tests
         /// </summary>
         protected AppFixture(Action<string> prepare)
         {
+            // The stand-ins for the desktop's opener and the device's programs (stubs/) come first on PATH.
+            string stubs = Path.GetFullPath(Path.Combine(InstallPath, "../../../../stubs"));
+            Environment.SetEnvironmentVariable("PATH", stubs + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH"));
             Directory.CreateDirectory(Root);
             File.Delete(Path.Combine(InstallPath, "TrackState.xml"));
             File.WriteAllText(Path.Combine(InstallPath, "Settings.xml"),

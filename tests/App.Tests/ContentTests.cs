@@ -171,7 +171,6 @@ namespace App.Tests
             Feed feed = Open(Served.AddFeed(m_App, "Episodes", Served.Rss("episodes.xml", "ep-one", "ep-two", "ep-three"), null));
 
             // Streaming hands a playlist of the enclosure to the player.
-            Modal.Init();
             string playlist = Path.Combine(AppFixture.InstallPath, "Playlist.asx");
             File.Delete(playlist);
             Assert.True(Follow(Link("ep-one.wav&enclosure_action=stream")));
@@ -195,7 +194,7 @@ namespace App.Tests
             Assert.True(Follow(Link("ep-two.wav")));
             Assert.Equal(ViewNames.Player, m_App.Ui(() => ViewManager.CurrentViewName));
             m_App.Ui(delegate { ViewManager.MediaPlayer.Stop(); CommandManager.CmdGoToView(ViewNames.FeedContent); });
-            List<string> asked = m_App.Ui(() => Served.Answer(() => Follow(Link("ep-three.wav?BeyondPodDeleteTrack")), Modal.Press(DialogResult.Yes)));
+            List<string> asked = m_App.Ui(() => Modal.Answer(() => Follow(Link("ep-three.wav?BeyondPodDeleteTrack")), Modal.Press(DialogResult.Yes)));
             Assert.Single(asked);
             Assert.False(File.Exists(Path.Combine(feed.FeedPath, "ep-three.wav")));
 
@@ -204,10 +203,10 @@ namespace App.Tests
             m_App.Ui(delegate
                      {
                          ViewManager.Feeds.SelectedFeed = feed;
-                         Served.Answer(() => CommandManager.CmdMarkClearDownloaded(feed, CommandManager.DownloadHistoryOperation.MarkAllPodcastsAsNotDownloaded), Modal.Press(DialogResult.OK));
+                         Modal.Answer(() => CommandManager.CmdMarkClearDownloaded(feed, CommandManager.DownloadHistoryOperation.MarkAllPodcastsAsNotDownloaded), Modal.Press(DialogResult.OK));
                      });
             Assert.DoesNotContain("Download again", Page);
-            m_App.Ui(delegate { Served.Answer(() => CommandManager.CmdMarkClearDownloaded(feed, CommandManager.DownloadHistoryOperation.MarkAllPodcastsAsDownloaded), Modal.Press(DialogResult.OK)); });
+            m_App.Ui(delegate { Modal.Answer(() => CommandManager.CmdMarkClearDownloaded(feed, CommandManager.DownloadHistoryOperation.MarkAllPodcastsAsDownloaded), Modal.Press(DialogResult.OK)); });
             Assert.True(EnclosureDownloadHistory.HasEntryFor(CoreHelper.CreateFileNameFromUrl(enclosure.ToString(), false, feed.Name)) ||
                         Page.Contains("Download again"));
         }
@@ -224,7 +223,7 @@ namespace App.Tests
             Assert.Contains("new-a1", Page);
             Assert.Contains("new-b1", Page);
 
-            m_App.Ui(delegate { Served.Answer(CommandManager.CmdClearFeedCache, Modal.Press(DialogResult.OK)); });
+            m_App.Ui(delegate { Modal.Answer(CommandManager.CmdClearFeedCache, Modal.Press(DialogResult.OK)); });
             Assert.Equal(-1, RssFeedCache.GetCachedFileSize(a.FeedUri));
             Assert.Equal(-1, RssFeedCache.GetCachedFileSize(b.FeedUri));
         }

@@ -15,7 +15,7 @@ namespace App.Tests
     /// <summary>
     /// Drives the feed properties and OPML import dialogs through their own handlers, on the UI
     /// thread of the running app (its commands open them there); the message boxes they show are
-    /// read and answered by a timer, as a user would. Each test starts and leaves with an empty
+    /// read and answered by Modal, as a user would. Each test starts and leaves with an empty
     /// store under the app's download root.
     /// </summary>
     [Collection("App")]
@@ -41,48 +41,6 @@ namespace App.Tests
                          FeedRepository.RootFeed.Feeds.Clear();
                          FeedRepository.Refresh();
                      });
-        }
-
-        private static T Member<T>(object target, string name)
-        {
-            return (T)target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(target);
-        }
-
-        private static void Click(object target, string handler)
-        {
-            target.GetType().GetMethod(handler, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(target, new object[] { target, EventArgs.Empty });
-        }
-
-        /// <summary>
-        /// Runs action; each message box it shows is answered with answer (the dialogs under test
-        /// are left alone). Returns the boxes' texts.
-        /// </summary>
-        private static List<string> Answer(DialogResult answer, Action action)
-        {
-            List<string> shown = new List<string>();
-            List<Form> before = Application.OpenForms.Cast<Form>().ToList();
-            using (Timer timer = new Timer())
-            {
-                timer.Interval = 50;
-                timer.Tick += delegate
-                {
-                    foreach (Form form in Application.OpenForms.Cast<Form>().ToList())
-                    {
-                        if (before.Contains(form) || !form.Modal || form.GetType().Assembly != typeof(Form).Assembly)
-                            continue;
-                        // A message box paints its text: read it from the box's own fields.
-                        string text = form.Text;
-                        foreach (FieldInfo field in form.GetType().GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                            if (field.FieldType == typeof(string))
-                                text += " " + field.GetValue(form);
-                        shown.Add(text);
-                        form.DialogResult = answer;
-                    }
-                };
-                timer.Start();
-                action();
-            }
-            return shown;
         }
 
         private static FeedProperties OpenProperties(Feed feed)
@@ -112,15 +70,15 @@ namespace App.Tests
             {
                 Feed feed = new Feed(Guid.NewGuid(), FeedRepository.RootFeed);
                 FeedProperties form = OpenProperties(feed);
-                Member<TextBox>(form, "txtName").Text = " Science Hour ";
-                Member<TextBox>(form, "txtUrl").Text = "http://example.com/science.xml";
-                Member<TextBox>(form, "txtFolder").Text = "Science";  // a name: under the feeds root folder
-                Member<NumericUpDown>(form, "nudMaxCount").Value = 7;
-                Member<NumericUpDown>(form, "nudMaxAge").Value = 30;
-                Member<NumericUpDown>(form, "nudMaxDownload").Value = 2;
-                Member<CheckBox>(form, "chkOneStep").Checked = false;
+                ((TextBox)Modal.Member(form, "txtName")).Text = " Science Hour ";
+                ((TextBox)Modal.Member(form, "txtUrl")).Text = "http://example.com/science.xml";
+                ((TextBox)Modal.Member(form, "txtFolder")).Text = "Science";  // a name: under the feeds root folder
+                ((NumericUpDown)Modal.Member(form, "nudMaxCount")).Value = 7;
+                ((NumericUpDown)Modal.Member(form, "nudMaxAge")).Value = 30;
+                ((NumericUpDown)Modal.Member(form, "nudMaxDownload")).Value = 2;
+                ((CheckBox)Modal.Member(form, "chkOneStep")).Checked = false;
 
-                Assert.Empty(Answer(DialogResult.OK, () => Click(form, "menuDone_Click")));
+                Assert.Empty(Modal.Answer(() => Modal.Click(form, "menuDone_Click"), Modal.Press(DialogResult.OK)));
                 Assert.Equal(DialogResult.OK, form.DialogResult);
                 Assert.True(form.MustRefreshRepository);
                 Assert.True(Directory.Exists(Path.Combine(DownloadRoot, "Science")));
@@ -166,23 +124,23 @@ namespace App.Tests
                 {
                     switch (entry)
                     {
-                        case "name": Member<TextBox>(form, "txtName").Text = value; break;
-                        case "url": Member<TextBox>(form, "txtUrl").Text = value; break;
+                        case "name": ((TextBox)Modal.Member(form, "txtName")).Text = value; break;
+                        case "url": ((TextBox)Modal.Member(form, "txtUrl")).Text = value; break;
                         case "local":
-                            Member<TextBox>(form, "txtUrl").Text = "";
-                            Member<CheckBox>(form, "chkOneStep").Checked = false;
+                            ((TextBox)Modal.Member(form, "txtUrl")).Text = "";
+                            ((CheckBox)Modal.Member(form, "chkOneStep")).Checked = false;
                             break;
-                        case "folder": Member<TextBox>(form, "txtFolder").Text = value == "ROOT" ? DownloadRoot : value; break;
+                        case "folder": ((TextBox)Modal.Member(form, "txtFolder")).Text = value == "ROOT" ? DownloadRoot : value; break;
                         case "noroot":
                             Configuration.EnclosureDownloadPath = Path.Combine(DownloadRoot, "missing");
-                            Member<TextBox>(form, "txtFolder").Text = value;
+                            ((TextBox)Modal.Member(form, "txtFolder")).Text = value;
                             break;
-                        case "maxAge": Member<NumericUpDown>(form, "nudMaxAge").Value = int.Parse(value); break;
-                        case "maxDownload": Member<NumericUpDown>(form, "nudMaxDownload").Value = int.Parse(value); break;
-                        case "whatIsNew": Member<NumericUpDown>(form, "nudWhatIsNew").Value = int.Parse(value); break;
+                        case "maxAge": ((NumericUpDown)Modal.Member(form, "nudMaxAge")).Value = int.Parse(value); break;
+                        case "maxDownload": ((NumericUpDown)Modal.Member(form, "nudMaxDownload")).Value = int.Parse(value); break;
+                        case "whatIsNew": ((NumericUpDown)Modal.Member(form, "nudWhatIsNew")).Value = int.Parse(value); break;
                     }
 
-                    List<string> shown = Answer(DialogResult.OK, () => Click(form, "menuDone_Click"));
+                    List<string> shown = Modal.Answer(() => Modal.Click(form, "menuDone_Click"), Modal.Press(DialogResult.OK));
 
                     Assert.Single(shown);
                     Assert.Contains(Texts.GetString(message), shown[0]);
@@ -212,9 +170,9 @@ namespace App.Tests
                 Assert.Equal(3, feed.Tracks.Count);
 
                 FeedProperties form = OpenProperties(feed);
-                Member<CheckBox>(form, "chkOneStep").Checked = false;
-                Member<NumericUpDown>(form, "nudMaxCount").Value = 1;
-                List<string> shown = Answer(DialogResult.Yes, () => Click(form, "menuDone_Click"));
+                ((CheckBox)Modal.Member(form, "chkOneStep")).Checked = false;
+                ((NumericUpDown)Modal.Member(form, "nudMaxCount")).Value = 1;
+                List<string> shown = Modal.Answer(() => Modal.Click(form, "menuDone_Click"), Modal.Press(DialogResult.Yes));
 
                 Assert.Single(shown);
                 Assert.Contains(string.Format(Texts.GetString("MaxCountValidationMsg"), 1, 3), shown[0]);
@@ -255,12 +213,12 @@ namespace App.Tests
                     "<outline text=\"History\" xmlUrl=\"http://example.com/history.xml\"/>");
                 form.Show();
 
-                ListView list = Member<ListView>(form, "FeedList");
+                ListView list = (ListView)Modal.Member(form, "FeedList");
                 Assert.Equal(new[] { "Technology: Tech Daily", "Technology: Gadgets", "Known again", "History" },
                     list.Items.Cast<ListViewItem>().Select(i => i.Text).ToArray());
                 Assert.False(list.Items[2].Checked);  // already in the repository
                 list.Items[3].Checked = false;        // the user leaves one out
-                Click(form, "menuImport_Click");
+                Modal.Click(form, "menuImport_Click");
 
                 Assert.Equal(DialogResult.OK, form.DialogResult);
                 FeedRepository.Refresh();  // what was imported was saved
@@ -281,10 +239,11 @@ namespace App.Tests
                 form.OpmlFeed = OpmlFeed("<outline text=\"Only a folder\"/>");
 
                 DialogResult result = DialogResult.None;
-                List<string> shown = Answer(DialogResult.OK, () => result = form.ShowDialog());
+                // The dialog itself is left alone; the box it shows while loading is answered.
+                List<string> shown = Modal.Answer(() => result = form.ShowDialog(), delegate { }, Modal.Press(DialogResult.OK));
 
-                Assert.Single(shown);
-                Assert.Contains(Texts.GetString("OpmlFeedIsEmpty"), shown[0]);
+                Assert.Equal(2, shown.Count);
+                Assert.Contains(Texts.GetString("OpmlFeedIsEmpty"), shown[1]);
                 Assert.Equal(DialogResult.Cancel, result);
                 Assert.Empty(FeedRepository.RootFeed.Feeds);
             });

@@ -15,8 +15,7 @@ using ViewNames = symenia.Mobile.EvviDor.Objects.Helpers.ViewNames;
 namespace App.Tests
 {
     /// <summary>
-    /// Feeds served on 127.0.0.1 and the answers to the app's modal dialogs, for the feed, update
-    /// and content tests.
+    /// Feeds served on 127.0.0.1, for the feed, update and content tests.
     /// </summary>
     internal static class Served
     {
@@ -61,54 +60,6 @@ namespace App.Tests
                               return f;
                           });
         }
-
-        /// <summary>
-        /// Runs open (on the UI thread) and gives each modal form it shows, nested or one after
-        /// another, to the next answer (forms beyond the answers are closed); returns the texts of
-        /// the forms in the order they were shown.
-        /// </summary>
-        public static List<string> Answer(Action open, params Action<Form>[] answers)
-        {
-            List<string> shown = new List<string>();
-            List<Form> seen = Application.OpenForms.Cast<Form>().ToList();
-            Timer timer = new Timer();
-            timer.Interval = 100;
-            timer.Tick += delegate
-                          {
-                              foreach (Form form in Application.OpenForms.Cast<Form>().ToList())
-                              {
-                                  if (!form.Modal || seen.Contains(form))
-                                      continue;
-                                  seen.Add(form);
-                                  // A message box paints its text: read it from the box's own fields.
-                                  string text = form.Text;
-                                  foreach (FieldInfo field in form.GetType().GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                                      if (field.FieldType == typeof(string))
-                                          text += " " + field.GetValue(form);
-                                  shown.Add(text);
-                                  int next = shown.Count - 1;
-                                  // answered from the form's own message loop, where the boxes it opens are answered in turn
-                                  form.BeginInvoke((MethodInvoker)delegate
-                                                                  {
-                                                                      if (next < answers.Length)
-                                                                          answers[next](form);
-                                                                      else
-                                                                          form.Close();
-                                                                  });
-                                  return;
-                              }
-                          };
-            timer.Start();
-            try
-            {
-                open();
-            }
-            finally
-            {
-                timer.Dispose();
-            }
-            return shown;
-        }
     }
 
     /// <summary>
@@ -141,7 +92,7 @@ namespace App.Tests
             string url = Served.Rss("added.xml", "a1");
             m_App.Ui(delegate
                      {
-                         Served.Answer(CommandManager.CmdAddFeed, dialog => { Fill(dialog, "Added Feed", url, null); Modal.Click(dialog, "menuDone_Click"); });
+                         Modal.Answer(CommandManager.CmdAddFeed, dialog => { Fill(dialog, "Added Feed", url, null); Modal.Click(dialog, "menuDone_Click"); });
                          Feed added = FeedRepository.GetFeedByUrl(url);
                          Assert.Equal("Added Feed", added.Name);
                          Assert.Same(added, ViewManager.Feeds.SelectedFeed);
@@ -159,7 +110,7 @@ namespace App.Tests
             m_App.Ui(delegate
                      {
                          ViewManager.Feeds.SelectedFeed = feed;
-                         Served.Answer(CommandManager.CmdShowFeedPropertiesDialog, dialog => { Fill(dialog, "Edited Feed", "", folder); Modal.Click(dialog, "menuDone_Click"); });
+                         Modal.Answer(CommandManager.CmdShowFeedPropertiesDialog, dialog => { Fill(dialog, "Edited Feed", "", folder); Modal.Click(dialog, "menuDone_Click"); });
                          Feed edited = FeedRepository.GetFeedById(feed.ID);
                          Assert.Equal("Edited Feed", edited.Name);
                          Assert.Equal(folder, edited.FeedPath);
@@ -180,10 +131,10 @@ namespace App.Tests
                          ViewManager.Feeds.SelectedFeed = feed;
 
                          // Cancel keeps it.
-                         Served.Answer(CommandManager.CmdDeleteFeed, Modal.Press(DialogResult.Cancel));
+                         Modal.Answer(CommandManager.CmdDeleteFeed, Modal.Press(DialogResult.Cancel));
                          Assert.NotNull(FeedRepository.GetFeedById(feed.ID));
 
-                         List<string> asked = Served.Answer(CommandManager.CmdDeleteFeed, Modal.Press(DialogResult.OK), Modal.Press(DialogResult.Yes));
+                         List<string> asked = Modal.Answer(CommandManager.CmdDeleteFeed, Modal.Press(DialogResult.OK), Modal.Press(DialogResult.Yes));
                          Assert.Equal(2, asked.Count);
                          Assert.Null(FeedRepository.GetFeedById(feed.ID));
                          Assert.Equal(-1, RssFeedCache.GetCachedFileSize(feed.FeedUri));
@@ -199,7 +150,7 @@ namespace App.Tests
             string file = Path.Combine(m_App.Root, "feeds.opml");
             m_App.Ui(delegate
                      {
-                         List<string> shown = Served.Answer(CommandManager.CmdExportFeeds,
+                         List<string> shown = Modal.Answer(CommandManager.CmdExportFeeds,
                                                             box =>
                                                             {
                                                                 TextBox path = box.Controls.OfType<TextBox>().Single();
@@ -227,7 +178,7 @@ namespace App.Tests
             string[] listed = null;
             m_App.Ui(delegate
                      {
-                         shown = Served.Answer(delegate
+                         shown = Modal.Answer(delegate
                                                {
                                                    CommandManager.CmdOpenFeedBrowser(opml);
                                                    Application.DoEvents();
@@ -264,7 +215,7 @@ namespace App.Tests
             List<string> shown = null;
             m_App.Ui(delegate
                      {
-                         shown = Served.Answer(delegate
+                         shown = Modal.Answer(delegate
                                                {
                                                    File.WriteAllText(Path.Combine(inbox, "msg1.txt"), "Try these BeyondPodRSS:" + existing + ", " + fresh);
                                                    DateTime end = DateTime.Now.AddSeconds(10);

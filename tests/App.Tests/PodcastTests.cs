@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
@@ -21,44 +22,45 @@ namespace App.Tests
     /// </summary>
     internal static class Modal
     {
-        static Modal()
-        {
-            // The stand-ins for the desktop's opener and the device's programs (stubs/) come first on PATH.
-            string stubs = Path.GetFullPath(Path.Combine(AppFixture.InstallPath, "../../../../stubs"));
-            Environment.SetEnvironmentVariable("PATH", stubs + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH"));
-        }
-
-        public static void Init()
-        {
-        }
+        private static int s_Depth;
 
         /// <summary>
-        /// Runs open (on the UI thread) and the answers, in turn, on the modal forms it shows;
-        /// returns their titles and texts, or null when none was shown.
+        /// Runs open (on the UI thread) and gives each modal form it shows, nested or one after
+        /// another, to the next answer (forms beyond the answers are closed); returns the texts of
+        /// the forms in the order they were shown. An answer may itself call Answer: the innermost
+        /// call answers the forms shown meanwhile.
         /// </summary>
-        public static string Answer(Action open, params Action<Form>[] answers)
+        public static List<string> Answer(Action open, params Action<Form>[] answers)
         {
-            string shown = null;
-            int next = 0;
-            List<Form> before = new List<Form>();
-            foreach (Form form in Application.OpenForms)
-                before.Add(form);
+            List<string> shown = new List<string>();
+            List<Form> seen = Application.OpenForms.Cast<Form>().ToList();
+            int depth = ++s_Depth;
             Timer timer = new Timer();
             timer.Interval = 100;
             timer.Tick += delegate
                           {
-                              foreach (Form form in Application.OpenForms)
+                              if (depth != s_Depth)
+                                  return;
+                              foreach (Form form in Application.OpenForms.Cast<Form>().ToList())
                               {
-                                  if (!form.Modal || !form.Visible || before.Contains(form))
+                                  if (!form.Modal || seen.Contains(form))
                                       continue;
-                                  before.Add(form);
-                                  if (++next == answers.Length)
-                                      timer.Stop();
-                                  shown += form.Text;
+                                  seen.Add(form);
+                                  // A message box paints its text: read it from the box's own fields.
+                                  string text = form.Text;
                                   foreach (FieldInfo field in form.GetType().GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                                       if (field.FieldType == typeof(string))
-                                          shown += " " + field.GetValue(form);
-                                  answers[next - 1](form);
+                                          text += " " + field.GetValue(form);
+                                  shown.Add(text);
+                                  int next = shown.Count - 1;
+                                  // answered from the form's own message loop, where the boxes it opens are answered in turn
+                                  form.BeginInvoke((MethodInvoker)delegate
+                                                                  {
+                                                                      if (next < answers.Length)
+                                                                          answers[next](form);
+                                                                      else
+                                                                          form.Close();
+                                                                  });
                                   return;
                               }
                           };
@@ -70,6 +72,7 @@ namespace App.Tests
             finally
             {
                 timer.Dispose();
+                s_Depth--;
             }
             return shown;
         }
@@ -113,7 +116,6 @@ namespace App.Tests
         public PodcastTests(AppFixture app)
         {
             m_App = app;
-            Modal.Init();
             m_App.Ui(delegate
                      {
                          Configuration.EnableScreenTransitions = false;
@@ -244,7 +246,7 @@ namespace App.Tests
             m_App.Ui(delegate
                      {
                          Select(tracks[0]);
-                         string asked = Modal.Answer(CommandManager.DeleteSelectedTrack, Modal.Press(DialogResult.No));
+                         string asked = Modal.Answer(CommandManager.DeleteSelectedTrack, Modal.Press(DialogResult.No))[0];
                          Assert.Contains("remove the selected file", asked);
                          Assert.True(File.Exists(tracks[0].TrackPath));
 
@@ -350,7 +352,7 @@ namespace App.Tests
 
                          // A type no program takes: its message, and the podcast stays unplayed.
                          Select(notes);
-                         string shown = Modal.Answer(delegate { CommandManager.OnTrackSelected(notes); }, Modal.Press(DialogResult.OK));
+                         string shown = Modal.Answer(delegate { CommandManager.OnTrackSelected(notes); }, Modal.Press(DialogResult.OK))[0];
                          Assert.Contains("Unsupported file format", shown);
                          Assert.False(notes.IsPlayed);
 

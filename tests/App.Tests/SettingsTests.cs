@@ -1,7 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
+using System.Threading;
 using System.Windows.Forms;
 using DeviceStubs;
 using symenia.Mobile.BeyondScheduler.Core.Objects;
@@ -33,7 +36,6 @@ namespace App.Tests
         public SettingsTests(AppFixture app)
         {
             m_App = app;
-            Modal.Init();
             m_App.Ui(delegate { Configuration.EnableScreenTransitions = false; });
         }
 
@@ -125,7 +127,7 @@ namespace App.Tests
                          Assert.Equal("Suggest Feature", symenia.Mobile.EvviDor.Forms.Master.MasterForm.Text);
                          CommandManager.CmdGoToView(ViewNames.Feeds);
 
-                         string about = Modal.Answer(CommandManager.CmdShowAboutScreen, Modal.Press(DialogResult.OK));
+                         string about = Modal.Answer(CommandManager.CmdShowAboutScreen, Modal.Press(DialogResult.OK))[0];
                          Assert.Contains("EvviDor " + Configuration.ProductVersion, about);
                          Assert.Contains("Runtime: " + Environment.Version, about);
                          Assert.Matches("Managed memory: [0-9]", about);
@@ -136,6 +138,49 @@ namespace App.Tests
                          Assert.Equal(string.Format(Resources.DefaultFooterText, Configuration.ProductVersion), feeds.BackgroundFooterText);
                          Assert.Equal(VersionCheckManager.VersionInfo.HasMessage ? VersionCheckManager.VersionInfo.Message : Resources.DonationPledgeMessage, feeds.BackgroundHeaderText);
                      });
+        }
+
+        [Fact]
+        public void TheVersionCheckReachesTheSiteThroughTheProxyAndKnowsOfTheNewVersion()
+        {
+            // This machine stands in for the site: the check reaches it as its proxy.
+            TcpListener site = new TcpListener(IPAddress.Loopback, 0);
+            site.Start();
+            string request = null;
+            Thread answer = new Thread(delegate()
+                                       {
+                                           using (TcpClient client = site.AcceptTcpClient())
+                                           using (StreamReader reader = new StreamReader(client.GetStream()))
+                                           {
+                                               request = reader.ReadLine();
+                                               while (reader.ReadLine() != "") { }
+                                               byte[] reply = System.Text.Encoding.ASCII.GetBytes("HTTP/1.0 200 OK\r\n\r\nPublicVersion=99.0\r\nMessage=Hello\r\n");
+                                               client.GetStream().Write(reply, 0, reply.Length);
+                                           }
+                                       });
+            answer.Start();
+            IWebProxy proxy = WebRequest.DefaultWebProxy;
+            WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + ((IPEndPoint)site.LocalEndpoint).Port);
+            File.Delete(Configuration.VersionInfoPath);
+            try
+            {
+                // asked again while the start-up check may still be under way
+                for (int i = 0; i < 200 && !answer.Join(50); i++)
+                    VersionCheckManager.CheckForNewVersionIfNeeded();
+                Assert.False(answer.IsAlive, "the check did not come");
+                for (int i = 0; i < 100 && !VersionCheckManager.VersionInfo.IsNewPublicVersionAvailable; i++)
+                    Thread.Sleep(50);
+                Assert.StartsWith("GET " + Configuration.AutoVersionCheckURL + " ", request);
+                Assert.Equal(new Version(99, 0), VersionCheckManager.VersionInfo.LastPublicVersion);
+                Assert.Equal("Hello", VersionCheckManager.VersionInfo.Message);
+                Assert.True(VersionCheckManager.VersionInfoAgeInHours < 1);
+            }
+            finally
+            {
+                WebRequest.DefaultWebProxy = proxy;
+                site.Stop();
+                File.Delete(Configuration.VersionInfoPath);
+            }
         }
 
         [Fact]
@@ -293,7 +338,7 @@ namespace App.Tests
                          EditGeneralSettings(delegate(Form holder, GeneralSettings page)
                                              {
                                                  Control<TextBox>(page, "RootDirectory").Text = "/nonexistent/podcasts";
-                                                 string asked = Modal.Answer(() => Modal.Click(holder, "menuDone_Click"), Modal.Press(DialogResult.No));
+                                                 string asked = Modal.Answer(() => Modal.Click(holder, "menuDone_Click"), Modal.Press(DialogResult.No))[0];
                                                  Assert.Contains(Resources.InvalidFeedsFolderTitle, asked);
                                                  Assert.True(holder.Visible);
                                                  Modal.Click(holder, "menuCancel_Click");

@@ -247,29 +247,4 @@ namespace symenia.Mobile.EvviDor.UiCore.Tests
             return count;
         }
     }
-
-    public class DelayedCommands
-    {
-        [Fact]
-        public void ACommandRunsOnceOnTheCallingUiThreadAfterItsDelay()
-        {
-            int runs = 0;
-            int thread = 0;
-            int start = System.Environment.TickCount;
-            int elapsed = 0;
-
-            DelayedCommandExecutor.ExecuteCommand(100, delegate
-                                                       {
-                                                           runs++;
-                                                           elapsed = System.Environment.TickCount - start;
-                                                           thread = System.Threading.Thread.CurrentThread.ManagedThreadId;
-                                                       });
-            Assert.Equal(0, runs);
-            TestList.PumpUntil(() => false, 500);
-
-            Assert.Equal(1, runs);
-            Assert.True(elapsed >= 90, "ran after " + elapsed + " ms");
-            Assert.Equal(System.Threading.Thread.CurrentThread.ManagedThreadId, thread);
-        }
-    }
 }

@@ -557,13 +557,16 @@ namespace symenia.Mobile.EvviDor.Controls
         e.Cancel = true;
         if (e.Url.ToString().EndsWith("BeyondPodDownloadAllPodcasts"))
         {
-          if (CurrentFeed == null || !EnsureDownloadFolder())
-            return;
           var toDownload = new List<KeyValuePair<Feed, RssEnclosure>>();
           var enclosures = CurrentRssFeed.GetDownloadableEnclosures();
 
           if (CurrentFeed != null && enclosures.Count > 0)
           {
+            if (!FeedRepository.EnsureFeedHasDownloadPath(CurrentFeed))
+              return;
+            // Loaded again, so that the enclosures of a feed that gets its download folder only now know where their files go.
+            CurrentRssFeed = RssFeedCache.LoadFromCache(CurrentFeed);
+            enclosures = CurrentRssFeed.GetDownloadableEnclosures();
             foreach (var enclosure in enclosures)
             {
               toDownload.Add(new KeyValuePair<Feed, RssEnclosure>(CurrentFeed, enclosure));
@@ -654,14 +657,15 @@ namespace symenia.Mobile.EvviDor.Controls
       {
         e.Cancel = true;
         string url = RssTemplatingEngine.DecodeDownloadEnclosureUrl(e.Url.OriginalString);
-        if (CurrentFeed == null || !EnsureDownloadFolder())
-          return;
 
         RssEnclosure enclosure = CurrentRssFeed.GetEnclosureByUrl(url);
         if (CurrentFeed != null && enclosure != null)
         {
           if (!FeedRepository.EnsureFeedHasDownloadPath(CurrentFeed))
             return;
+          // Loaded again, so that the enclosure of a feed that gets its download folder only now knows where its file goes.
+          CurrentRssFeed = RssFeedCache.LoadFromCache(CurrentFeed);
+          enclosure = CurrentRssFeed.GetEnclosureByUrl(url);
 
           if (!FlashStorageLocation.CheckIfSpaceIsAvailable(Path.GetDirectoryName(CurrentFeed.FeedPath),
             enclosure.Length ?? 0L))
@@ -745,16 +749,6 @@ namespace symenia.Mobile.EvviDor.Controls
       }
 
       EnclosureDownloadManager.DownloadEnclosures(toDownload);
-    }
-    // A feed that gets its download folder only now: load it again, so that its enclosures know where their files go.
-    private bool EnsureDownloadFolder()
-    {
-      if (Directory.Exists(CurrentFeed.FeedPath))
-        return true;
-      if (!FeedRepository.EnsureFeedHasDownloadPath(CurrentFeed))
-        return false;
-      CurrentRssFeed = RssFeedCache.LoadFromCache(CurrentFeed);
-      return CurrentRssFeed != null;
     }
     private void SetDocumentText(string text)
     {

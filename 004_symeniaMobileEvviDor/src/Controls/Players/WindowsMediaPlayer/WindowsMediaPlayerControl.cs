@@ -506,7 +506,7 @@ namespace symenia.Mobile.EvviDor.Controls.Players.WindowsMediaPlayer
                     OnPause();
                     break;
                 case 1:
-                    // Only an stm track with no readable duration on the older player takes this
+                    // Only an internet stream with no readable duration on the older player takes this
                     // branch and counts the stop as the end of the media; every other stop raises
                     // Stopped.
                     if (IsOldPlayerVersion() && (CurrentStreamDuration == -1) && CurrentTrack.TrackType == Track.StreamType.InternetStream)
