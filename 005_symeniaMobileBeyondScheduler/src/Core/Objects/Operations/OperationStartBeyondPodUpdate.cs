@@ -76,18 +76,20 @@ namespace symenia.Mobile.BeyondScheduler.Core.Objects.Operations
             get 
             {
                 // Probes the main storage location, then the storage card, then the install folder
-                // the programs share; if none of these files exists, the field stays null and is probed again on the next read.
+                // the programs share; if none of these files exists, the field stays null and is
+                // probed again on the next read.
                 if (_BeyondPodPath == null)
                 {
                     string csPath = @"\Program Files\BeyondPod\BeyondPod.exe";
                     string cardPath= @"\Storage Card\Program Files\BeyondPod\BeyondPod.exe";
+                    string installedPath = System.IO.Path.Combine(Configuration.ApplicationInstallPath, "EvviDor.exe");
 
                     if (System.IO.File.Exists(csPath))
                         _BeyondPodPath = csPath;
                     else if (System.IO.File.Exists(cardPath))
                         _BeyondPodPath = cardPath;
-                    else if (System.IO.File.Exists(System.IO.Path.Combine(Configuration.ApplicationInstallPath, "EvviDor.exe")))
-                        _BeyondPodPath = System.IO.Path.Combine(Configuration.ApplicationInstallPath, "EvviDor.exe");
+                    else if (System.IO.File.Exists(installedPath))
+                        _BeyondPodPath = installedPath;
                 }
                 return _BeyondPodPath; 
             }
