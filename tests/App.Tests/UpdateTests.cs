@@ -55,10 +55,12 @@ namespace App.Tests
         }
 
         /// <summary>
-        /// The last title the update set (the views may show their own title after it).
+        /// The last title the update set (the views may show their own title after it); the batch
+        /// may end on its thread just before it sets the title.
         /// </summary>
         private string LastTitle()
         {
+            m_App.WaitFor(() => m_Titles.Any(t => t.EndsWith("!")), 5000);
             return m_App.Ui(() => m_Titles.LastOrDefault(t => t.EndsWith("!")));
         }
 
@@ -123,7 +125,7 @@ namespace App.Tests
             Assert.Equal(0, Requests("fine.xml"));
 
             // Nothing failed any more: an empty batch has nothing to download.
-            m_App.Ui(delegate { CommandManager.CmdStartBatchUpdateForFailedFeeds(); });
+            m_App.Ui(delegate { m_Titles.Clear(); CommandManager.CmdStartBatchUpdateForFailedFeeds(); });
             WaitUntilIdle();
             Assert.Equal("Nothing to Download!", LastTitle());
         }
