@@ -169,9 +169,9 @@ namespace symenia.Mobile.BeyondScheduler.UI
                 {
                     TaskRepository.DeleteScheduledTaskFromDevice(action);
                 }
-                // This runs whatever the task's Active flag is. An edited task is therefore
-                // rescheduled on the device even if it was disabled.
-                TaskRepository.SetScheduledTaskToDevice(action);
+                // Only an active task goes back on the device.
+                if (action.Active)
+                    TaskRepository.SetScheduledTaskToDevice(action);
                 TasksView.Reload();
                 TaskRepository.SaveRepository();
             }

@@ -78,8 +78,8 @@ namespace symenia.Mobile.BeyondScheduler
 		/// </summary>
 		public static void TurnFlightModeOn()
 		{
-			Telephony phone = new Telephony();
-			phone.PhoneEnabled = false;
+			using (Telephony phone = new Telephony())
+				phone.PhoneEnabled = false;
 		}
 
 		/// <summary>
@@ -87,8 +87,8 @@ namespace symenia.Mobile.BeyondScheduler
 		/// </summary>
 		public static void TurnFlightModeOff()
 		{
-			Telephony phone = new Telephony();
-			phone.PhoneEnabled = true;
+			using (Telephony phone = new Telephony())
+				phone.PhoneEnabled = true;
 		}
 
 		/// <summary>

@@ -134,9 +134,12 @@ namespace Scheduler.Tests
                     ((TextBox)Member(ui, "Arguments")).Text = output;
                     Done(ui);
                 });
+                ((CheckBox)Member(dialog, "chkActive")).Checked = false;
                 Done(dialog);
             });
             Assert.Contains("/bin/touch|" + output, File.ReadAllText(Configuration.RepositoryFilePath));
+            // a task disabled in the dialog is not put back on the device
+            Assert.False(task.Event.ExistOnDevice);
 
             Click(_Form, "menuExecute_Click");
             for (int i = 0; i < 50 && !File.Exists(output); i++)

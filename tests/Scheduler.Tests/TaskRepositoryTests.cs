@@ -26,6 +26,10 @@ namespace Scheduler.Tests
             DateTime passed = DateTime.Now.AddMinutes(-30);
             Event daily = new Event(passed, 1, new TimeSpan(1, 0, 0, 0));
             Assert.Equal(passed.Date.AddDays(1).AddHours(passed.Hour).AddMinutes(passed.Minute), daily.StartTime);
+            // The steps count from the stored date: every other day from yesterday, and a start days ahead stays.
+            DateTime anchor = passed.Date.AddHours(passed.Hour).AddMinutes(passed.Minute);
+            Assert.Equal(anchor.AddDays(1), new Event(anchor.AddDays(-1), 2, new TimeSpan(1, 0, 0, 0)).StartTime);
+            Assert.Equal(anchor.AddDays(3), new Event(anchor.AddDays(3), 1, new TimeSpan(1, 0, 0, 0)).StartTime);
 
             // Without a step, a time that has passed gives no notification.
             ScheduledTask once = new ScheduledTask(new Event(passed, 0, new TimeSpan(1, 0, 0, 0)), new OperationWiFi());

@@ -1,6 +1,6 @@
 /*
  * Describes when a task fires: a time of day (hour and minute), a recurrence step of period times
- * interval, and the program to wake. StartTime moves the stored time onto today's date, then adds
+ * interval, and the program to wake. StartTime starts from the stored date and time, then adds
  * whole steps until the result is later than now, giving the next occurrence.
  * GetNotificationTrigger turns that time into an OpenNETCF time trigger whose argument is the task
  * ID. EventHandle records a registered notification, and a positive value means it exists on the
@@ -142,10 +142,9 @@ namespace symenia.Mobile.BeyondScheduler.Core.Objects
                 if (_StartTime == null)
                     return _StartTime;
 
-                DateTime now = DateTime.Now;
-                // Rewrites the stored field itself, so only the hour and minute survive and the
-                // stored date always becomes today.
-                _StartTime = new DateTime(now.Year, now.Month, now.Day, _StartTime.Value.Hour, _StartTime.Value.Minute, 0);
+                // Rewrites the stored field itself, so seconds and smaller parts are zeroed; the
+                // stored date stays, as the anchor of the steps.
+                _StartTime = new DateTime(_StartTime.Value.Year, _StartTime.Value.Month, _StartTime.Value.Day, _StartTime.Value.Hour, _StartTime.Value.Minute, 0);
 
                 return _StartTime;
             }

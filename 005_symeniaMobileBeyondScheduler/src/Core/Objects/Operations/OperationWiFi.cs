@@ -150,7 +150,9 @@ namespace symenia.Mobile.BeyondScheduler.Core.Objects.Operations
         private string getRegistryKey()
         {
             RegistryKey localMachine = Registry.LocalMachine;
-            string[] suspendKeyNames = localMachine.OpenSubKey(@"System\CurrentControlSet\Control\Power\State\Suspend").GetSubKeyNames();
+            string[] suspendKeyNames;
+            using (RegistryKey suspendKey = localMachine.OpenSubKey(@"System\CurrentControlSet\Control\Power\State\Suspend"))
+                suspendKeyNames = suspendKey.GetSubKeyNames();
             // Takes the first subkey name in the order the registry returns them and uses it as
             // the text to match against device names.
             return suspendKeyNames.GetValue(0).ToString();
@@ -161,8 +163,11 @@ namespace symenia.Mobile.BeyondScheduler.Core.Objects.Operations
             RegistryKey localMachine = Registry.LocalMachine;
             // Returns value names, not subkey names, of the State key; each one is treated as a
             // candidate device name.
-            string[] adapterNames = localMachine.OpenSubKey(@"System\CurrentControlSet\Control\Power\State").GetValueNames();
-            return adapterNames;
+            using (RegistryKey stateKey = localMachine.OpenSubKey(@"System\CurrentControlSet\Control\Power\State"))
+            {
+                string[] adapterNames = stateKey.GetValueNames();
+                return adapterNames;
+            }
         }
 
         public override bool Equals(object obj)
