@@ -102,14 +102,16 @@ namespace FeedCore.Tests
         public void TtsViewWritesTheTextFormAndTheRssViewStaysHtml()
         {
             Feed feed = AddFeed("Talk", null, "http://h.invalid/talk.xml");
-            RssFeed rss = CacheFeed(feed, Item("Spoken title", null, "<p>Spoken <b>text</b></p>"));
+            RssFeed rss = CacheFeed(feed, Item("Spoken title", null, "<p>Spoken <b>text</b></p>"), Item("Long", null, new string('x', 2000)));
 
-            Build(rss, feed, 60, false);
+            Assert.True(Pages(rss, feed, 1, false).Count > 1);
             string tts = Path.Combine(DownloadRoot, "tts.txt");
-            RssTemplatingEngine.BuildTTSView(tts, rss, feed, 600, false);
-            string text = File.ReadAllText(tts);
+            RssTemplatingEngine.BuildTTSView(tts, rss, feed, 1, false);
+            string text = File.ReadAllText(tts) + File.ReadAllText(Path.Combine(DownloadRoot, "tts1.txt"));
             Assert.Contains("Spoken title", text);
             Assert.Contains("Spoken text", text);
+            Assert.Contains("Continued in the next part.", text);
+            Assert.Contains("Continued from the previous part.", text);
             Assert.DoesNotContain("<", text);
 
             Assert.Contains("<p>Spoken <b>text</b></p>", Build(rss, feed, 60, false));

@@ -22,9 +22,6 @@ namespace symenia.Mobile.EvviDor.FeedCore.RSS
         const string ITEM_DESC_VISIBILITY_IMG_EXPANDED = "hdr_exp.png";
         #endregion
 
-        // The template classes cache one template each, whatever its type: the type loaded last.
-        private static TemplateBase.TemplateTypes? m_LoadedTemplateType;
-
         #region Feed pages
         /// <summary>
         /// Writes the feed page to savePath (further pages beside it) once it exceeds pageSize KB;
@@ -45,8 +42,6 @@ namespace symenia.Mobile.EvviDor.FeedCore.RSS
 
         private static void BuildView(TemplateBase.TemplateTypes type, string savePath, RssFeed rssFeed, Feed feed, int pageSize, bool hideRead)
         {
-            UseTemplatesOf(type);
-
             DocumentTemplate doc = new DocumentTemplate(savePath, pageSize, type);
             doc.IsAggregateFeed = feed.IsAggregate;
             doc.HideReadItems = hideRead;
@@ -140,20 +135,6 @@ namespace symenia.Mobile.EvviDor.FeedCore.RSS
             itemTmpl.DescriptionVisibilityToggleImage = Path.Combine(Configuration.RssTemplatesImagePath,
                 collapsed ? ITEM_DESC_VISIBILITY_IMG_COLLAPSED : ITEM_DESC_VISIBILITY_IMG_EXPANDED);
             return itemTmpl;
-        }
-
-        private static void UseTemplatesOf(TemplateBase.TemplateTypes type)
-        {
-            if (m_LoadedTemplateType == type)
-                return;
-            DocumentTemplate.RefreshTemplate();
-            FeedTemplate.RefreshTemplate();
-            FeedItemTemplate.RefreshTemplate();
-            FeedOldTemplate.RefreshTemplate();
-            FeedLastUpdateTemplate.RefreshTemplate();
-            NextPageTemplate.RefreshTemplate();
-            PrevPageTemplate.RefreshTemplate();
-            m_LoadedTemplateType = type;
         }
         #endregion
 

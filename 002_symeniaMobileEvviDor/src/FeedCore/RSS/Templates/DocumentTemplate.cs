@@ -7,7 +7,8 @@ using System.Collections.Generic;
 namespace symenia.Mobile.EvviDor.FeedCore.RSS.Templates {
 
 	public class DocumentTemplate : TemplateBase {
-		private static List<KeyValuePair<string, string>> m_Template;
+		// One template for each TemplateTypes value.
+		private static List<KeyValuePair<string, string>>[] m_Template = new List<KeyValuePair<string, string>>[2];
 		private static int m_ItemsContentIndex = -1;
 
 		private readonly List<FeedItemTemplate> m_Items = new List<FeedItemTemplate>();
@@ -41,11 +42,11 @@ namespace symenia.Mobile.EvviDor.FeedCore.RSS.Templates {
 
 		public override List<KeyValuePair<string, string>> Template {
 			get {
-				if (DocumentTemplate.m_Template == null) {
+				if (DocumentTemplate.m_Template[(int)m_TemplateType] == null) {
 					m_TemplateFileName = "RSSDocument.htm";
-					DocumentTemplate.m_Template = base.LoadTemplate();
+					DocumentTemplate.m_Template[(int)m_TemplateType] = base.LoadTemplate();
 				}
-				return DocumentTemplate.m_Template;
+				return DocumentTemplate.m_Template[(int)m_TemplateType];
 			}
 		}
 
@@ -217,7 +218,7 @@ namespace symenia.Mobile.EvviDor.FeedCore.RSS.Templates {
 		}
 
 		public static void RefreshTemplate() {
-            DocumentTemplate.m_Template = null;
+            DocumentTemplate.m_Template = new List<KeyValuePair<string, string>>[2];
 		}
 	}
 }

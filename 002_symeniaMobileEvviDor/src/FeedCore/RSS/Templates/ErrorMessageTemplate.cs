@@ -5,7 +5,8 @@ namespace symenia.Mobile.EvviDor.FeedCore.RSS.Templates
     // Template control for details of error
     public class ErrorMessageTemplate : InfoMessageTemplate
     {
-        private static List<KeyValuePair<string, string>> m_Template = null;
+        // One template for each TemplateTypes value.
+        private static List<KeyValuePair<string, string>>[] m_Template = new List<KeyValuePair<string, string>>[2];
         public ErrorMessageTemplate(TemplateTypes type)
             : base(type)
         {
@@ -14,13 +15,13 @@ namespace symenia.Mobile.EvviDor.FeedCore.RSS.Templates
         {
             get
             {
-                if (m_Template == null)
+                if (m_Template[(int)m_TemplateType] == null)
                 {
                     m_TemplateFileName = "ErrorMessage.htm";
-                    m_Template = LoadTemplate();
+                    m_Template[(int)m_TemplateType] = LoadTemplate();
                 }
 
-                return m_Template;
+                return m_Template[(int)m_TemplateType];
             }
         }
         public string Message

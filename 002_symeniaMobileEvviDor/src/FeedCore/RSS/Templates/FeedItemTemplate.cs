@@ -13,18 +13,19 @@ namespace symenia.Mobile.EvviDor.FeedCore.RSS.Templates
         private bool m_InHistory = false;
         private static readonly string m_OwnerEmail = Microsoft.WindowsMobile.Status.SystemState.OwnerEmail;
 
-        private static List<KeyValuePair<string, string>> m_Template = null;
+        // One template for each TemplateTypes value.
+        private static List<KeyValuePair<string, string>>[] m_Template = new List<KeyValuePair<string, string>>[2];
         public override List<KeyValuePair<string, string>> Template
         {
             get
             {
-                if (m_Template == null)
+                if (m_Template[(int)m_TemplateType] == null)
                 {
                     m_TemplateFileName = "RSSFeedItem.htm";
-                    m_Template = LoadTemplate();
+                    m_Template[(int)m_TemplateType] = LoadTemplate();
                 }
 
-                return m_Template;
+                return m_Template[(int)m_TemplateType];
             }
         }
 
@@ -198,7 +199,7 @@ namespace symenia.Mobile.EvviDor.FeedCore.RSS.Templates
 
         public static void RefreshTemplate()
         {
-            m_Template = null;
+            m_Template = new List<KeyValuePair<string, string>>[2];
         }
     }
 }

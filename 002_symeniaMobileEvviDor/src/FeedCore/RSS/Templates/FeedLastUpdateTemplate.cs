@@ -3,17 +3,18 @@ using System.Collections.Generic;
 namespace symenia.Mobile.EvviDor.FeedCore.RSS.Templates {
     public class FeedLastUpdateTemplate : TemplateBase {
 
-        private static List<KeyValuePair<string, string>> m_Template;
+        // One template for each TemplateTypes value.
+        private static List<KeyValuePair<string, string>>[] m_Template = new List<KeyValuePair<string, string>>[2];
 
         public FeedLastUpdateTemplate(TemplateBase.TemplateTypes type) : base(type) {}
 
         public override List<KeyValuePair<string, string>> Template {
             get {
-                if (FeedLastUpdateTemplate.m_Template == null) {
+                if (FeedLastUpdateTemplate.m_Template[(int)m_TemplateType] == null) {
                     m_TemplateFileName = "FeedLastUpdate.htm";
-                    FeedLastUpdateTemplate.m_Template = base.LoadTemplate();
+                    FeedLastUpdateTemplate.m_Template[(int)m_TemplateType] = base.LoadTemplate();
                 }
-                return FeedLastUpdateTemplate.m_Template;
+                return FeedLastUpdateTemplate.m_Template[(int)m_TemplateType];
             }
         }
 
@@ -23,7 +24,7 @@ namespace symenia.Mobile.EvviDor.FeedCore.RSS.Templates {
         }
 
         public static void RefreshTemplate() {
-            FeedLastUpdateTemplate.m_Template = null;
+            FeedLastUpdateTemplate.m_Template = new List<KeyValuePair<string, string>>[2];
         }
     }
 }

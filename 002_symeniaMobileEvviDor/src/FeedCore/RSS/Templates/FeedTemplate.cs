@@ -5,7 +5,8 @@ namespace symenia.Mobile.EvviDor.FeedCore.RSS.Templates
     // Template control for feeds in data viewer template (i.e displays Feed)
     public class FeedTemplate : TemplateBase
     {
-        private static List<KeyValuePair<string, string>> m_Template = null;
+        // One template for each TemplateTypes value.
+        private static List<KeyValuePair<string, string>>[] m_Template = new List<KeyValuePair<string, string>>[2];
 
         public FeedTemplate(TemplateTypes type)
             : base(type)
@@ -15,13 +16,13 @@ namespace symenia.Mobile.EvviDor.FeedCore.RSS.Templates
         {
             get
             {
-                if (m_Template == null)
+                if (m_Template[(int)m_TemplateType] == null)
                 {
                     m_TemplateFileName = "RSSFeed.htm";
-                    m_Template = LoadTemplate();
+                    m_Template[(int)m_TemplateType] = LoadTemplate();
                 }
 
-                return m_Template;
+                return m_Template[(int)m_TemplateType];
             }
         }
         public string Title
@@ -66,7 +67,7 @@ namespace symenia.Mobile.EvviDor.FeedCore.RSS.Templates
         }
         public static void RefreshTemplate()
         {
-            m_Template = null;
+            m_Template = new List<KeyValuePair<string, string>>[2];
         }
     }
 }

@@ -7,7 +7,8 @@ namespace symenia.Mobile.EvviDor.FeedCore.RSS.Templates
     // Template control for message displayed when there are no feeds
     public class InfoMessageTemplate : TemplateBase
     {
-        private static List<KeyValuePair<string, string>> m_Template = null;
+        // One template for each TemplateTypes value.
+        private static List<KeyValuePair<string, string>>[] m_Template = new List<KeyValuePair<string, string>>[2];
         public InfoMessageTemplate(TemplateTypes type)
             : base(type)
         {
@@ -17,13 +18,13 @@ namespace symenia.Mobile.EvviDor.FeedCore.RSS.Templates
         {
             get
             {
-                if (m_Template == null)
+                if (m_Template[(int)m_TemplateType] == null)
                 {
                     m_TemplateFileName = "InfoMessage.htm";
-                    m_Template = LoadTemplate();
+                    m_Template[(int)m_TemplateType] = LoadTemplate();
                 }
 
-                return m_Template;
+                return m_Template[(int)m_TemplateType];
             }
         }
         public string FeedName
@@ -56,7 +57,7 @@ namespace symenia.Mobile.EvviDor.FeedCore.RSS.Templates
 
         public static void RefreshTemplate()
         {
-            m_Template = null;
+            m_Template = new List<KeyValuePair<string, string>>[2];
         }
     }
 }

@@ -9,9 +9,9 @@ namespace symenia.Mobile.EvviDor.FeedCore.RSS.Templates
     {
         #region class vars and properties
         /// <summary>
-        /// Template containing the content.
+        /// Template containing the content, one for each TemplateTypes value.
         /// </summary>
-        private static List<KeyValuePair<string, string>> m_Template;
+        private static List<KeyValuePair<string, string>>[] m_Template = new List<KeyValuePair<string, string>>[2];
 
         /// <summary>
         /// Gets the template.
@@ -20,12 +20,12 @@ namespace symenia.Mobile.EvviDor.FeedCore.RSS.Templates
         {
             get
             {
-                if (m_Template == null)
+                if (m_Template[(int)m_TemplateType] == null)
                 {
                     m_TemplateFileName = "PrevPage.htm";
-                    m_Template = this.LoadTemplate();
+                    m_Template[(int)m_TemplateType] = this.LoadTemplate();
                 }
-                return m_Template;
+                return m_Template[(int)m_TemplateType];
             }
         }
 
@@ -52,7 +52,7 @@ namespace symenia.Mobile.EvviDor.FeedCore.RSS.Templates
         /// </summary>
         public static void RefreshTemplate()
         {
-            m_Template = null;
+            m_Template = new List<KeyValuePair<string, string>>[2];
         }
     }
 }
