@@ -185,7 +185,7 @@ namespace symenia.Mobile.EvviDor.FeedCore.ID3v2 {
                 _Flags = (ID3v2Flags)_ID3File.ReadByte();
                 _ID3BlockSize = _ID3File.ReadSize();
 
-                if (_Flags == ID3v2Flags.Unsynchronisation)
+                if ((_Flags & ID3v2Flags.Unsynchronisation) == ID3v2Flags.Unsynchronisation)
                     _ID3File.SwitchToResyncronizedStream(_ID3BlockSize);
 
                 ReadFrames();
@@ -229,7 +229,7 @@ namespace symenia.Mobile.EvviDor.FeedCore.ID3v2 {
                 else
                     Flags = 0;
                 //Bad data check
-                if (bytesLeft > (1 << 28)) //bigger than 256Mb
+                if (FrameSize > (1 << 28)) //bigger than 256Mb
                     throw new ApplicationException("This file contain frame that have more than 256MB data");
 
 
@@ -247,8 +247,8 @@ namespace symenia.Mobile.EvviDor.FeedCore.ID3v2 {
                 else
                     break;
 
-                //down 10 for the 10 byte header + frame length
-                bytesLeft -= FrameSize + 10;
+                //down the frame header (10 bytes, 6 in v2.2) + frame length
+                bytesLeft -= FrameSize + (IdSize == 3 ? 6 : 10);
             }
         }
 
