@@ -23,7 +23,7 @@ namespace symenia.Mobile.EvviDor.FeedCore.SysIntegration
             {
                 _GoogleCookies = null;
                 CallGoolge(GetLoginUrl(username, password), false);
-                return true;
+                return IsLoggedIn;
             }
         }
 
@@ -78,6 +78,7 @@ namespace symenia.Mobile.EvviDor.FeedCore.SysIntegration
                 throw;
             } 
             catch { 
+                throw;
             }
             finally
             {
@@ -168,7 +169,7 @@ namespace symenia.Mobile.EvviDor.FeedCore.SysIntegration
                     }
                 }
 
-                Feed newFeed = new Feed(Guid.NewGuid(), rootFeed);
+                Feed newFeed = new Feed(Guid.NewGuid(), holdingFeed);
 
                 newFeed.Name = feedObj.Title;
                 newFeed.FeedUrl = feedObj.GetIDAsUrl();
