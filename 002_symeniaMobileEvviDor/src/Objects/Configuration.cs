@@ -211,9 +211,15 @@ namespace symenia.Mobile.EvviDor.Objects
       get
       {
         String k = m_settings.Get("LastActiveScreen");
-        // A stored value that is not an integer makes this getter throw FormatException, and so
-        // does the setter, which reads the getter first.
-        return k == null ? 0 : Int32.Parse(k);
+        try
+        {
+          // A missing key or a stored value that is not an integer reads as 0.
+          return k == null ? 0 : Int32.Parse(k);
+        }
+        catch
+        {
+          return 0;
+        }
       }
       set
       {
@@ -664,9 +670,9 @@ namespace symenia.Mobile.EvviDor.Objects
       catch (Exception ex)
       {
         FeedCore.CoreHelper.WriteLogEntry("Unable to save the application seetings! Reason:" + ex.Message);
+        // The flag stays set, so the next save writes the changes again.
+        return;
       }
-      // The flag is cleared even when writing failed, so another save writes nothing until some
-      // setting changes again.
       m_SettingsChanged = false;
 
     } 

@@ -91,8 +91,8 @@ namespace symenia.Mobile.EvviDor.Objects
       object value = oProp.GetValue(i_start, null);
 
       // Recursion stops at the last segment, so a path with one segment returns the first
-      // property's value directly.
-      if (i_level < m_Path.Length - 1)
+      // property's value directly; a null on the way is the value, sorted as Compare sorts nulls.
+      if (value != null && i_level < m_Path.Length - 1)
       {
         return GetValue(i_level + 1, value);
       }

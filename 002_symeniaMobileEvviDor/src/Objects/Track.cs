@@ -332,11 +332,11 @@ namespace symenia.Mobile.EvviDor.Objects
         {
             TimeSpan time = new TimeSpan(0, 0, (int)i_time);
 
-            if (time.TotalHours > 1)
+            if (time.TotalHours >= 1)
             {
                 return string.Format("{0:D}:{1:D2}m", time.Hours, time.Minutes);
             }
-            if (time.TotalMinutes > 1)
+            if (time.TotalMinutes >= 1)
             {
                 return string.Format("{0:D}:{1:D2}s", time.Minutes, time.Seconds);
             }

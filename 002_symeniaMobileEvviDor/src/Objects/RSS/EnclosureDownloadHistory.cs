@@ -56,7 +56,7 @@ namespace symenia.Mobile.EvviDor.Objects.RSS
                 {
                     fileStream = File.OpenRead(Configuration.EnclosureDownloadHistoryFilePath);
                     BinaryReader br = new BinaryReader(fileStream); 
-                    while (br.PeekChar() != -1)
+                    while (fileStream.Position < fileStream.Length)
                     {
                         int hashCode;
                         long timeStamp;
@@ -91,7 +91,7 @@ namespace symenia.Mobile.EvviDor.Objects.RSS
                 FileStream fileStream = null;
                 try
                 {
-                    fileStream = File.OpenWrite(tempFileName);
+                    fileStream = File.Create(tempFileName);
                     BinaryWriter bw = new BinaryWriter(fileStream);
                     foreach (KeyValuePair<int, long> entry in History)
                     {
@@ -103,6 +103,7 @@ namespace symenia.Mobile.EvviDor.Objects.RSS
                 catch (Exception e)
                 {
                     CoreHelper.WriteLogEntry("Unable to save download history. Reason: " + e.Message);
+                    return;
                 }
                 finally
                 {

@@ -120,15 +120,16 @@ namespace symenia.Mobile.EvviDor.Objects.RSS
 		protected static DateTime? ReadDateTime (XmlReader reader)
 		{
 			string value = ReadElementString(reader);
-			string[] acceptedStamps = {"ddd, dd MMM yyyy HH:mm:ss", "ddd, d MMM yyyy HH:mm:ss"};
+			string[] acceptedStamps = {"ddd, dd MMM yyyy HH:mm:ss", "ddd, d MMM yyyy HH:mm:ss", "ddd, dd MMM yyyy HH:mm:ss zzz", "ddd, d MMM yyyy HH:mm:ss zzz"};
 
-			// Sat, 30 Apr 2005 16:46:00 GMT
+			// Sat, 30 Apr 2005 16:46:00 GMT: a zone name is cut off; a numeric offset (+0200) is parsed
+			// and the time given in GMT.
 
 			try
 			{
 				IFormatProvider provider = new CultureInfo("en-US", true);				
-				string paramDate = value.Substring(0, value.Length-4 ).Trim();
-				DateTime pubDate = DateTime.ParseExact(paramDate, acceptedStamps, provider, DateTimeStyles.AllowWhiteSpaces);
+				string paramDate = (char.IsLetter(value, value.Length-1) ? value.Substring(0, value.Length-4 ) : value).Trim();
+				DateTime pubDate = DateTime.ParseExact(paramDate, acceptedStamps, provider, DateTimeStyles.AllowWhiteSpaces | DateTimeStyles.AdjustToUniversal);
 				return pubDate;
 
 			}

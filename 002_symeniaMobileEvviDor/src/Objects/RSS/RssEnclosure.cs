@@ -20,6 +20,7 @@ namespace symenia.Mobile.EvviDor.Objects.RSS
         {
             m_url = url;
             m_length = startSize;
+            m_DownloadPath = Configuration.EnclosureDownloadPath;
         }
 
         public RssEnclosure(string i_DownloadPath)
