@@ -1,5 +1,7 @@
 using System;
+using System.Globalization;
 using System.IO;
+using System.Threading;
 using System.Windows.Forms;
 using System.Xml;
 using symenia.Mobile.EvviDor.FeedCore;
@@ -27,25 +29,54 @@ namespace FeedCore.Tests
             string dir = MakeFolder("Round", "a.mp3", "b.mp3");
             Feed feed = AddFeed("Round trip", dir, null);
             feed.Categories.Primary = CategoryManager.GetCategoryByValue("News");
-            feed.Tracks[0].PlayedTime = 12;
+            feed.Tracks[0].PlayedTime = 12.5;
             feed.Tracks[1].MarkPlayed();
             Configuration.TracksSortOrder = CoreHelper.SortOrder.ByDateDesc;
             Configuration.SaveSettings();
 
-            FeedRepository.Refresh();
+            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");  // "," as decimal separator
+            try { FeedRepository.Refresh(); }
+            finally { Thread.CurrentThread.CurrentCulture = culture; }
 
             Feed loaded = FeedRepository.GetFeedById(feed.ID);
             Assert.NotSame(feed, loaded);
             Assert.Equal("Round trip", loaded.Name);
             Assert.Equal("News", loaded.Categories.Primary.Value);
             Track a = FeedRepository.GetTrackByPath(Path.Combine(dir, "a.mp3"));
-            Assert.Equal(12, a.PlayedTime);
+            Assert.Equal(12.5, a.PlayedTime);
             Assert.True(FeedRepository.GetTrackByPath(Path.Combine(dir, "b.mp3")).IsPlayed);
             Assert.Equal(29, FeedRepository.GetTrackByPath(Path.Combine(named, Path.GetFileName(episode.TrackPath))).PlayedTime);
             XmlDocument settings = new XmlDocument();
             settings.Load(Path.Combine(InstallPath, "Settings.xml"));
             Assert.Equal("3", settings.SelectSingleNode("//add[@key='TracksSortOrder']/@value").Value);
             Assert.Contains(feed.ID.ToString(), File.ReadAllText(Configuration.TrackStatePath));
+        }
+
+        [Fact]
+        public void SavesThatCannotWriteTheirTempFileKeepTheLastSavedFile()
+        {
+            Feed feed = AddFeed("Kept", MakeFolder("Kept"), null);
+            EnclosureDownloadHistory.AddEnclosure("kept.mp3");
+            EnclosureDownloadHistory.SaveHistory();
+            ItemReadHistory.AddItem(feed.ID, 1);
+            ItemReadHistory.SaveHistory();
+            EnclosureDownloadHistory.AddEnclosure("more.mp3");
+            ItemReadHistory.AddItem(feed.ID, 2);
+            // An empty temp file held open by a reader: no save can write it.
+            string[] files = { Configuration.TrackStatePath, Configuration.EnclosureDownloadHistoryFilePath, Configuration.ItemHistoryFilePath };
+            FileStream[] held = Array.ConvertAll(new[] { files[0] + ".bak", files[1] + ".tmp", files[2] + ".tmp" }, t =>
+                { File.WriteAllText(t, ""); return new FileStream(t, FileMode.Open, FileAccess.Read, FileShare.Read); });
+            try
+            {
+                FeedRepository.SaveRepository();
+                EnclosureDownloadHistory.SaveHistory();
+                ItemReadHistory.SaveHistory();
+            }
+            finally { Array.ForEach(held, s => s.Close()); }
+
+            foreach (string f in files)
+                Assert.NotEqual(0, new FileInfo(f).Length);
         }
 
         [Fact]

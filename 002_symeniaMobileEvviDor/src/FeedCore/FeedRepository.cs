@@ -155,6 +155,7 @@ namespace symenia.Mobile.EvviDor.FeedCore
             {
                 string tempFile = m_repositoryStatePath + ".bak";
                 XmlTextWriter tw = null;
+                bool written = false;
                 try
                 {
                     tw = new XmlTextWriter(tempFile, Encoding.UTF8);
@@ -169,8 +170,8 @@ namespace symenia.Mobile.EvviDor.FeedCore
                         {
                             tw.WriteStartElement("track");
                             tw.WriteAttributeString("path", t.TrackPath);
-                            tw.WriteAttributeString("totalTime", t.TotalTime.ToString());
-                            tw.WriteAttributeString("playedTime", t.PlayedTime.ToString());
+                            tw.WriteAttributeString("totalTime", XmlConvert.ToString(t.TotalTime));
+                            tw.WriteAttributeString("playedTime", XmlConvert.ToString(t.PlayedTime));
                             tw.WriteAttributeString("name", t.Name);
                             tw.WriteAttributeString("played", t.IsPlayed ? "1" : "0");
                             tw.WriteAttributeString("protocol", t.Protocol);
@@ -211,6 +212,7 @@ namespace symenia.Mobile.EvviDor.FeedCore
 
                     tw.WriteEndElement();  // end store
                     tw.Close();
+                    written = true;
                 }
                 catch (Exception ex)
                 {
@@ -224,7 +226,9 @@ namespace symenia.Mobile.EvviDor.FeedCore
 
                 try
                 {
-                    File.Copy(tempFile, m_repositoryStatePath, true);
+                    // a state file written only in part does not replace the last good one
+                    if (written)
+                        File.Copy(tempFile, m_repositoryStatePath, true);
                 }
                 catch (Exception ex)
                 {

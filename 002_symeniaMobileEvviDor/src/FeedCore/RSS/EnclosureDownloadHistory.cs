@@ -74,7 +74,7 @@ namespace symenia.Mobile.EvviDor.FeedCore.RSS {
                 string tmpSaveFile = Configuration.EnclosureDownloadHistoryFilePath + ".tmp";
                 FileStream fs = null;
                 try {
-                    fs = File.OpenWrite(tmpSaveFile);
+                    fs = File.Create(tmpSaveFile);
                     BinaryWriter bw = new BinaryWriter(fs);
                     foreach (KeyValuePair<int, long> kp in History) {
                         bw.Write(kp.Key);
@@ -84,6 +84,7 @@ namespace symenia.Mobile.EvviDor.FeedCore.RSS {
                 }
                 catch (Exception ex) {
                     CoreHelper.WriteLogEntry("Unable to save download history. Reason: " + ex.Message);
+                    return;     // the history file stays as it was
                 } finally {
                     if (fs != null) fs.Close();
                 }

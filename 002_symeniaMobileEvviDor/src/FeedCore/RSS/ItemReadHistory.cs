@@ -31,11 +31,14 @@ namespace symenia.Mobile.EvviDor.FeedCore.RSS
             if (HasEntryFor(feedID, itemID))
                 return;
 
-            if (!History.ContainsKey(feedID))
-                History[feedID] = new List<int>();
+            lock (History)
+            {
+                if (!History.ContainsKey(feedID))
+                    History[feedID] = new List<int>();
 
-            History[feedID].Add(itemID);
-            MarkModified();
+                History[feedID].Add(itemID);
+                MarkModified();
+            }
             AutoSaveHistory();
         }
 
@@ -44,8 +47,11 @@ namespace symenia.Mobile.EvviDor.FeedCore.RSS
             if (!HasEntryFor(feedID, itemID))
                 return;
 
-            History[feedID].Remove(itemID);
-            MarkModified();
+            lock (History)
+            {
+                History[feedID].Remove(itemID);
+                MarkModified();
+            }
             AutoSaveHistory();
         }
 
@@ -54,14 +60,20 @@ namespace symenia.Mobile.EvviDor.FeedCore.RSS
             if (!History.ContainsKey(feedID))
                 return;
 
-            History.Remove(feedID);
-            MarkModified();
+            lock (History)
+            {
+                History.Remove(feedID);
+                MarkModified();
+            }
         }
 
         public static void ClearHistory()
         {
-            History.Clear();
-            MarkModified();
+            lock (History)
+            {
+                History.Clear();
+                MarkModified();
+            }
         }
 
         public static void PurgeOldRecordsForFeed(RssFeed feed)
@@ -101,7 +113,7 @@ namespace symenia.Mobile.EvviDor.FeedCore.RSS
         		FileStream fs = null;
         		try
         		{
-        			fs = File.OpenWrite(tempPath);
+        			fs = File.Create(tempPath);
 
         			BinaryWriter bw = new BinaryWriter(fs);
 
@@ -119,6 +131,7 @@ namespace symenia.Mobile.EvviDor.FeedCore.RSS
         		catch (Exception ex)
         		{
         			CoreHelper.WriteLogEntry("Unable to save item history. Reason: " + ex.Message);
+        			return;     // the history file stays as it was
         		}
         		finally
         		{
