@@ -48,6 +48,7 @@ namespace FeedCore.Tests
                 "<link rel=\"enclosure\" href=\"" + Server.BaseUrl + "three.mp3\"/></entry></feed>");
             WriteAudio(Path.Combine(Server.Root, "three.mp3"), "Episode three", DateTime.Now);
             FeedList feeds = AddFeeds("Show", Server.BaseUrl + "show.xml", "News", Server.BaseUrl + "news.atom?gzip");
+            File.WriteAllText(Path.Combine(feeds[0].FeedPath, "two.mp3"), "stopped");  // resumed; the server sends it whole
             int progress = 0;
             RssFeedUpdateManager.FeedChangedEvent onProgress = delegate { progress++; };
             RssFeedUpdateManager.FeedUpdateProgress += onProgress;

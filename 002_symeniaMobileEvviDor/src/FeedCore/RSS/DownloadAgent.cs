@@ -201,6 +201,8 @@ namespace symenia.Mobile.EvviDor.FeedCore.RSS
 				int startTicks = Environment.TickCount;
 				CoreHelper.WriteTraceEntry(">> Sending Request...");
 				m_WebResponse = (HttpWebResponse)m_WebRequest.GetResponse();
+				if (m_WebResponse.StatusCode != HttpStatusCode.PartialContent)
+					offset = 0;		// the whole resource came: it replaces the file, not appends to it
 				int firstBytesRead = Environment.TickCount;
 
 				// statistics
