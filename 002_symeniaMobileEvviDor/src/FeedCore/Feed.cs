@@ -105,12 +105,13 @@ namespace symenia.Mobile.EvviDor.FeedCore
             get { return (m_KeepEnclosuresDuration == null ? Configuration.GlobalKeepEnclosuresDuration : (TimeSpan)m_KeepEnclosuresDuration); }
             set
             {
-                if (m_KeepEnclosuresDuration == Configuration.GlobalKeepEnclosuresDuration)
-                    m_KeepEnclosuresDuration = null;
+                TimeSpan? newValue = value;
+                if (value == Configuration.GlobalKeepEnclosuresDuration)
+                    newValue = null;
 
-                if (m_KeepEnclosuresDuration != value)
+                if (m_KeepEnclosuresDuration != newValue)
                 {
-                    m_KeepEnclosuresDuration = value;
+                    m_KeepEnclosuresDuration = newValue;
                     MarkModified();
                 }
             }
@@ -127,12 +128,13 @@ namespace symenia.Mobile.EvviDor.FeedCore
             }
             set
             {
-                if (m_MaxEnclosures == Configuration.GlobalMaxEnclosures)
-                    m_MaxEnclosures = null;
+                int? newValue = value;
+                if (value == Configuration.GlobalMaxEnclosures)
+                    newValue = null;
 
-                if (m_MaxEnclosures != value)
+                if (m_MaxEnclosures != newValue)
                 {
-                    m_MaxEnclosures = value;
+                    m_MaxEnclosures = newValue;
                     MarkModified();
                 }
             }
@@ -199,7 +201,7 @@ namespace symenia.Mobile.EvviDor.FeedCore
 
                 if (m_Path != pathValue)
                 {
-                    m_Path = value;
+                    m_Path = pathValue;
                     MarkModified();
                 }
             }
@@ -560,12 +562,13 @@ namespace symenia.Mobile.EvviDor.FeedCore
             }
             set
             {
-                if (m_MaxEnclosuresToDownload == Configuration.GlobalMaxEnclosuresToOneStepDownload)
-                    m_MaxEnclosuresToDownload = null;
+                int? newValue = value;
+                if (value == Configuration.GlobalMaxEnclosuresToOneStepDownload)
+                    newValue = null;
 
-                if (m_MaxEnclosuresToDownload != value)
+                if (m_MaxEnclosuresToDownload != newValue)
                 {
-                    m_MaxEnclosuresToDownload = value;
+                    m_MaxEnclosuresToDownload = newValue;
                     MarkModified();
                 }
             }
@@ -732,12 +735,13 @@ namespace symenia.Mobile.EvviDor.FeedCore
             }
             set
             {
-                if (m_NumToIncludeInWhatIsNew == Configuration.GlobalNumItemsToIncludeInWhatIsNew)
-                    m_NumToIncludeInWhatIsNew = null;
+                int? newValue = value;
+                if (value == Configuration.GlobalNumItemsToIncludeInWhatIsNew)
+                    newValue = null;
 
-                if (m_NumToIncludeInWhatIsNew != value)
+                if (m_NumToIncludeInWhatIsNew != newValue)
                 {
-                    m_NumToIncludeInWhatIsNew = value;
+                    m_NumToIncludeInWhatIsNew = newValue;
                     MarkModified();
                 }
             }
@@ -796,7 +800,7 @@ namespace symenia.Mobile.EvviDor.FeedCore
         // override object.GetHashCode
         public override int GetHashCode()
         {
-            return m_FeedID.GetHashCode();
+            return ID.GetHashCode();
         }
 
 
