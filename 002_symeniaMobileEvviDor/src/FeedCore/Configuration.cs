@@ -3,6 +3,7 @@ using System.Text;
 using System.Collections.Specialized;
 using System.IO;
 using System.Reflection;
+using System.Security.Cryptography;
 using System.Globalization;
 using Microsoft.Win32;
 using System.Xml;
@@ -838,14 +839,19 @@ namespace symenia.Mobile.EvviDor.FeedCore
         {
             get
             {
-                String val = m_settings.Get("GoogleReaderPassword");
+                // Kept protected for the user; a plain value, as older settings files hold, is read as it is.
+                String val = m_settings.Get("GoogleReaderPasswordProtected");
+                if (val != null)
+                    return Encoding.UTF8.GetString(ProtectedData.Unprotect(Convert.FromBase64String(val), null, DataProtectionScope.CurrentUser));
+                val = m_settings.Get("GoogleReaderPassword");
                 return val ?? String.Empty;
             }
             set
             {
                 if (GoogleReaderPassword == value)
                     return;
-                m_settings.Set("GoogleReaderPassword", value);
+                m_settings.Remove("GoogleReaderPassword");
+                m_settings.Set("GoogleReaderPasswordProtected", Convert.ToBase64String(ProtectedData.Protect(Encoding.UTF8.GetBytes(value ?? String.Empty), null, DataProtectionScope.CurrentUser)));
                 m_SettingsChanged = true;
             }
         }
@@ -1024,7 +1030,10 @@ namespace symenia.Mobile.EvviDor.FeedCore
         public static String GetDefaultBrowserCommandLine()
         {
             RegistryKey fileExtKey = Registry.ClassesRoot.OpenSubKey(".htm");
+            if (fileExtKey == null)
+                return null;
             String classDef = fileExtKey.GetValue("", "") as String;
+            fileExtKey.Close();
             if (String.IsNullOrEmpty(classDef))
                 return null;
             String commandLine = Registry.GetValue(String.Format(@"{0}\{1}\Shell\Open\Command", Registry.ClassesRoot.Name, classDef), "", "") as String;
@@ -1106,13 +1115,13 @@ namespace symenia.Mobile.EvviDor.FeedCore
                 tw.WriteEndElement();
                 tw.WriteEndElement();
                 tw.Close();
+                m_SettingsChanged = false;
             }
             catch (Exception ex)
             {
                 CoreHelper.WriteLogEntry("Unable to save the application seetings! Reason:" + ex.Message);
 
             }
-            m_SettingsChanged = false;
         }
         private static readonly String m_AppInstallPath;
         private static readonly NameValueCollection m_settings = new NameValueCollection();
