@@ -7,7 +7,7 @@
  * A SystemState watcher of a phone property reads it from phone.txt (key = the property's name,
  * e.g. PhoneIncomingCall=1 while a call comes in; an integer value is given as an int, a missing
  * key as null), polled every quarter second on the thread that created the watcher, and raises
- * Changed there when the value changes.
+ * Changed there when the value changes, until the watcher is disposed.
  */
 using System;
 using System.Windows.Forms;
@@ -57,7 +57,7 @@ namespace Microsoft.WindowsMobile.Status
 
     public delegate void ChangeEventHandler(object sender, ChangeEventArgs args);
 
-    public class SystemState
+    public class SystemState : IDisposable
     {
         private readonly SystemProperty _Property;
         private readonly Timer _Poll = new Timer();
@@ -86,6 +86,11 @@ namespace Microsoft.WindowsMobile.Status
         public SystemProperty Property
         {
             get { return _Property; }
+        }
+
+        public void Dispose()
+        {
+            _Poll.Dispose();
         }
 
         public static BatteryLevel PowerBatteryStrength

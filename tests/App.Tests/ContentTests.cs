@@ -125,6 +125,19 @@ namespace App.Tests
         }
 
         [Fact]
+        public void AnUpdateThatFailsAfterTheUserMovedOnMarksItsOwnFeed()
+        {
+            Feed other = Open(Served.AddFeed(m_App, "Moved To", Served.Rss("moved-to.xml", "mt-first"), null));
+            Feed failing = Served.AddFeed(m_App, "Failing", Served.Server.BaseUrl + "slow.xml", null);
+            m_App.Ui(delegate { CommandManager.CmdGoToView(ViewNames.Feeds); ViewManager.Feeds.SelectedFeed = failing; CommandManager.CmdOpenFeedUrl(); });
+            Assert.True(Served.Server.SlowRequested.WaitOne(10000));
+            Open(other);
+            Served.Server.SlowRelease.Set();
+            Assert.True(m_App.WaitFor(() => failing.UpdateFailed, 10000));
+            Assert.False(other.UpdateFailed);
+        }
+
+        [Fact]
         public void ThePagesLinksMarkReadShowReadItemsGoToOtherFeedsAndOpenTheirPages()
         {
             Feed a = Served.AddFeed(m_App, "Links A", Served.Rss("links-a.xml", "la-first", "la-second"), null);

@@ -9,6 +9,7 @@ using DeviceStubs;
 using symenia.Mobile.EvviDor.Controls;
 using symenia.Mobile.EvviDor.FeedCore;
 using symenia.Mobile.EvviDor.FeedCore.Helpers;
+using symenia.Mobile.EvviDor.Forms;
 using symenia.Mobile.EvviDor.Objects;
 using Xunit;
 using ItemData = symenia.Mobile.EvviDor.UiCore.KineticControls.KineticListView.ListViewItemData;
@@ -242,19 +243,27 @@ namespace App.Tests
         [Fact]
         public void DeletingAPodcastAsksFirstThenRemovesItsFileAndItsRow()
         {
-            TrackList tracks = m_App.AddFeedWithTracks(60, 60);
+            TrackList tracks = m_App.AddFeedWithTracks(60, 60, 60);
             m_App.Ui(delegate
                      {
                          Select(tracks[0]);
+                         Track[] shown = Tracks.Items.ToArray();
+                         Select(shown[2]);
                          string asked = Modal.Answer(CommandManager.DeleteSelectedTrack, Modal.Press(DialogResult.No))[0];
                          Assert.Contains("remove the selected file", asked);
-                         Assert.True(File.Exists(tracks[0].TrackPath));
+                         Assert.True(File.Exists(shown[2].TrackPath));
 
+                         // The last row: the one above it is selected then.
                          Modal.Answer(CommandManager.DeleteSelectedTrack, Modal.Press(DialogResult.Yes));
-                         Assert.False(File.Exists(tracks[0].TrackPath));
-                         Assert.DoesNotContain(tracks[0], Tracks.Items);
-                         Assert.Null(FeedRepository.GetTrackByPath(tracks[0].TrackPath));
-                         Assert.Equal(1, Tracks.Items.Count);
+                         Assert.False(File.Exists(shown[2].TrackPath));
+                         Assert.DoesNotContain(shown[2], Tracks.Items);
+                         Assert.Null(FeedRepository.GetTrackByPath(shown[2].TrackPath));
+                         Assert.Equal(2, Tracks.Items.Count);
+                         Assert.Same(shown[1], Tracks.SelectedTrack);
+
+                         // A row above the selected one: the selection stays on its podcast.
+                         FeedRepository.DeleteTrack(shown[0], true);
+                         Assert.Same(shown[1], Tracks.SelectedTrack);
                          CommandManager.InitializeFeeds();
                      });
         }
@@ -381,7 +390,9 @@ namespace App.Tests
         public void AnIncomingCallPausesPlayingAndItsEndPlaysOn()
         {
             TrackList tracks = m_App.AddFeedWithTracks(60);
-            m_App.Ui(delegate { Select(tracks[0]); CommandManager.OnTrackSelected(tracks[0]); });
+            NotificationManager calls = (NotificationManager)Modal.Member(Master.MasterForm, "m_NotificationMgr");
+            // Monitoring started again watches each call once.
+            m_App.Ui(delegate { calls.StartMonitoring(); Select(tracks[0]); CommandManager.OnTrackSelected(tracks[0]); });
             Assert.True(m_App.WaitFor(() => ViewManager.MediaPlayer.IsPlaying, 3000));
             try
             {
@@ -399,12 +410,19 @@ namespace App.Tests
                 DeviceState.Set("phone.txt", "PhoneIncomingCall", "0");
                 Thread.Sleep(600);
                 Assert.False(m_App.Ui(() => ViewManager.MediaPlayer.IsPlaying));
+
+                // Once monitoring stopped, a call leaves playing alone.
+                m_App.Ui(delegate { calls.StopMonitoring(); CommandManager.CmdPlay(); });
+                Assert.True(m_App.WaitFor(() => ViewManager.MediaPlayer.IsPlaying, 3000));
+                DeviceState.Set("phone.txt", "PhoneIncomingCall", "1");
+                Thread.Sleep(600);
+                Assert.True(m_App.Ui(() => ViewManager.MediaPlayer.IsPlaying));
             }
             finally
             {
                 DeviceState.Set("phone.txt", "PhoneIncomingCall", null);
                 DeviceState.Set("phone.txt", "PhoneCallerId", null);
-                m_App.Ui(delegate { CommandManager.InitializeFeeds(); });
+                m_App.Ui(delegate { calls.StartMonitoring(); CommandManager.InitializeFeeds(); });
             }
         }
 

@@ -1,5 +1,8 @@
 using System;
+using System.Drawing;
 using System.IO;
+using System.Reflection;
+using System.Threading;
 using System.Windows.Forms;
 using symenia.Mobile.EvviDor.FeedCore;
 using symenia.Mobile.EvviDor.Forms;
@@ -45,6 +48,22 @@ namespace App.Tests
         public StartupExitTests(StoredAppFixture app)
         {
             m_App = app;
+        }
+
+        [Fact]
+        public void AnImageOnlyInTheNearbyDpisFolderIsTaken()
+        {
+            string dir = Path.Combine(Configuration.RssTemplatesPath, "img", "131");
+            Directory.CreateDirectory(dir);
+            File.Copy(Path.Combine(Configuration.RssTemplatesPath, "img", "play.png"), Path.Combine(dir, "131_only131.png"), true);
+            object image = null;
+            Thread load = new Thread(delegate() { image = typeof(FeedImageList).GetMethod("LoadImageForDPI", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, new object[] { "only131.png", 128, Color.White }); });
+            load.IsBackground = true;
+            load.Start();
+            bool ended = load.Join(5000);
+            Directory.Delete(dir, true);
+            Assert.True(ended, "the image search does not end");
+            Assert.NotEqual(Size.Empty, ((symenia.Mobile.EvviDor.UiCore.ImageData)image).ImageSize);
         }
 
         [Fact]

@@ -1,10 +1,12 @@
 using System;
 using System.Collections.Generic;
+using System.Drawing;
 using System.IO;
 using System.Threading;
 using System.Windows.Forms;
 using symenia.Mobile.EvviDor;
 using symenia.Mobile.EvviDor.Controls;
+using symenia.Mobile.EvviDor.Controls.Players.WindowsMediaPlayer;
 using symenia.Mobile.EvviDor.FeedCore;
 using symenia.Mobile.EvviDor.FeedCore.Helpers;
 using symenia.Mobile.EvviDor.Forms;
@@ -89,6 +91,24 @@ namespace App.Tests
             m_App.Ui(delegate { Player.PlayPause(); });
             Assert.True(m_App.WaitFor(() => Player.IsPlaying && tracks[0].CurrentPlayState == Track.PlayMode.Play, 3000));
             Assert.True(m_App.Ui(() => Player.CurrentStreamPosition) >= 20);
+        }
+
+        [Fact]
+        public void ATrackWithSavedProgressPlaysOnFromIt()
+        {
+            TrackList tracks = m_App.AddFeedWithTracks(60);
+            m_App.Ui(delegate { tracks[0].PlayedTime = 20; Player.PlayTracks(tracks, tracks[0]); });
+            Assert.True(m_App.WaitFor(() => Player.IsPlaying && Player.CurrentStreamPosition >= 20, 3000));
+        }
+
+        [Fact]
+        public void EachPlayerSkinHasTheSizeItsFileGives()
+        {
+            string a = Path.Combine(m_App.Root, "a.skn"), b = Path.Combine(m_App.Root, "b.skn");
+            File.WriteAllText(a, "Dimensions 200, 50");
+            File.WriteAllText(b, "Dimensions 320, 60");
+            Assert.Equal(new Size(200, 50), new WMPSkin(null, a, false).SkinSize);
+            Assert.Equal(new Size(320, 60), new WMPSkin(null, b, false).SkinSize);
         }
 
         [Fact]

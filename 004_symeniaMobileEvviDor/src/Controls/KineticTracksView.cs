@@ -129,22 +129,27 @@ namespace symenia.Mobile.EvviDor.Controls
 			if (m_Items.Contains(i_track))
 			{
 				int index=SelectedIndex;
+				Track selected=SelectedTrack;
 				
 				m_Items.Remove(i_track);
 
-				if (SelectedTrack==i_track)
+				if (selected==i_track)
 				{
 					if (m_Items.Count>0)
 					{
-						if (SelectedIndex >= m_Items.Count)
+						if (index >= m_Items.Count)
 						{
-							SelectedIndex=m_Items.Count-1;
+							index=m_Items.Count-1;
 						}
 					}
 					else
 					{
-						SelectedIndex=-1;
+						index=-1;
 					}
+				}
+				else
+				{
+					index=m_Items.IndexOf(selected);
 				}
 
 				if (ViewManager.CurrentViewName == ViewNames.Tracks)
@@ -441,7 +446,7 @@ namespace symenia.Mobile.EvviDor.Controls
 				Rectangle progressRenctangle=new Rectangle(rItem.Left,rItem.Top,(int)System.Math.Floor(logicalWidth),rItem.Height);
 
 				g.GradientFill(progressRenctangle,
-					isSelected ? Settings.ItemHighLightColor1 : Settings.ListItemBackgroundColorOdd,
+					isSelected ? Settings.ItemHighLightColor1 : (nItem % 2 == 0 ? Settings.ListItemBackgroundColorEven : Settings.ListItemBackgroundColorOdd),
 					isSelected ? Helpers.ChangeColorIntensity(Settings.ItemHighLightColor1, 0.75) : Helpers.ChangeColorIntensity(nItem % 2 == 0 ? Settings.ListItemBackgroundColorEven : Settings.ListItemBackgroundColorOdd, 0.75),
 					Gdi.FillDirection.Horizontal
 					);

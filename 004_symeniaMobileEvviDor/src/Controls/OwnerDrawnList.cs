@@ -254,11 +254,11 @@ namespace symenia.Mobile.EvviDor.Controls
             // other direction lowers it.
             if (direction == DragHelper.DragDirection.N || direction == DragHelper.DragDirection.NE || direction == DragHelper.DragDirection.NW)
             {
-                VScrollBar.Value += increment;
+                VScrollBar.Value = Math.Min(VScrollBar.Value + increment, VScrollBar.Maximum);
             }
             else
             {
-                VScrollBar.Value -= increment;
+                VScrollBar.Value = Math.Max(VScrollBar.Value - increment, VScrollBar.Minimum);
             }
 
         }
@@ -388,6 +388,10 @@ namespace symenia.Mobile.EvviDor.Controls
 
             m_vScrollBar.Bounds = new Rectangle(ClientSize.Width - m_scrollWidth,
                 0, m_scrollWidth, ClientSize.Height);
+            if (m_offScreen != null)
+            {
+                m_offScreen.Dispose();
+            }
             try
             {
                 if (m_Items.Count > iItemsPerPage)

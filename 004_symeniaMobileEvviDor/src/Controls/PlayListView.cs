@@ -63,8 +63,8 @@ namespace symenia.Mobile.EvviDor.Controls
 
 	  /// <summary>
 	  /// May be raised off the UI thread, so it marshals itself first. The track is removed from
-	  /// both collections, and the selection is cleared if it now points past the end: with 3
-	  /// tracks, selection 2 and one deletion, the count becomes 2 and the selection becomes -1.
+	  /// both collections; the selection is cleared when its own track goes or it now points past
+	  /// the end, and moves up one row when a track above it goes.
 	  /// </summary>
 	  private void OnTrackDeleted(FeedCore.Track i_track)
 	  {
@@ -76,11 +76,16 @@ namespace symenia.Mobile.EvviDor.Controls
 		 };
 		 if (m_TrackList.Contains(i_track))
 		 {
+			int index = m_TrackList.IndexOf(i_track);
 			Items.Remove(i_track);
 			m_TrackList.Remove(i_track);
-			if (SelectedIndex >= m_TrackList.Count)
+			if (index == SelectedIndex || SelectedIndex >= m_TrackList.Count)
 			{
 			   SelectedIndex = -1;
+			}
+			else if (index < SelectedIndex)
+			{
+			   SelectedIndex--;
 			};
 		 };
 		 Refresh();

@@ -413,7 +413,7 @@ namespace symenia.Mobile.EvviDor.Controls
         return;
       }
       ViewManager.SetCustomTitle("Failed!", false);
-      CurrentFeed.UpdateFailed = true;
+      aFeed.UpdateFailed = true;
       SetDocumentText(RssTemplatingEngine.FormatFeedLoadError(aFeed.Name, "Feed update failed!<br/>" + ex.Message));
       CustomizeMenus();
     }

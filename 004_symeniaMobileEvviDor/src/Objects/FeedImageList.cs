@@ -181,6 +181,7 @@ namespace symenia.Mobile.EvviDor.Objects {
 						if (!searchOthers) {
 							newResourceName = GetImagePathForDPI(name, 131);
 							if (newResourceName != null) {
+								found = true;
 								break;
 							}
 						}

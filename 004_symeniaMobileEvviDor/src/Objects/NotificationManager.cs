@@ -2,7 +2,7 @@
  * Pauses playback when the phone reports an incoming call and resumes it when the call ends, but
  * only if this class did the pausing. On devices with a phone radio, StartMonitoring creates
  * SystemState watchers for the incoming-call and caller-ID properties and routes both to
- * PhoneStateChanged. StopMonitoring drops them from the list. The m_CallActivelyPaused flag
+ * PhoneStateChanged. StopMonitoring unhooks and disposes them. The m_CallActivelyPaused flag
  * carries state from the call-start notification to the call-end notification.
  */
 using System.Collections;
@@ -67,7 +67,11 @@ namespace symenia.Mobile.EvviDor.Objects
 
         public void StopMonitoring()
         {
-
+            foreach (SystemState m in m_Notifications)
+            {
+                m.Changed -= PhoneStateChanged;
+                m.Dispose();
+            }
             m_Notifications.Clear();
         }
 
@@ -77,9 +81,9 @@ namespace symenia.Mobile.EvviDor.Objects
 
             if (IsPhoneDevice)
             {
-                // Clearing first means a repeated StartMonitoring call does not leave two sets of
-                // watchers in the list.
-                m_Notifications.Clear();
+                // Stopping first means a repeated StartMonitoring call does not leave two sets of
+                // watchers running.
+                StopMonitoring();
                 m_Notifications.Add(new SystemState(SystemProperty.PhoneIncomingCall));
                 m_Notifications.Add (new SystemState(SystemProperty.PhoneCallerId));
                 foreach (SystemState m in m_Notifications)

@@ -1,8 +1,7 @@
 /*
  * Describes one player skin file by name and path, and reads its size and orientation lazily by
  * scanning the file for Dimensions and Orientation lines. Equality and hashing use the path alone,
- * so lists find a skin by location whatever its name or IsCurrent flag. The size field is static,
- * so every instance reports the size from the most recent scan of any skin.
+ * so lists find a skin by location whatever its name or IsCurrent flag.
  */
 namespace symenia.Mobile.EvviDor.Controls.Players.WindowsMediaPlayer
 {
@@ -16,7 +15,7 @@ namespace symenia.Mobile.EvviDor.Controls.Players.WindowsMediaPlayer
         string m_Path;
         bool m_IsCurrent;
 
-        static System.Drawing.Size m_CurrentSkinSize = new System.Drawing.Size(0, 0);
+        System.Drawing.Size m_CurrentSkinSize = new System.Drawing.Size(0, 0);
         /// <summary>
         /// Unknown means the file has not been read yet; ReadSkin always replaces it, so each
         /// instance scans its file at most once for its orientation.
@@ -91,8 +90,8 @@ namespace symenia.Mobile.EvviDor.Controls.Players.WindowsMediaPlayer
         {
             get
             {
-                // Scans only while the shared height is still 0, which is before any instance has
-                // read its file.
+                // Scans only while the height is still 0, which is before this skin has read its
+                // file.
                 if (m_CurrentSkinSize.Height == 0)
                 {
                     this.ReadSkin();

@@ -52,6 +52,11 @@ namespace symenia.Mobile.EvviDor.Controls.Players.WindowsMediaPlayer
         /// cleared once the seek succeeds.
         /// </summary>
         double m_AutoSkip;
+        /// <summary>
+        /// The last of Stopped, Paused and Playing that the player reported (Stopped for a track
+        /// just loaded): inside the handler playState already reads the new state.
+        /// </summary>
+        WMPPlayState m_LastPlayState = WMPPlayState.wmppsStopped;
 
         /// <summary>
         /// Only creates the timers and wires the player's events; nothing loads until PlayTrack
@@ -210,6 +215,7 @@ namespace symenia.Mobile.EvviDor.Controls.Players.WindowsMediaPlayer
                 // Set before URL so that OnPlayStateChanged, which reads CurrentTrack.PlayedTime
                 // when the new media starts playing, sees the new track.
                 CurrentTrack = track;
+                m_LastPlayState = WMPPlayState.wmppsStopped;
 
                 CoreHelper.WriteTraceEntry("Starting track: " + CurrentTrack.TrackPath);
                 this.URL = CurrentTrack.TrackPath;
@@ -474,13 +480,14 @@ namespace symenia.Mobile.EvviDor.Controls.Players.WindowsMediaPlayer
                     // that is not complete, that progress becomes the resume point; PlayedTime 120
                     // of TotalTime 600 seeks to 120, while 600 of 600 starts from the beginning,
                     // and a TotalTime of 0 lets any saved time be used.
-                    if (playState == WMPPlayState.wmppsStopped && CurrentTrack.PlayedTime > 0)
+                    if (m_LastPlayState == WMPPlayState.wmppsStopped && CurrentTrack.PlayedTime > 0)
                     {
                         if (CurrentTrack.TotalTime == 0 || CurrentTrack.PlayedTime < CurrentTrack.TotalTime)
                         {
                             m_AutoSkip = CurrentTrack.PlayedTime;
                         }
                     }
+                    m_LastPlayState = WMPPlayState.wmppsPlaying;
 
                     // A resume seek takes the place of StartPlaying for this transition;
                     // m_AutoSkip is cleared only after a successful seek, so a failed seek is
@@ -503,9 +510,11 @@ namespace symenia.Mobile.EvviDor.Controls.Players.WindowsMediaPlayer
                     }
                     break;
                 case 2:
+                    m_LastPlayState = WMPPlayState.wmppsPaused;
                     OnPause();
                     break;
                 case 1:
+                    m_LastPlayState = WMPPlayState.wmppsStopped;
                     // Only an internet stream with no readable duration on the older player takes this
                     // branch and counts the stop as the end of the media; every other stop raises
                     // Stopped.
