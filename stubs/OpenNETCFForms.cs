@@ -97,7 +97,7 @@ namespace OpenNETCF.Windows.Forms
         }
     }
 
-    public class FolderBrowserDialog
+    public class FolderBrowserDialog : System.IDisposable
     {
         private readonly System.Windows.Forms.FolderBrowserDialog m_Dialog = new System.Windows.Forms.FolderBrowserDialog();
 
@@ -115,6 +115,11 @@ namespace OpenNETCF.Windows.Forms
         public DialogResult ShowDialog()
         {
             return m_Dialog.ShowDialog();
+        }
+
+        public void Dispose()
+        {
+            m_Dialog.Dispose();
         }
     }
 }

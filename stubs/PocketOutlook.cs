@@ -100,7 +100,7 @@ namespace Microsoft.WindowsMobile.PocketOutlook.MessageInterception
 
     public delegate void MessageInterceptorEventHandler(object sender, MessageInterceptorEventArgs e);
 
-    public class MessageInterceptor
+    public class MessageInterceptor : IDisposable
     {
         private const string LaunchersFile = "sms-launchers.txt";
         private readonly SynchronizationContext _Context;
@@ -150,6 +150,11 @@ namespace Microsoft.WindowsMobile.PocketOutlook.MessageInterception
         {
             if (_ApplicationId != null)
                 DeviceState.Set(LaunchersFile, _ApplicationId, null);
+            _Inbox.Dispose();
+        }
+
+        public void Dispose()
+        {
             _Inbox.Dispose();
         }
 

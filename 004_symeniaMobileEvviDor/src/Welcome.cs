@@ -60,12 +60,14 @@ namespace symenia.Mobile.EvviDor
 
         private void OnChangeClick(object sender, EventArgs e)
         {
-            OpenNETCF.Windows.Forms.FolderBrowserDialog fld = new OpenNETCF.Windows.Forms.FolderBrowserDialog();
-            fld.ShowNewFolderButton = true;
-
-            if (fld.ShowDialog() == DialogResult.OK)
+            using (OpenNETCF.Windows.Forms.FolderBrowserDialog fld = new OpenNETCF.Windows.Forms.FolderBrowserDialog())
             {
-                PodcastDownloadPath.Text = fld.SelectedPath;
+                fld.ShowNewFolderButton = true;
+
+                if (fld.ShowDialog() == DialogResult.OK)
+                {
+                    PodcastDownloadPath.Text = fld.SelectedPath;
+                }
             }
             
         }

@@ -252,6 +252,10 @@ namespace symenia.Mobile.EvviDor.Objects
                     System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Exclamation,
                     System.Windows.Forms.MessageBoxDefaultButton.Button1);
             }
+            finally
+            {
+                p.Dispose();
+            }
             return false;
         }
 
@@ -486,14 +490,16 @@ namespace symenia.Mobile.EvviDor.Objects
 
         internal static void CmdShowSettingsForm()
         {
-            Forms.Settings.Settings settForm = new Forms.Settings.Settings();
-            settForm.ShowDialog();
-            System.Windows.Forms.Application.DoEvents();           
-            if (settForm.ShouldReloadRepository)
+            using (Forms.Settings.Settings settForm = new Forms.Settings.Settings())
             {
-                CmdRefreshFeeds();
-                ViewManager.Feeds.Reload();
-                ViewManager.Tracks.Reload();
+                settForm.ShowDialog();
+                System.Windows.Forms.Application.DoEvents();           
+                if (settForm.ShouldReloadRepository)
+                {
+                    CmdRefreshFeeds();
+                    ViewManager.Feeds.Reload();
+                    ViewManager.Tracks.Reload();
+                }
             }
         }
 
@@ -661,8 +667,10 @@ namespace symenia.Mobile.EvviDor.Objects
 
         internal static void CmdShowShortcutEditorForm()
         {
-            ShortcutEditor sed = new ShortcutEditor();
-            sed.ShowDialog();
+            using (ShortcutEditor sed = new ShortcutEditor())
+            {
+                sed.ShowDialog();
+            }
 
 
         }
@@ -675,20 +683,22 @@ namespace symenia.Mobile.EvviDor.Objects
                 return;
             }
            
-            FeedProperties fp = new FeedProperties();
-            fp.CurrentFeed = ViewManager.Feeds.SelectedFeed;
-            if (fp.ShowDialog() == System.Windows.Forms.DialogResult.OK)
+            using (FeedProperties fp = new FeedProperties())
             {
-                if (fp.MustRefreshRepository)
+                fp.CurrentFeed = ViewManager.Feeds.SelectedFeed;
+                if (fp.ShowDialog() == System.Windows.Forms.DialogResult.OK)
+                {
+                    if (fp.MustRefreshRepository)
                     
-                    FeedRepository.Refresh();
-                else
-                    FeedRepository.SortTracks(ViewManager.Feeds.SelectedFeed);
+                        FeedRepository.Refresh();
+                    else
+                        FeedRepository.SortTracks(ViewManager.Feeds.SelectedFeed);
 
-                if (ViewManager.Tracks.IsShowingFeed(ViewManager.Feeds.SelectedFeed))
-                    ViewManager.Tracks.Reload();
-                ViewManager.Feeds.Reload();
+                    if (ViewManager.Tracks.IsShowingFeed(ViewManager.Feeds.SelectedFeed))
+                        ViewManager.Tracks.Reload();
+                    ViewManager.Feeds.Reload();
 
+                }
             }
 
 
@@ -753,15 +763,17 @@ namespace symenia.Mobile.EvviDor.Objects
         internal static void CmdAddFeed()
         {
             Feed f = new Feed(Guid.NewGuid(), FeedRepository.RootFeed);
-            FeedProperties fp = new FeedProperties();
-            fp.CurrentFeed = f;
-            if (fp.ShowDialog() == System.Windows.Forms.DialogResult.OK)
+            using (FeedProperties fp = new FeedProperties())
             {
-                FeedRepository.RootFeed.Feeds.Add(f);
-                FeedRepository.Refresh();
-                ViewManager.Feeds.SelectedFeed = f;
-                FeedRepository.AutoSaveRepository();
+                fp.CurrentFeed = f;
+                if (fp.ShowDialog() == System.Windows.Forms.DialogResult.OK)
+                {
+                    FeedRepository.RootFeed.Feeds.Add(f);
+                    FeedRepository.Refresh();
+                    ViewManager.Feeds.SelectedFeed = f;
+                    FeedRepository.AutoSaveRepository();
 
+                }
             }
         }
         #endregion Commands definitions
@@ -794,6 +806,10 @@ namespace symenia.Mobile.EvviDor.Objects
                    System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Exclamation,
                    System.Windows.Forms.MessageBoxDefaultButton.Button1);
             }
+            finally
+            {
+                p.Dispose();
+            }
 
         }
         public static void CmdExecuteCommandLine(string commandLine)
@@ -804,7 +820,7 @@ namespace symenia.Mobile.EvviDor.Objects
             {
                 if (commandLine != null && commandLine.Trim().Length > 0)
                 {
-                    int offset = commandLine.LastIndexOf(".exe", StringComparison.InvariantCultureIgnoreCase);
+                    int offset = commandLine.IndexOf(".exe", StringComparison.InvariantCultureIgnoreCase);
                     if (offset > 0 && offset + 4 < commandLine.Length)
                     {
                         offset += 4;
@@ -829,6 +845,10 @@ namespace symenia.Mobile.EvviDor.Objects
                 MessageBoxEx.Show(Properties.Resources.UnableToOpenFeedUrl, Properties.Resources.UnableToOpenFeedUrlTitle,
                    System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Exclamation,
                    System.Windows.Forms.MessageBoxDefaultButton.Button1);
+            }
+            finally
+            {
+                p.Dispose();
             }
 
         }

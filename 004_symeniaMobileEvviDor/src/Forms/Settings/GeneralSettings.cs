@@ -515,14 +515,16 @@ namespace symenia.Mobile.EvviDor.Forms.Settings
 
         private void OnEnableAutoUpdatesChanged(object sender, EventArgs e)
         {
-            UpdateSchedule.Enabled = EnableAutoUpdate.Checked;
+            UpdateSchedule.Enabled = EnableAutoUpdate.Checked && (Helpers.ScheduledUpdateTasks.Count == 1);
 
         }
 
         private void OnUpdateScheduleClicked(object sender, EventArgs e)
         {
-            AutoUpdateSettings form = new AutoUpdateSettings();
-            form.ShowDialog();
+            using (AutoUpdateSettings form = new AutoUpdateSettings())
+            {
+                form.ShowDialog();
+            }
         }
 
         private void AdvancedScheduling_Click(object sender, EventArgs e)

@@ -25,6 +25,9 @@ namespace symenia.Mobile.EvviDor.Objects.RSS {
 			}
 		}
 		public static void StopAppLaunchInterceptor() {
+			if (_SMSCatcher != null) {
+				_SMSCatcher.Dispose();
+			}
 			if (MessageInterceptor.IsApplicationLauncherEnabled(APP_ID)) {
 				_SMSCatcher = new MessageInterceptor(APP_ID);
 				_SMSCatcher.DisableApplicationLauncher();
@@ -39,6 +42,9 @@ namespace symenia.Mobile.EvviDor.Objects.RSS {
 
 		}
 		private static void BuildInterceptor() {
+			if (_SMSCatcher != null) {
+				_SMSCatcher.Dispose();
+			}
 			_SMSCatcher = new MessageInterceptor(InterceptionAction.NotifyAndDelete);
 			_SMSCatcher.MessageCondition = new MessageCondition(MessageProperty.Body, MessagePropertyComparisonType.Contains, KEY, false);
 		}

@@ -65,6 +65,10 @@ namespace symenia.Mobile.EvviDor.Controls.Players.WindowsMediaPlayer
                         SkinChanged(value);
                     }
                     m_CurrentSkin = value;
+                    foreach (ISkin skin in m_Skins)
+                    {
+                        skin.IsCurrent = skin.Equals(value);
+                    }
                 }
             }
         }
