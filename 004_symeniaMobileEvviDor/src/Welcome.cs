@@ -60,15 +60,14 @@ namespace symenia.Mobile.EvviDor
 
         private void OnChangeClick(object sender, EventArgs e)
         {
-            using (OpenNETCF.Windows.Forms.FolderBrowserDialog fld = new OpenNETCF.Windows.Forms.FolderBrowserDialog())
-            {
-                fld.ShowNewFolderButton = true;
+            OpenNETCF.Windows.Forms.FolderBrowserDialog fld = new OpenNETCF.Windows.Forms.FolderBrowserDialog();
+            fld.ShowNewFolderButton = true;
 
-                if (fld.ShowDialog() == DialogResult.OK)
-                {
-                    PodcastDownloadPath.Text = fld.SelectedPath;
-                }
+            if (fld.ShowDialog() == DialogResult.OK)
+            {
+                PodcastDownloadPath.Text = fld.SelectedPath;
             }
+            fld.Dispose();
             
         }
  

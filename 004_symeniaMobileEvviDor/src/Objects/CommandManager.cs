@@ -490,17 +490,16 @@ namespace symenia.Mobile.EvviDor.Objects
 
         internal static void CmdShowSettingsForm()
         {
-            using (Forms.Settings.Settings settForm = new Forms.Settings.Settings())
+            Forms.Settings.Settings settForm = new Forms.Settings.Settings();
+            settForm.ShowDialog();
+            System.Windows.Forms.Application.DoEvents();           
+            if (settForm.ShouldReloadRepository)
             {
-                settForm.ShowDialog();
-                System.Windows.Forms.Application.DoEvents();           
-                if (settForm.ShouldReloadRepository)
-                {
-                    CmdRefreshFeeds();
-                    ViewManager.Feeds.Reload();
-                    ViewManager.Tracks.Reload();
-                }
+                CmdRefreshFeeds();
+                ViewManager.Feeds.Reload();
+                ViewManager.Tracks.Reload();
             }
+            settForm.Dispose();
         }
 
         internal static void CmdResetTrackPlayedStatus()
@@ -667,12 +666,11 @@ namespace symenia.Mobile.EvviDor.Objects
 
         internal static void CmdShowShortcutEditorForm()
         {
-            using (ShortcutEditor sed = new ShortcutEditor())
-            {
-                sed.ShowDialog();
-            }
+            ShortcutEditor sed = new ShortcutEditor();
+            sed.ShowDialog();
 
 
+            sed.Dispose();
         }
 
         internal static void CmdShowFeedPropertiesDialog()
@@ -683,25 +681,24 @@ namespace symenia.Mobile.EvviDor.Objects
                 return;
             }
            
-            using (FeedProperties fp = new FeedProperties())
+            FeedProperties fp = new FeedProperties();
+            fp.CurrentFeed = ViewManager.Feeds.SelectedFeed;
+            if (fp.ShowDialog() == System.Windows.Forms.DialogResult.OK)
             {
-                fp.CurrentFeed = ViewManager.Feeds.SelectedFeed;
-                if (fp.ShowDialog() == System.Windows.Forms.DialogResult.OK)
-                {
-                    if (fp.MustRefreshRepository)
+                if (fp.MustRefreshRepository)
                     
-                        FeedRepository.Refresh();
-                    else
-                        FeedRepository.SortTracks(ViewManager.Feeds.SelectedFeed);
+                    FeedRepository.Refresh();
+                else
+                    FeedRepository.SortTracks(ViewManager.Feeds.SelectedFeed);
 
-                    if (ViewManager.Tracks.IsShowingFeed(ViewManager.Feeds.SelectedFeed))
-                        ViewManager.Tracks.Reload();
-                    ViewManager.Feeds.Reload();
+                if (ViewManager.Tracks.IsShowingFeed(ViewManager.Feeds.SelectedFeed))
+                    ViewManager.Tracks.Reload();
+                ViewManager.Feeds.Reload();
 
-                }
             }
 
 
+            fp.Dispose();
         }
 
         internal static void CmdDeleteFeed()
@@ -763,18 +760,17 @@ namespace symenia.Mobile.EvviDor.Objects
         internal static void CmdAddFeed()
         {
             Feed f = new Feed(Guid.NewGuid(), FeedRepository.RootFeed);
-            using (FeedProperties fp = new FeedProperties())
+            FeedProperties fp = new FeedProperties();
+            fp.CurrentFeed = f;
+            if (fp.ShowDialog() == System.Windows.Forms.DialogResult.OK)
             {
-                fp.CurrentFeed = f;
-                if (fp.ShowDialog() == System.Windows.Forms.DialogResult.OK)
-                {
-                    FeedRepository.RootFeed.Feeds.Add(f);
-                    FeedRepository.Refresh();
-                    ViewManager.Feeds.SelectedFeed = f;
-                    FeedRepository.AutoSaveRepository();
+                FeedRepository.RootFeed.Feeds.Add(f);
+                FeedRepository.Refresh();
+                ViewManager.Feeds.SelectedFeed = f;
+                FeedRepository.AutoSaveRepository();
 
-                }
             }
+            fp.Dispose();
         }
         #endregion Commands definitions
 

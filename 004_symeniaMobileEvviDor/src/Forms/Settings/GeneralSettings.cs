@@ -521,10 +521,9 @@ namespace symenia.Mobile.EvviDor.Forms.Settings
 
         private void OnUpdateScheduleClicked(object sender, EventArgs e)
         {
-            using (AutoUpdateSettings form = new AutoUpdateSettings())
-            {
-                form.ShowDialog();
-            }
+            AutoUpdateSettings form = new AutoUpdateSettings();
+            form.ShowDialog();
+            form.Dispose();
         }
 
         private void AdvancedScheduling_Click(object sender, EventArgs e)
