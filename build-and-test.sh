@@ -15,8 +15,9 @@ if [ -z "${DISPLAY:-}" ]; then
 fi
 runner=~/.nuget/packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe
 passed=0; failed=0; status=0
+# No test AppDomain: Mono can deadlock unloading one while a timer of the app's is being rescheduled.
 run() {
-  out=$(mono "$runner" "$@" -noshadow 2>&1) || status=1
+  out=$(mono "$runner" "$@" -noshadow -noappdomain 2>&1) || status=1
   echo "$out"
   summary=$(echo "$out" | grep -E 'Total: [0-9]+' | tail -1)
   [ -n "$summary" ] || { status=1; return; }
