@@ -60,8 +60,9 @@ namespace App.Tests
         /// </summary>
         private string LastTitle()
         {
-            m_App.WaitFor(() => m_Titles.Any(t => t.EndsWith("!")), 5000);
-            return m_App.Ui(() => m_Titles.LastOrDefault(t => t.EndsWith("!")));
+            string title = null;
+            m_App.WaitFor(() => (title = m_Titles.LastOrDefault(t => t.EndsWith("!"))) != null, 5000);
+            return title;
         }
 
         private static int Requests(string file)
@@ -118,8 +119,9 @@ namespace App.Tests
             Assert.Equal("Update Completed!", LastTitle());
 
             Served.Rss("later.xml");
-            m_App.Ui(delegate { CommandManager.CmdStartBatchUpdateForFailedFeeds(); });
+            m_App.Ui(delegate { m_Titles.Clear(); CommandManager.CmdStartBatchUpdateForFailedFeeds(); });
             WaitUntilIdle();
+            Assert.Equal("Update Completed!", LastTitle());
             Assert.False(failing.UpdateFailed);
             Assert.Equal(2, Requests("later.xml"));
             Assert.Equal(0, Requests("fine.xml"));
