@@ -117,7 +117,7 @@ namespace symenia.Mobile.BeyondScheduler.UI
             this.TasksView.Size = new System.Drawing.Size(176, 180);
             this.TasksView.TabIndex = 0;
             this.TasksView.Text = "actionsView1";
-            this.TasksView.Select += new TaskView.SelectEvent(this.OnActionSelected);
+            this.TasksView.Select += new TaskView.SelectEvent(this.OnTaskSelected);
             // 
             // menuAbout
             // 
@@ -143,35 +143,35 @@ namespace symenia.Mobile.BeyondScheduler.UI
         {
             InitializeComponent();
         }
-        private void OnActionSelected(ScheduledTask action)
+        private void OnTaskSelected(ScheduledTask task)
         {
-            OpenPropertiesDialog(action);
+            OpenPropertiesDialog(task);
         }
 
         /// <summary>
         /// Edits the given task in the properties dialog and persists it only when the dialog
         /// returns OK. A cancelled dialog registers, schedules and saves nothing.
         /// </summary>
-        private void OpenPropertiesDialog(ScheduledTask action)
+        private void OpenPropertiesDialog(ScheduledTask task)
         {
             TaskProperties frmProp = new TaskProperties();
-            frmProp.SetCurrentAction(action);
+            frmProp.SetCurrentTask(task);
             frmProp.ShowDialog();
             if (frmProp.DialogResult == DialogResult.OK)
             {
                 // A task made by menuAddTask has an ID that is not yet in the repository, so it is
                 // registered here. An edited task is already known and is not added twice.
-                if (TaskRepository.GetTaskById(action.TaskID) == null)
+                if (TaskRepository.GetTaskById(task.TaskID) == null)
                 {
-                    TaskRepository.RegisterTask(action);
+                    TaskRepository.RegisterTask(task);
                 }
-                if(action.Event.ExistOnDevice)
+                if(task.Event.ExistOnDevice)
                 {
-                    TaskRepository.DeleteScheduledTaskFromDevice(action);
+                    TaskRepository.DeleteScheduledTaskFromDevice(task);
                 }
                 // Only an active task goes back on the device.
-                if (action.Active)
-                    TaskRepository.SetScheduledTaskToDevice(action);
+                if (task.Active)
+                    TaskRepository.SetScheduledTaskToDevice(task);
                 TasksView.Reload();
                 TaskRepository.SaveRepository();
             }
@@ -279,7 +279,7 @@ namespace symenia.Mobile.BeyondScheduler.UI
                 menuEditTask.Enabled = true;
                 menuDeleteTask.Enabled = true;
                 menuEnableDisable.Enabled = true;
-                if (TasksView.SelectedTask.Active == true)
+                if (TasksView.SelectedTask.Active)
                 {
                     menuEnableDisable.Text = "Disable Task";
                 }
@@ -302,7 +302,7 @@ namespace symenia.Mobile.BeyondScheduler.UI
 
             try
             {
-                if (task.Active == true)
+                if (task.Active)
                 {
                     if (task.Event.ExistOnDevice)
                     {

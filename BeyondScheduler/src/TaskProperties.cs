@@ -206,7 +206,7 @@ namespace symenia.Mobile.BeyondScheduler.UI
             cmbBatteryLevel.ValueMember = "Value";
             cmbBatteryLevel.DataSource = new[]
                 {
-                    new KeyValuePair<string, BatteryLevel>("Any Level", (BatteryLevel)0),
+                    new KeyValuePair<string, BatteryLevel>("Any Level", BatteryLevel.VeryLow),
                     new KeyValuePair<string, BatteryLevel>("At Least 80%", BatteryLevel.VeryHigh),
                     new KeyValuePair<string, BatteryLevel>("At Least 60%", BatteryLevel.High),
                     new KeyValuePair<string, BatteryLevel>("At Least 40%", BatteryLevel.Medium),
@@ -219,7 +219,7 @@ namespace symenia.Mobile.BeyondScheduler.UI
         /// Shows the task's values. Its own operation stands in the list in place of the offered
         /// operation it equals, so its settings are kept.
         /// </summary>
-        public void SetCurrentAction(ScheduledTask task)
+        public void SetCurrentTask(ScheduledTask task)
         {
             _Task = task;
             List<OperationBase> operations = TaskRepository.GetAvailableOperations();
