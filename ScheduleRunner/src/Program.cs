@@ -23,11 +23,9 @@ namespace symenia.Mobile.BeyondScheduler.Runner
 
         private static void OnScheduledRun(string arg)
         {
-            bool result = TaskRepository.ExecuteTaskFor(arg);
-            
             // ExecuteTaskFor returns false when no task matched the argument, so only that case
             // logs "Nothing to do!".
-            if (!result)
+            if (!TaskRepository.ExecuteTaskFor(arg))
                 CoreHelper.WriteLogEntry("Nothing to do!");
         }
     }

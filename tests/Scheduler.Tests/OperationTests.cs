@@ -102,7 +102,7 @@ namespace Scheduler.Tests
             ScheduledTask task = Register(new OperationStartBeyondPodUpdate().CreateInstance("News|0|"));
             using (RecordingWindow window = new RecordingWindow())
             {
-                window.Text = OperationStartBeyondPodUpdate.BeyondPodHandlerCLass;
+                window.Text = OperationStartBeyondPodUpdate.BeyondPodHandlerWindowName;
                 RunProgram("ScheduleRunner.exe", task.TaskID);
                 Assert.True(window.Received.WaitOne(5000), "no message reached the window");
                 Assert.Equal(OperationStartBeyondPodUpdate.WM_CUSTOMMSG, window.Last.Msg);

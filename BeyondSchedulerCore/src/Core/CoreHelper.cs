@@ -132,7 +132,7 @@ namespace symenia.Mobile.BeyondScheduler.Core
         {
             // With a null state name, SetSystemPowerState picks the state from the flags alone.
             // Its return value is ignored here.
-            SetSystemPowerState(null, (int)(state), 0);
+            SetSystemPowerState(null, (int)state, 0);
         }
         #endregion  
     }

@@ -11,7 +11,7 @@ namespace symenia.Mobile.EvviDor.Objects
     {
         public WinMessageHandler()
         {
-            Text = OperationStartBeyondPodUpdate.BeyondPodHandlerCLass;
+            Text = OperationStartBeyondPodUpdate.BeyondPodHandlerWindowName;
         }
 
         protected override void WndProc(ref Message msg)

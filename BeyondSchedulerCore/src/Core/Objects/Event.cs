@@ -105,20 +105,20 @@ namespace symenia.Mobile.BeyondScheduler.Core.Objects
         {
             get
             {
-                DateTime? now = UnadjustedStartTime;
+                DateTime? next = UnadjustedStartTime;
 
                 // Step = period × interval; for example, a period of 1 day with interval 2 gives 2
                 // days.
-                TimeSpan time = new TimeSpan(_RecurrencePeriod.Ticks * RecurrenceInterval);
+                TimeSpan step = new TimeSpan(_RecurrencePeriod.Ticks * RecurrenceInterval);
 
                 // For example, stored 07:30, now 09:00 and a 1-day step give tomorrow at 07:30. A
                 // null time or a step of zero or less skips the loop, so the result can be today's
                 // time even when it has passed.
-                while (time.TotalSeconds > 0 && now <= DateTime.Now)
+                while (step.TotalSeconds > 0 && next <= DateTime.Now)
                 {
-                    now = now + time;
+                    next = next + step;
                 }
-                return now;
+                return next;
             }
         }
 
@@ -189,7 +189,6 @@ namespace symenia.Mobile.BeyondScheduler.Core.Objects
         }
 
         #region GetNotificationTrigger
-        // Methods
         public UserNotificationTrigger GetNotificationTrigger(string id)
         {
             // Returns no trigger when there is no next time, or when it is not after now, which

@@ -33,9 +33,9 @@ namespace symenia.Mobile.BeyondScheduler.Core.Objects
         /// <summary>
         /// Leaves Event and Operation null until they are set later.
         /// </summary>
-        public ScheduledTask(string  actionID)
+        public ScheduledTask(string taskID)
         {
-            _TaskID = actionID;
+            _TaskID = taskID;
         }
 
         public string TaskID
@@ -109,7 +109,6 @@ namespace symenia.Mobile.BeyondScheduler.Core.Objects
             }
         }
 
-        // Methods
         public bool CheckIfCanExecute()
         {
             if (!Active)
@@ -121,7 +120,7 @@ namespace symenia.Mobile.BeyondScheduler.Core.Objects
             int RequiredBattery = (int)MinBatteryLevelRequired;
             int CurrentBattery = (int)SystemState.PowerBatteryStrength;
             // Charging skips the battery check but not the Active check above.
-            if ((SystemState.PowerBatteryState) == BatteryState.Charging)
+            if (SystemState.PowerBatteryState == BatteryState.Charging)
                 return true;
 
             if (CurrentBattery < RequiredBattery)

@@ -18,9 +18,9 @@ namespace symenia.Mobile.BeyondScheduler.Core.Objects.Operations
         public static readonly Guid OperationID = new Guid("{ABC76FEC-0C02-4314-B8C4-4FEDE4C83C80}");
 
         /// <summary>
-        /// Window class name passed to PostWindowsMessage to reach a running handler.
+        /// Window name passed to PostWindowsMessage to reach a running handler.
         /// </summary>
-        public const string BeyondPodHandlerCLass = "###BEYONDPOD_MESSAGE_HANDLER###";
+        public const string BeyondPodHandlerWindowName = "###BEYONDPOD_MESSAGE_HANDLER###";
         public const int WM_CUSTOMMSG = 1024;
 
         /// <summary>
@@ -45,9 +45,7 @@ namespace symenia.Mobile.BeyondScheduler.Core.Objects.Operations
             {
                 // For example, category "News", LeaveRunning true and no executable found gives
                 // "News|1|", because a null path formats as empty.
-                string data =
-                    string.Format("{0}|{1}|{2}", _CategoryToUpdate, _LeaveRunning ? "1" : "0", BeyondPodPath);
-                return data;
+                return string.Format("{0}|{1}|{2}", _CategoryToUpdate, _LeaveRunning ? "1" : "0", BeyondPodPath);
             }
         }
 
@@ -120,7 +118,7 @@ namespace symenia.Mobile.BeyondScheduler.Core.Objects.Operations
 
             // Owner.TaskNumber needs an owning task, which the ScheduledTask.Operation setter
             // assigns; a negative result triggers a direct launch.
-            int handle = CoreHelper.PostWindowsMessage(null, BeyondPodHandlerCLass, WM_CUSTOMMSG, Owner.TaskNumber, CategoryToUpdate);
+            int handle = CoreHelper.PostWindowsMessage(null, BeyondPodHandlerWindowName, WM_CUSTOMMSG, Owner.TaskNumber, CategoryToUpdate);
             if (handle < 0)
                 StartBeyondPod();
 
@@ -167,7 +165,7 @@ namespace symenia.Mobile.BeyondScheduler.Core.Objects.Operations
             if (data.Length > 1)
             {
                 beyondPodInstance._CategoryToUpdate = data[0];
-                beyondPodInstance._LeaveRunning = data[1] == "1" ? true : false ;
+                beyondPodInstance._LeaveRunning = data[1] == "1";
             }
             if (data.Length > 2)
                 beyondPodInstance.BeyondPodPath = data[2];

@@ -108,21 +108,20 @@ namespace symenia.Mobile.BeyondScheduler.Core.Objects.Operations
 
         public void WifiOn()
         {
-            string[] AdapterNames;
-            AdapterNames = getWirelessAdapterNameThroughRegistry(); // Get the Names
+            string[] adapterNames = getWirelessAdapterNameThroughRegistry();
 
             string firstKey = getRegistryKey();
 
             // Stops at the first matching name, so at most one device changes state; when no name
             // matches, nothing is changed.
-            foreach (string Name in AdapterNames)
+            foreach (string adapterName in adapterNames)
             {
-                if (Name.IndexOf(firstKey) != -1)
+                if (adapterName.IndexOf(firstKey) != -1)
                 {
                     // Sends the power notification before setting the power state, both with D0,
                     // the full-power state.
-                    DevicePowerNotify(Name, PowerState.D0, 1);
-                    SetDevicePower(Name, 1, PowerState.D0);
+                    DevicePowerNotify(adapterName, PowerState.D0, 1);
+                    SetDevicePower(adapterName, 1, PowerState.D0);
                     break;
                 }
             }
@@ -130,18 +129,17 @@ namespace symenia.Mobile.BeyondScheduler.Core.Objects.Operations
 
         public void WifiOff()
         {
-            string[] AdapterNames;
-            AdapterNames = getWirelessAdapterNameThroughRegistry(); // Get the Names
+            string[] adapterNames = getWirelessAdapterNameThroughRegistry();
 
             string firstKey = getRegistryKey();
 
-            foreach (string Name in AdapterNames)
+            foreach (string adapterName in adapterNames)
             {
-                if (Name.IndexOf(firstKey) != -1)
+                if (adapterName.IndexOf(firstKey) != -1)
                 {
                     // Uses the same order as WifiOn, but with D4, the off state.
-                    DevicePowerNotify(Name, PowerState.D4, 1);
-                    SetDevicePower(Name, 1, PowerState.D4);
+                    DevicePowerNotify(adapterName, PowerState.D4, 1);
+                    SetDevicePower(adapterName, 1, PowerState.D4);
                     break;
                 }
             }
@@ -155,7 +153,7 @@ namespace symenia.Mobile.BeyondScheduler.Core.Objects.Operations
                 suspendKeyNames = suspendKey.GetSubKeyNames();
             // Takes the first subkey name in the order the registry returns them and uses it as
             // the text to match against device names.
-            return suspendKeyNames.GetValue(0).ToString();
+            return suspendKeyNames[0];
         }
 
         private string[] getWirelessAdapterNameThroughRegistry()
@@ -164,10 +162,7 @@ namespace symenia.Mobile.BeyondScheduler.Core.Objects.Operations
             // Returns value names, not subkey names, of the State key; each one is treated as a
             // candidate device name.
             using (RegistryKey stateKey = localMachine.OpenSubKey(@"System\CurrentControlSet\Control\Power\State"))
-            {
-                string[] adapterNames = stateKey.GetValueNames();
-                return adapterNames;
-            }
+                return stateKey.GetValueNames();
         }
 
         public override bool Equals(object obj)
