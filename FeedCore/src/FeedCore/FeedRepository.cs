@@ -93,12 +93,12 @@ namespace symenia.Mobile.EvviDor.FeedCore
         }
         
         /// <summary>   Gets a feed by pat. </summary>
-        /// <param name="p">    The Path</param>
-        public static Feed GetFeedByPath(string p)
+        /// <param name="path">    The Path</param>
+        public static Feed GetFeedByPath(string path)
         {
             foreach (Feed f in m_RootFeed.Feeds)
             { 
-                if(f.FeedPath == p)
+                if(f.FeedPath == path)
                     return f;
             }
             return null;
@@ -367,10 +367,10 @@ namespace symenia.Mobile.EvviDor.FeedCore
             }
         }
 
-        private static void OnFeedChanged(Feed aTrack)
+        private static void OnFeedChanged(Feed aFeed)
         {
             if (FeedChanged != null)
-                FeedChanged(aTrack);
+                FeedChanged(aFeed);
             AutoSaveRepository();
         }
 
@@ -518,17 +518,17 @@ namespace symenia.Mobile.EvviDor.FeedCore
         }
 
         /// <summary>   Finds or creates the track an enclosure downloads to; null if it cannot or is downloaded. </summary>
-        public static Track FindOrCreateLocalTrack(Feed feed, string Uri, DateTime? pubDate)
+        public static Track FindOrCreateLocalTrack(Feed feed, string url, DateTime? pubDate)
         {
             if (!EnsureFeedHasDownloadPath(feed))
                 return null;
 
-            string localFile = Path.Combine(feed.FeedPath, CoreHelper.CreateFileNameFromUrl(Uri, feed.ForceUniqueTrackNames, feed.Name));
+            string localFile = Path.Combine(feed.FeedPath, CoreHelper.CreateFileNameFromUrl(url, feed.ForceUniqueTrackNames, feed.Name));
             Track ret = FeedRepository.GetTrackByPath(localFile);
             if (ret == null)
             {
                 ret = new Track(localFile, feed);
-                ret.Url = Uri;
+                ret.Url = url;
                 ret.Protocol = "rss";
                 if (pubDate.HasValue)
                     ret.LastModifiedDate = pubDate;

@@ -18,10 +18,10 @@ namespace symenia.Mobile.EvviDor.FeedCore.Helpers
 
         public GenericComparer(string sortColumn, SortOrder sortingOrder)
         {
-            char[] Parameters = new char[] { '.' };
+            char[] separators = new char[] { '.' };
             m_sortColumn = sortColumn;
             m_sortingOrder = sortingOrder;
-            m_Path = SortColumn.Split(Parameters);
+            m_Path = SortColumn.Split(separators);
         }
 
         public string SortColumn
