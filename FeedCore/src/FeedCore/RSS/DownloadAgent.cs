@@ -203,10 +203,10 @@ namespace symenia.Mobile.EvviDor.FeedCore.RSS
 				m_WebResponse = (HttpWebResponse)m_WebRequest.GetResponse();
 				if (m_WebResponse.StatusCode != HttpStatusCode.PartialContent)
 					offset = 0;		// the whole resource came: it replaces the file, not appends to it
-				int firstBytesRead = Environment.TickCount;
+				int firstByteTicks = Environment.TickCount;
 
 				// statistics
-				m_Statistics.DownloadTime = m_Statistics.TimeToFirstByte = firstBytesRead - startTicks;
+				m_Statistics.DownloadTime = m_Statistics.TimeToFirstByte = firstByteTicks - startTicks;
 				
 				CoreHelper.WriteTraceEntry(">> Got Response...");
 				m_ResourceContentLength = m_WebResponse.ContentLength;
@@ -261,7 +261,7 @@ namespace symenia.Mobile.EvviDor.FeedCore.RSS
 					{
 						CoreHelper.WriteTraceEntry(">> Download completed!");
 						m_Statistics.CompletedNormaly = true;
-						m_Statistics.DownloadTime = Environment.TickCount - firstBytesRead;
+						m_Statistics.DownloadTime = Environment.TickCount - firstByteTicks;
 						OnDownloadCompleted(true);
 					}
 					else

@@ -97,8 +97,8 @@ namespace symenia.Mobile.EvviDor.FeedCore.RSS
                 return;
 
             RssEnclosure enclosure = new RssEnclosure(track.Url, track.DownloadSize);
-            KeyValuePair<Feed, RssEnclosure> key = new KeyValuePair<Feed, RssEnclosure>(track.ParentFeed, enclosure);
-            m_DownloadQueue.Enqueue(key);
+            KeyValuePair<Feed, RssEnclosure> item = new KeyValuePair<Feed, RssEnclosure>(track.ParentFeed, enclosure);
+            m_DownloadQueue.Enqueue(item);
             DownloadQueuedEnclosures();
         }
 

@@ -189,10 +189,10 @@ namespace symenia.Mobile.EvviDor.FeedCore.RSS
                     while (fs.Position < fs.Length)
                     {
                         Guid feedID = Guid.Empty;
-                        byte[] tmp = new byte[16];
-                        if (br.Read(tmp, 0, 16) == 16)
+                        byte[] guidBytes = new byte[16];
+                        if (br.Read(guidBytes, 0, 16) == 16)
                         {
-                            feedID = new Guid(tmp);
+                            feedID = new Guid(guidBytes);
                             if (!m_history.ContainsKey(feedID))
                                 m_history[feedID] = new List<int>();
                         }

@@ -10,7 +10,7 @@ namespace symenia.Mobile.EvviDor.FeedCore.RSS {
     public class OpmlManager {
         public static Feed LoadOpml(string file)
         {
-			Feed m_opmlFeed = null;
+			Feed opmlFeed = null;
 
 			if (String.IsNullOrEmpty(file)) throw new ApplicationException("The OPML Path is invalid!");
 			lock (file) {
@@ -21,7 +21,7 @@ namespace symenia.Mobile.EvviDor.FeedCore.RSS {
 						
 						OpmlFeedParser parser = new OpmlFeedParser();
 						while (reader.Read()) parser.Handle(reader);
-						m_opmlFeed = parser.Feed;
+						opmlFeed = parser.Feed;
 					} catch (Exception ex) {
 						CoreHelper.WriteLogEntry("Unable to read the OPML data for feed " + file + " Error:" + ex.Message);
 						throw new ApplicationException(String.Format("File: '{0}' is not a valid OPML file!", file));
@@ -31,7 +31,7 @@ namespace symenia.Mobile.EvviDor.FeedCore.RSS {
 					}
 				}	
 			}
-			return m_opmlFeed;
+			return opmlFeed;
         }
     }
 }

@@ -29,7 +29,7 @@ namespace symenia.Mobile.EvviDor.FeedCore.RSS
             m_Catcher.FeedDownloaded += OnFeedDownloaded;
             m_Catcher.FeedUpdateStarted += OnFeedUpdateStarted;
             m_Catcher.FeedUpdateError += OnFeedUpdateError;
-            m_Catcher.FeedUpdateTerminated += OnFeedUpdateStatusChanged;
+            m_Catcher.FeedUpdateTerminated += OnFeedUpdateTerminated;
             m_Catcher.FeedUpdateProgress += OnFeedUpdateProgress;
         }
 
@@ -166,7 +166,7 @@ namespace symenia.Mobile.EvviDor.FeedCore.RSS
                 UpdateCompleted();
         }
         
-        static void OnFeedUpdateStatusChanged(Feed aFeed)
+        static void OnFeedUpdateTerminated(Feed aFeed)
         {
             OnFeedChanged(aFeed);
             // Raised when the feed's update was terminated: its row in the report says so.

@@ -275,9 +275,9 @@ namespace symenia.Mobile.EvviDor.FeedCore.RSS.Parsers
 			{
 				int sign = zone[ 0 ] == '-' ? -1 : 1;
 				string timezone = zone.Substring(1).TrimEnd();
-				int value1 = Math.Min(23, int.Parse(timezone.Substring(0, 2), CultureInfo.InvariantCulture));
-				int value2 = Math.Min(59, int.Parse(timezone.Substring(2, 2), CultureInfo.InvariantCulture));
-				return sign * (value1 + (value2 / 60.0));
+				int hours = Math.Min(23, int.Parse(timezone.Substring(0, 2), CultureInfo.InvariantCulture));
+				int minutes = Math.Min(59, int.Parse(timezone.Substring(2, 2), CultureInfo.InvariantCulture));
+				return sign * (hours + (minutes / 60.0));
 			}
 
 			string uzone = zone.ToUpper(CultureInfo.InvariantCulture).Trim();

@@ -46,15 +46,15 @@ namespace symenia.Mobile.EvviDor.FeedCore.RSS.Templates
         {
             string path = Path.Combine(m_TemplateType == TemplateTypes.RSS ? Configuration.RssTemplatesPath : Configuration.TTSTemplatesPath, m_TemplateFileName);
 
-            string sString = null;
+            string content = null;
             if (File.Exists(path))
             {
                 using (StreamReader sr = File.OpenText(path))
                 {
-                    sString = sr.ReadToEnd();
+                    content = sr.ReadToEnd();
                     sr.Close();
                 }
-                return ParseTemplate(sString);
+                return ParseTemplate(content);
             }
             else
             {
