@@ -223,11 +223,11 @@ namespace symenia.Mobile.EvviDor.FeedCore.ID3v2 {
 
                 int FrameSize = Convert.ToInt32(_ID3File.ReadUInt(IdSize));
                 // V2.2 dont have flags
-                FrameFlags Flags;
+                FrameFlags frameFlags;
                 if (IdSize == 4)
-                    Flags = (FrameFlags)_ID3File.ReadUInt(2);
+                    frameFlags = (FrameFlags)_ID3File.ReadUInt(2);
                 else
-                    Flags = 0;
+                    frameFlags = 0;
                 //Bad data check
                 if (FrameSize > (1 << 28)) //bigger than 256Mb
                     throw new ApplicationException("This file contain frame that have more than 256MB data");
@@ -236,7 +236,7 @@ namespace symenia.Mobile.EvviDor.FeedCore.ID3v2 {
                 bool success = false;
 
                 if (IsAddable(FrameID)) {
-                    success = AddFrame(_ID3File, FrameID, FrameSize, Flags);
+                    success = AddFrame(_ID3File, FrameID, FrameSize, frameFlags);
                 }
 
                 //did not create a frame to store info, so we should just skip it
@@ -262,14 +262,14 @@ namespace symenia.Mobile.EvviDor.FeedCore.ID3v2 {
         /// <param name="Data"></param>
         /// <param name="FrameID"></param>
         /// <param name="Length"></param>
-        /// <param name="Flags"></param>
+        /// <param name="frameFlags"></param>
         /// <returns></returns>
-        bool AddFrame(FileStreamEx Data, string FrameID, int Length, FrameFlags Flags) {
+        bool AddFrame(FileStreamEx Data, string FrameID, int Length, FrameFlags frameFlags) {
             int ftype = FramesInfo.IsTextFrame(FrameID, _ver.Minor);
 
             switch (ftype) {
                 case 1:
-                    TextFrame TFrame = new TextFrame(FrameID, Flags, Data, Length);
+                    TextFrame TFrame = new TextFrame(FrameID, frameFlags, Data, Length);
                     if (TFrame.IsReadableFrame) {
                         _TextFrames.Add(TFrame.FrameID, TFrame);
                         return true;
