@@ -1036,13 +1036,11 @@ namespace symenia.Mobile.EvviDor.FeedCore
             fileExtKey.Close();
             if (String.IsNullOrEmpty(classDef))
                 return null;
-            String commandLine = Registry.GetValue(String.Format(@"{0}\{1}\Shell\Open\Command", Registry.ClassesRoot.Name, classDef), "", "") as String;
-            return commandLine;
+            return Registry.GetValue(String.Format(@"{0}\{1}\Shell\Open\Command", Registry.ClassesRoot.Name, classDef), "", "") as String;
         }
         public static string GetDefaultHttpHandlerCommandLine()
         {
-            string commandLine = Registry.GetValue(String.Format(@"{0}\{1}\Shell\Open\Command", Registry.ClassesRoot.Name, "http"), "", "") as String;
-            return commandLine;
+            return Registry.GetValue(String.Format(@"{0}\{1}\Shell\Open\Command", Registry.ClassesRoot.Name, "http"), "", "") as String;
         }
 
         public static Boolean SwitchToAlternativeDocumentExtension()

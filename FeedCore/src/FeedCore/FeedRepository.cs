@@ -305,22 +305,22 @@ namespace symenia.Mobile.EvviDor.FeedCore
                             // Apply state from index file
                             if (i_SavedTracks.ContainsKey(t.TrackPath))
                             {
-                                Track temp = i_SavedTracks[t.TrackPath] as Track;
-                                t.Name = temp.Name;
-                                t.TotalTime = temp.TotalTime;
-                                t.PlayedTime = temp.PlayedTime;
-                                if (temp.IsPlayed)
+                                Track saved = i_SavedTracks[t.TrackPath];
+                                t.Name = saved.Name;
+                                t.TotalTime = saved.TotalTime;
+                                t.PlayedTime = saved.PlayedTime;
+                                if (saved.IsPlayed)
                                     t.MarkPlayed();
-                                t.Protocol = temp.Protocol;
-                                if (temp.HasUrl)
+                                t.Protocol = saved.Protocol;
+                                if (saved.HasUrl)
                                 {
                                     t.DownloadedPortion = new FileInfo(t.TrackPath).Length;
-                                    t.DownloadSize = temp.DownloadSize;
-                                    t.Url = temp.Url;
+                                    t.DownloadSize = saved.DownloadSize;
+                                    t.Url = saved.Url;
                                     if(!t.IsFullyDownloaded)
                                         t.DownloadStatus = Track.DownloadStatuses.Stopped;
-                                    if(temp.LastModifiedDate != null)
-                                        t.LastModifiedDate = temp.LastModifiedDate;
+                                    if(saved.LastModifiedDate != null)
+                                        t.LastModifiedDate = saved.LastModifiedDate;
                                 }
                             }
                             else if (t.SupportedFileType)

@@ -250,11 +250,10 @@ namespace symenia.Mobile.EvviDor.FeedCore.RSS
                 // Merge the locally persisted read status with the current news feed
                 feed.SyncOwnerFeedReadStatus();
 
-                DateTime? fillDate = feed.Items.Count > 0 ? feed.Items[0].PubDate : null;
-                DateTime? pubdate = fillDate.HasValue ? fillDate.GetValueOrDefault() : feed.PubDate;
+                DateTime? firstItemDate = feed.Items.Count > 0 ? feed.Items[0].PubDate : null;
+                DateTime? pubdate = firstItemDate.HasValue ? firstItemDate.GetValueOrDefault() : feed.PubDate;
 
-                int? fillId = feed.Items.Count > 0 ? feed.Items[0].ItemID : null;
-                int? id = fillId;
+                int? id = feed.Items.Count > 0 ? feed.Items[0].ItemID : null;
                 if (pubdate != null)
                 {
                     if (m_Feed.LastModifiedDate != pubdate)

@@ -130,8 +130,7 @@ namespace symenia.Mobile.EvviDor.FeedCore.RSS.Parsers
             {
                 try
                 {
-                    int ret = int.Parse(aNum);
-                    return ret;
+                    return int.Parse(aNum);
                 }
                 catch { }
             }
