@@ -787,7 +787,7 @@ namespace symenia.Mobile.EvviDor.FeedCore
         // override object.Equals
         public override bool Equals(object obj)
         {
-            if (((object)this) == obj)
+            if (this == obj)
                 return true;
 
             Feed feed = obj as Feed;

@@ -192,7 +192,7 @@ namespace symenia.Mobile.EvviDor.FeedCore.RSS
                     MessageBoxDefaultButton.Button1);
                 return false;
             }
-            if ((m_Downloader.IsDownloading) || (RssFeedUpdateManager.IsUpdating))
+            if (m_Downloader.IsDownloading || RssFeedUpdateManager.IsUpdating)
             {
                 MessageBox.Show(
                     Resources.AnotherDownloadInProgressMsg,

@@ -92,8 +92,8 @@ namespace symenia.Mobile.EvviDor.FeedCore.RSS {
 
                             int newHeight = (int)Math.Floor(nh);
                             int newWidth = (int)Math.Floor(nw);
-                            int topPos = (int)(m_imageSize.Height / 2) - (newHeight / 2);
-                            int leftPos = (int)(m_imageSize.Width / 2) - (newWidth / 2);
+                            int topPos = m_imageSize.Height / 2 - (newHeight / 2);
+                            int leftPos = m_imageSize.Width / 2 - (newWidth / 2);
                             Rectangle DestRect = new Rectangle(leftPos, topPos, newWidth, newHeight);
                             ImageAttributes imgAttr = new ImageAttributes();
 

@@ -81,7 +81,7 @@ namespace symenia.Mobile.EvviDor.FeedCore.RSS
         }
 
         
-        public static symenia.Mobile.EvviDor.FeedCore.RSS.DownloadStatisticsList Statistics
+        public static DownloadStatisticsList Statistics
         {
             get
             {
