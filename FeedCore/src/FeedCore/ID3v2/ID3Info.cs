@@ -48,10 +48,6 @@ namespace symenia.Mobile.EvviDor.FeedCore.ID3v2 {
             GroupingIdentity = 0x0020
         }
 
-        /// <summary>
-        /// Private Memebers
-        /// </summary>
-
         private string _FilePath;
         private ID3v2Flags _Flags;
         private int _ID3BlockSize;
