@@ -33,10 +33,10 @@ namespace symenia.Mobile.EvviDor.Objects
     public GenericComparer(String sortColumn, SortOrder sortingOrder)
     {
       // set the local private variable first...
-      char[] trimext = { '.' };
+      char[] separators = { '.' };
       m_sortColumn = sortColumn;
       m_sortingOrder = sortingOrder;
-      m_Path = SortColumn.Split(trimext);
+      m_Path = SortColumn.Split(separators);
     }
 
     public String SortColumn

@@ -36,9 +36,7 @@ namespace symenia.Mobile.EvviDor.FeedCore.SysIntegration
 
             string gfl = CallGoolge("http://www.google.com/reader/api/0/subscription/list?output=xml", true);
             GObject rootObj = ParseFeedList(gfl);
-            Feed feed = BuildFeedList(rootObj);
-
-            return feed;
+            return BuildFeedList(rootObj);
         }
 
         public static bool IsLoggedIn
@@ -51,14 +49,14 @@ namespace symenia.Mobile.EvviDor.FeedCore.SysIntegration
             return String.Format("https://www.google.com/accounts/ServiceLoginAuth?continue=http%3A%2F%2Fwww.google.com%2Freader&service=reader&nui=1&Email={0}&Passwd={1}&PersistentCookie=yes&rmShown=1&null=Sign+in", Uri.EscapeDataString(username), Uri.EscapeDataString(password));
         }
 
-        private static string CallGoolge(string Uri, bool allowRedirect)
+        private static string CallGoolge(string url, bool allowRedirect)
         {
             HttpWebResponse response = null;
             string responseData = null;
 
             try
             {
-                BuildGoogleRequest(Uri, allowRedirect);
+                BuildGoogleRequest(url, allowRedirect);
 
                 response = (HttpWebResponse)_webRequest.GetResponse();
 
@@ -93,11 +91,11 @@ namespace symenia.Mobile.EvviDor.FeedCore.SysIntegration
         /// <summary>
         /// Create and initialize webRequest object.
         /// </summary>
-        /// <param name="Uri">URL to retrieve</param>
+        /// <param name="url">URL to retrieve</param>
         /// <param name="allowRedirect">Allow server to redirect from the original url?</param>
-        private static void BuildGoogleRequest(string Uri, bool allowRedirect)
+        private static void BuildGoogleRequest(string url, bool allowRedirect)
         {
-            _webRequest = (HttpWebRequest)WebRequest.Create(Uri);
+            _webRequest = (HttpWebRequest)WebRequest.Create(url);
             if (!String.IsNullOrEmpty(_GoogleCookies))
                 _webRequest.Headers["Cookie"] = _GoogleCookies;
 

@@ -102,8 +102,7 @@ namespace symenia.Mobile.EvviDor.Objects.RSS
 
 			try
 			{
-				int? val = int.Parse(aNum);
-				return val;
+				return int.Parse(aNum);
 			}
 			catch
 			{
