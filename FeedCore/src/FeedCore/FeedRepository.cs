@@ -93,12 +93,12 @@ namespace symenia.Mobile.EvviDor.FeedCore
         }
         
         /// <summary>   Gets a feed by pat. </summary>
-        /// <param name="p">    The Path</param>
-        public static Feed GetFeedByPath(string p)
+        /// <param name="path">    The Path</param>
+        public static Feed GetFeedByPath(string path)
         {
             foreach (Feed f in m_RootFeed.Feeds)
             { 
-                if(f.FeedPath == p)
+                if(f.FeedPath == path)
                     return f;
             }
             return null;
@@ -305,22 +305,22 @@ namespace symenia.Mobile.EvviDor.FeedCore
                             // Apply state from index file
                             if (i_SavedTracks.ContainsKey(t.TrackPath))
                             {
-                                Track temp = i_SavedTracks[t.TrackPath] as Track;
-                                t.Name = temp.Name;
-                                t.TotalTime = temp.TotalTime;
-                                t.PlayedTime = temp.PlayedTime;
-                                if (temp.IsPlayed)
+                                Track saved = i_SavedTracks[t.TrackPath];
+                                t.Name = saved.Name;
+                                t.TotalTime = saved.TotalTime;
+                                t.PlayedTime = saved.PlayedTime;
+                                if (saved.IsPlayed)
                                     t.MarkPlayed();
-                                t.Protocol = temp.Protocol;
-                                if (temp.HasUrl)
+                                t.Protocol = saved.Protocol;
+                                if (saved.HasUrl)
                                 {
                                     t.DownloadedPortion = new FileInfo(t.TrackPath).Length;
-                                    t.DownloadSize = temp.DownloadSize;
-                                    t.Url = temp.Url;
+                                    t.DownloadSize = saved.DownloadSize;
+                                    t.Url = saved.Url;
                                     if(!t.IsFullyDownloaded)
                                         t.DownloadStatus = Track.DownloadStatuses.Stopped;
-                                    if(temp.LastModifiedDate != null)
-                                        t.LastModifiedDate = temp.LastModifiedDate;
+                                    if(saved.LastModifiedDate != null)
+                                        t.LastModifiedDate = saved.LastModifiedDate;
                                 }
                             }
                             else if (t.SupportedFileType)
@@ -367,10 +367,10 @@ namespace symenia.Mobile.EvviDor.FeedCore
             }
         }
 
-        private static void OnFeedChanged(Feed aTrack)
+        private static void OnFeedChanged(Feed aFeed)
         {
             if (FeedChanged != null)
-                FeedChanged(aTrack);
+                FeedChanged(aFeed);
             AutoSaveRepository();
         }
 
@@ -518,17 +518,17 @@ namespace symenia.Mobile.EvviDor.FeedCore
         }
 
         /// <summary>   Finds or creates the track an enclosure downloads to; null if it cannot or is downloaded. </summary>
-        public static Track FindOrCreateLocalTrack(Feed feed, string Uri, DateTime? pubDate)
+        public static Track FindOrCreateLocalTrack(Feed feed, string url, DateTime? pubDate)
         {
             if (!EnsureFeedHasDownloadPath(feed))
                 return null;
 
-            string localFile = Path.Combine(feed.FeedPath, CoreHelper.CreateFileNameFromUrl(Uri, feed.ForceUniqueTrackNames, feed.Name));
+            string localFile = Path.Combine(feed.FeedPath, CoreHelper.CreateFileNameFromUrl(url, feed.ForceUniqueTrackNames, feed.Name));
             Track ret = FeedRepository.GetTrackByPath(localFile);
             if (ret == null)
             {
                 ret = new Track(localFile, feed);
-                ret.Url = Uri;
+                ret.Url = url;
                 ret.Protocol = "rss";
                 if (pubDate.HasValue)
                     ret.LastModifiedDate = pubDate;

@@ -29,7 +29,7 @@ namespace symenia.Mobile.EvviDor.FeedCore.RSS
             m_Catcher.FeedDownloaded += OnFeedDownloaded;
             m_Catcher.FeedUpdateStarted += OnFeedUpdateStarted;
             m_Catcher.FeedUpdateError += OnFeedUpdateError;
-            m_Catcher.FeedUpdateTerminated += OnFeedUpdateStatusChanged;
+            m_Catcher.FeedUpdateTerminated += OnFeedUpdateTerminated;
             m_Catcher.FeedUpdateProgress += OnFeedUpdateProgress;
         }
 
@@ -81,7 +81,7 @@ namespace symenia.Mobile.EvviDor.FeedCore.RSS
         }
 
         
-        public static symenia.Mobile.EvviDor.FeedCore.RSS.DownloadStatisticsList Statistics
+        public static DownloadStatisticsList Statistics
         {
             get
             {
@@ -166,7 +166,7 @@ namespace symenia.Mobile.EvviDor.FeedCore.RSS
                 UpdateCompleted();
         }
         
-        static void OnFeedUpdateStatusChanged(Feed aFeed)
+        static void OnFeedUpdateTerminated(Feed aFeed)
         {
             OnFeedChanged(aFeed);
             // Raised when the feed's update was terminated: its row in the report says so.
