@@ -38,7 +38,7 @@ namespace symenia.Mobile.EvviDor.Forms
 
         private void OnKeyPress(object sender, KeyPressEventArgs e)
         {
-            if ( (int)e.KeyChar == 27 )
+            if ( e.KeyChar == 27 )
             {
                 e.Handled = true;
                 OnBackButton( sender, e );
@@ -318,19 +318,19 @@ namespace symenia.Mobile.EvviDor.Forms
             // 
             // categoryView
             // 
-            (categoryView as Control).Dock = DockStyle.Fill;
-            (categoryView as Control).Location = new Point(0, 0);
-            (categoryView as Control).Name = "Categories";
-            (categoryView as Control).Size = ClientSize;
-            (categoryView as Control).Visible = false;
-            (categoryView as Control).TabIndex = 4;
+            categoryView.Dock = DockStyle.Fill;
+            categoryView.Location = new Point(0, 0);
+            categoryView.Name = "Categories";
+            categoryView.Size = ClientSize;
+            categoryView.Visible = false;
+            categoryView.TabIndex = 4;
          
             // 
             // Add all controls
             //
             
             Controls.Add(_TransitionControl);
-            Controls.Add((categoryView as Control));
+            Controls.Add(categoryView);
             Controls.Add((feedsView as Control));
             Controls.Add((tracksView as Control));
             Controls.Add(playerView);

@@ -178,8 +178,8 @@ namespace symenia.Mobile.EvviDor.Controls.Players.WindowsMediaPlayer
                             string x = sizeMatch.Groups["X"].Value;
                             string y = sizeMatch.Groups["Y"].Value;
 
-                            m_CurrentSkinSize.Width = (int)int.Parse(x);
-                            m_CurrentSkinSize.Height = (int)int.Parse(y);
+                            m_CurrentSkinSize.Width = int.Parse(x);
+                            m_CurrentSkinSize.Height = int.Parse(y);
                             isSizeFound = true;
                         }
 

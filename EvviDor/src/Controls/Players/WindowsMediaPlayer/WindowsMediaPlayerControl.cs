@@ -430,7 +430,7 @@ namespace symenia.Mobile.EvviDor.Controls.Players.WindowsMediaPlayer
         {
             get
             {
-                return (int)settings.volume;
+                return settings.volume;
             }
 
             set
