@@ -247,8 +247,7 @@ namespace symenia.Mobile.EvviDor
 
             // A task with no start time shows the current time instead.
             ctrlStartTime.Value = Helpers.FirstScheduledUpdateTask.Event.StartTime ?? DateTime.Now;
-            var startTime = ctrlStartTime.Value;
-            ctrlStartTime.Value = startTime.AddSeconds(ctrlStartTime.Value.Second * -1);
+            ctrlStartTime.Value = ctrlStartTime.Value.AddSeconds(ctrlStartTime.Value.Second * -1);
 
             // Set only after the data sources are bound, because SelectedValue needs the bound
             // list to find the matching entry.

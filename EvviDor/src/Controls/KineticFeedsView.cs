@@ -403,7 +403,7 @@ namespace symenia.Mobile.EvviDor.Controls {
       else {
         if (feed.DownloadPathExists && feed.Feeds.Count == 0) {
           string s = string.Empty;
-          if ((feed.NumEnclosuresAvailableForDownload > 0)) {
+          if (feed.NumEnclosuresAvailableForDownload > 0) {
             if (feed.DownloadFailed) {
               if (feed.NumDownloadedEnclosures == 0) {
                 s = (feed.NumEnclosuresAvailableForDownload - feed.NumDownloadedEnclosures) + " Failed!   ";

@@ -331,8 +331,8 @@ namespace symenia.Mobile.EvviDor.Forms
             
             Controls.Add(_TransitionControl);
             Controls.Add(categoryView);
-            Controls.Add((feedsView as Control));
-            Controls.Add((tracksView as Control));
+            Controls.Add(feedsView as Control);
+            Controls.Add(tracksView as Control);
             Controls.Add(playerView);
             Controls.Add(rssFeedView);
             Controls.Add(webBrowserView);

@@ -907,7 +907,7 @@ namespace symenia.Mobile.EvviDor.Objects
 
             if (i_Type == FeedViewType.Tracks && feed.AllowEnclosures)
             {
-                feed.ViewType = FeedViewType.Tracks; ;
+                feed.ViewType = FeedViewType.Tracks;
                 canToggle = true;
 
             }

@@ -238,7 +238,7 @@ namespace symenia.Mobile.EvviDor.Objects {
 			FeedRepository.SaveRepository();
 			VersionCheckManager.CheckForNewVersionIfNeeded();
 			if (!UpdateAndDownloadManager.IsWorking) {
-				SetCustomTitle(string.Format("Update Completed!"), false);
+				SetCustomTitle("Update Completed!", false);
 			}
 		}
 
@@ -247,7 +247,7 @@ namespace symenia.Mobile.EvviDor.Objects {
 		}
 
 		private static void OnUpdateCanceled() {
-			SetCustomTitle(string.Format("Update Canceled!"), false);
+			SetCustomTitle("Update Canceled!", false);
 		}
 		#endregion
 
@@ -256,17 +256,17 @@ namespace symenia.Mobile.EvviDor.Objects {
 		#region Downloading
 		private static void OnProcessingCompleted(int numItems) {
 			if (numItems > 0)
-				SetCustomTitle(string.Format("Update Completed!"), false);
+				SetCustomTitle("Update Completed!", false);
 			else
-				SetCustomTitle(string.Format("Nothing to Download!"), false);
+				SetCustomTitle("Nothing to Download!", false);
 		}
 
 		private static void OnProcessingCanceled(int numItems) {
-			SetCustomTitle(string.Format("Canceled!"), false);
+			SetCustomTitle("Canceled!", false);
 		}
 
 		private static void OnProcessingStarted(int numItems) {
-			SetCustomTitle(string.Format("Processing..."), true);
+			SetCustomTitle("Processing...", true);
 		}
 
 		private static void OnEnclosureDownloadStarting(Track t, bool isRetrying) {
@@ -284,7 +284,7 @@ namespace symenia.Mobile.EvviDor.Objects {
 
 
 		private static void OnDownloadBatchCanceled() {
-			SetCustomTitle(string.Format("Download canceled!"), false);
+			SetCustomTitle("Download canceled!", false);
 			ReloadFeedsView();
 		}
 

@@ -404,8 +404,7 @@ namespace symenia.Mobile.EvviDor.Controls.Players.WindowsMediaPlayer
             {
                 try
                 {
-                    IWMPMedia currItem = Ctlcontrols.currentItem;
-                    return currItem.duration;
+                    return Ctlcontrols.currentItem.duration;
                 }
                 catch (Exception)
                 {
@@ -496,7 +495,7 @@ namespace symenia.Mobile.EvviDor.Controls.Players.WindowsMediaPlayer
                     {
                         try
                         {
-                            CoreHelper.WriteTraceEntry("Autoskipping to: " + (m_AutoSkip));
+                            CoreHelper.WriteTraceEntry("Autoskipping to: " + m_AutoSkip);
                             Ctlcontrols.currentPosition = m_AutoSkip;
                             m_AutoSkip = 0;
                         }
