@@ -461,7 +461,7 @@ namespace symenia.Mobile.EvviDor.Controls.Players.WindowsMediaPlayer
 
             switch (e.newState)
             {
-                case 8:
+                case (int)WMPPlayState.wmppsMediaEnded:
                     try
                     {
                         // Version 10.1 does not distinguish between stop (9) and media ended (8), so tracks don't auto-forward. Check here for version and disregard if playerversion = 10.1 and current position = 0
@@ -474,7 +474,7 @@ namespace symenia.Mobile.EvviDor.Controls.Players.WindowsMediaPlayer
                     }
                     OnMediaEnded();
                     break;
-                case 3:
+                case (int)WMPPlayState.wmppsPlaying:
                     // When playback starts from a stopped player and the track has saved progress
                     // that is not complete, that progress becomes the resume point; PlayedTime 120
                     // of TotalTime 600 seeks to 120, while 600 of 600 starts from the beginning,
@@ -508,11 +508,11 @@ namespace symenia.Mobile.EvviDor.Controls.Players.WindowsMediaPlayer
                         OnStartPlaying();
                     }
                     break;
-                case 2:
+                case (int)WMPPlayState.wmppsPaused:
                     m_LastPlayState = WMPPlayState.wmppsPaused;
                     OnPause();
                     break;
-                case 1:
+                case (int)WMPPlayState.wmppsStopped:
                     m_LastPlayState = WMPPlayState.wmppsStopped;
                     // Only an internet stream with no readable duration on the older player takes this
                     // branch and counts the stop as the end of the media; every other stop raises
