@@ -129,7 +129,7 @@ namespace symenia.Mobile.EvviDor.Objects
         public delegate void TrackStateChangedEvent(object sender, Track i_track);
         public delegate void TrackSelectedEvent(Track aTrack);
         public delegate void CategorySelectedEvent(FeedCategory aCategory);
-        public delegate void FeedChangedEvent(Feed aTrack);
+        public delegate void FeedChangedEvent(Feed aFeed);
         public delegate void FeedSelectedEvent(Feed aFeed, FeedViewType i_view);
         public delegate void ActiveViewChangedEvent(object sender, ViewNames i_view);
 
@@ -321,14 +321,14 @@ namespace symenia.Mobile.EvviDor.Objects
         /// <summary>
         /// Changes the intensity of each color component by the given factor
         /// </summary>
-        /// <param name="color1"></param>
-        /// <param name="d"></param>
+        /// <param name="color"></param>
+        /// <param name="factor"></param>
         /// <returns></returns>
-        public static Color ChangeColorIntensity(Color color1,double d)
+        public static Color ChangeColorIntensity(Color color,double factor)
         {
-            // FromArgb with three components gives an opaque colour, so any alpha in color1 is
+            // FromArgb with three components gives an opaque colour, so any alpha in color is
             // dropped. Example: a factor of 1.5 on (200, 100, 10) gives (255, 150, 15).
-            return Color.FromArgb(ChangeValueIntensity(color1.R,d),ChangeValueIntensity(color1.G,d),ChangeValueIntensity(color1.B,d));
+            return Color.FromArgb(ChangeValueIntensity(color.R,factor),ChangeValueIntensity(color.G,factor),ChangeValueIntensity(color.B,factor));
         }
         #endregion
 
@@ -406,13 +406,13 @@ namespace symenia.Mobile.EvviDor.Objects
         /// Scales one channel and clamps the result at 255. The cast truncates, so 100 × 0.333
         /// gives 33.
         /// </summary>
-        private static int ChangeValueIntensity(int val,double d)
+        private static int ChangeValueIntensity(int val,double factor)
         {
-            double i = val;
-            i *= d;
-            if (i > 255) i = 255;
+            double scaled = val;
+            scaled *= factor;
+            if (scaled > 255) scaled = 255;
 
-            return (int) i;
+            return (int) scaled;
 
         }
         
