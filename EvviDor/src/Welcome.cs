@@ -24,8 +24,8 @@ namespace symenia.Mobile.EvviDor
             }
             else
             {
-                string newIns = PodcastDownloadPath.Text.Trim();
-                if (!String.IsNullOrEmpty(newIns) && !Directory.Exists(newIns))
+                string downloadPath = PodcastDownloadPath.Text.Trim();
+                if (!String.IsNullOrEmpty(downloadPath) && !Directory.Exists(downloadPath))
                 {
                     if (MessageBoxEx.Show(Resources.InvalidFeedsFolderMsg,
                                           Resources.InvalidFeedsFolderTitle, MessageBoxButtons.YesNo,
@@ -35,7 +35,7 @@ namespace symenia.Mobile.EvviDor
                         return;
                     }
                 }
-                FeedCore.Configuration.EnclosureDownloadPath = newIns;
+                FeedCore.Configuration.EnclosureDownloadPath = downloadPath;
                 Close();
             }
                 
@@ -52,9 +52,9 @@ namespace symenia.Mobile.EvviDor
             RootFolderPnl.Visible = false;
             PodcastDownloadPath.Text = FeedCore.Configuration.EnclosureDownloadPath;
             StorageData.Text = "Available Locations:\n";
-            foreach (FeedCore.Helpers.FlashStorageLocation el in FeedCore.Helpers.FlashStorageLocation.GetAvailableStorageLocations())
+            foreach (FeedCore.Helpers.FlashStorageLocation location in FeedCore.Helpers.FlashStorageLocation.GetAvailableStorageLocations())
             {
-                StorageData.Text += String.Format("    {0}: {1} free\n", el.FriendlyLocationName, el.AvailableSpaceAsString);
+                StorageData.Text += String.Format("    {0}: {1} free\n", location.FriendlyLocationName, location.AvailableSpaceAsString);
             }
         }
 

@@ -402,21 +402,21 @@ namespace symenia.Mobile.EvviDor.Controls {
       }
       else {
         if (feed.DownloadPathExists && feed.Feeds.Count == 0) {
-          string s = string.Empty;
+          string podcastInfo = string.Empty;
           if (feed.NumEnclosuresAvailableForDownload > 0) {
             if (feed.DownloadFailed) {
               if (feed.NumDownloadedEnclosures == 0) {
-                s = (feed.NumEnclosuresAvailableForDownload - feed.NumDownloadedEnclosures) + " Failed!   ";
+                podcastInfo = (feed.NumEnclosuresAvailableForDownload - feed.NumDownloadedEnclosures) + " Failed!   ";
               }
               else if (feed.Tracks.Count > 0) {
-                s = string.Format("{0} of {1} New   ", feed.NumDownloadedEnclosures, feed.NumEnclosuresAvailableForDownload);
+                podcastInfo = string.Format("{0} of {1} New   ", feed.NumDownloadedEnclosures, feed.NumEnclosuresAvailableForDownload);
               }
             }
             else if (feed.NumDownloadedEnclosures > 0 && feed.Tracks.Count > 0) {
-              s = string.Format("{0} New   ", feed.NumDownloadedEnclosures);
+              podcastInfo = string.Format("{0} New   ", feed.NumDownloadedEnclosures);
             }
           }
-          line2 = string.Format("{0}{1}", CoreHelper.FormatDate(feed.LastModifiedDate), s.Length > 0 ? ", " + s : string.Empty);
+          line2 = string.Format("{0}{1}", CoreHelper.FormatDate(feed.LastModifiedDate), podcastInfo.Length > 0 ? ", " + podcastInfo : string.Empty);
         }
         else if (feed.DownloadPathExists) {
           string date = CoreHelper.FormatDate(feed.LastModifiedDate);

@@ -78,8 +78,8 @@ namespace symenia.Mobile.EvviDor.Forms
             Program.CloseSplashScreen();
             if (showWelcome)
             {
-                Welcome fwlcm = new Welcome();
-                fwlcm.ShowDialog();
+                Welcome welcome = new Welcome();
+                welcome.ShowDialog();
             }
 
             CheckForAvailableDiskSpace();

@@ -666,11 +666,11 @@ namespace symenia.Mobile.EvviDor.Objects
 
         internal static void CmdShowShortcutEditorForm()
         {
-            ShortcutEditor sed = new ShortcutEditor();
-            sed.ShowDialog();
+            ShortcutEditor editor = new ShortcutEditor();
+            editor.ShowDialog();
 
 
-            sed.Dispose();
+            editor.Dispose();
         }
 
         internal static void CmdShowFeedPropertiesDialog()
@@ -738,9 +738,9 @@ namespace symenia.Mobile.EvviDor.Objects
                     {
                         try
                         {
-                            foreach (string s in System.IO.Directory.GetFiles(currFeedPath))
+                            foreach (string file in System.IO.Directory.GetFiles(currFeedPath))
                             {
-                                System.IO.File.Delete(s);
+                                System.IO.File.Delete(file);
                             }
                             System.IO.Directory.Delete(currFeedPath);
                         }
@@ -1111,10 +1111,10 @@ namespace symenia.Mobile.EvviDor.Objects
             CmdOpenExternalBrowser(url.ToString());
             CmdExitApplication();
         }
-        public static void CmdShowNextFeedContent(int i, bool unreadOnly)
+        public static void CmdShowNextFeedContent(int direction, bool unreadOnly)
         {
             Feed nextFeed;
-            if (i > 0)            
+            if (direction > 0)            
                 nextFeed = unreadOnly ? ViewManager.Feeds.GetNextUnreadFeed() : ViewManager.Feeds.GetNextFeed();
             else
                 nextFeed =ViewManager.Feeds.GetPreviousFeed();

@@ -67,10 +67,10 @@ namespace symenia.Mobile.EvviDor.Objects
 
         public void StopMonitoring()
         {
-            foreach (SystemState m in m_Notifications)
+            foreach (SystemState watcher in m_Notifications)
             {
-                m.Changed -= PhoneStateChanged;
-                m.Dispose();
+                watcher.Changed -= PhoneStateChanged;
+                watcher.Dispose();
             }
             m_Notifications.Clear();
         }
@@ -86,9 +86,9 @@ namespace symenia.Mobile.EvviDor.Objects
                 StopMonitoring();
                 m_Notifications.Add(new SystemState(SystemProperty.PhoneIncomingCall));
                 m_Notifications.Add (new SystemState(SystemProperty.PhoneCallerId));
-                foreach (SystemState m in m_Notifications)
+                foreach (SystemState watcher in m_Notifications)
                 {
-                    m.Changed += PhoneStateChanged;
+                    watcher.Changed += PhoneStateChanged;
                 }
             }
         }
