@@ -213,12 +213,12 @@ namespace symenia.Mobile.EvviDor
                                       new System.Collections.Generic.KeyValuePair<string, TimeSpan>("Weeks", new TimeSpan(7,0,0,0)),
                                   };
 
-            // The first entry casts zero to BatteryLevel for the "Any Level" choice. The task's
+            // The first entry, the lowest level (0), is the "Any Level" choice. The task's
             // stored level must match one of these Value members for the list to show it as
             // selected.
             var batterylevels = new[]
                                     {
-                                        new System.Collections.Generic.KeyValuePair<string, BatteryLevel>("Any Level",(BatteryLevel)0),
+                                        new System.Collections.Generic.KeyValuePair<string, BatteryLevel>("Any Level",BatteryLevel.VeryLow),
                                         new System.Collections.Generic.KeyValuePair<string, BatteryLevel>("At Least 80%",BatteryLevel.VeryHigh),
                                         new System.Collections.Generic.KeyValuePair<string, BatteryLevel>("At Least 60%",BatteryLevel.High),
                                         new System.Collections.Generic.KeyValuePair<string, BatteryLevel>("At Least 40%",BatteryLevel.Medium),
